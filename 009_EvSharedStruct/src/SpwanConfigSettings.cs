@@ -1,0 +1,70 @@
+using System.Collections.Generic;
+
+namespace EvSharedStruct
+{
+    /// <summary>
+    /// Enemy spawn setup per level, plus the boss type.
+    /// </summary>
+    public class SpwanConfigSettings
+    {
+        /// <summary>
+        /// The trailing comments are character names; No_Type is kept last as a sentinel.
+        /// </summary>
+        public enum NPCType
+        {
+            Basic_NPC = 0, //Pang
+            Basic_type_B_NPC, //Pang B-type
+            Saw_NPC, //Saw
+            Pipe_NPC, //Mart
+            Knife_NPC, //Ivan
+            Bat_NPC, //Panda
+            Boomerang_NPC, //Max
+            Bully_NPC, //Xhung
+            Geek_NPC, //Blarc
+            BigBoss_NPC, //Lord Xhee
+            No_Type,
+        }
+        /// <summary>
+        /// TypePercentages and SidePercentages are arrays indexed by position; nothing here checks
+        /// their lengths or sums.
+        /// </summary>
+        public class SpawConfig
+        {
+            [Microsoft.Xna.Framework.Content.ContentSerializerAttribute]
+            public float[] TypePercentages;
+            [Microsoft.Xna.Framework.Content.ContentSerializerAttribute]
+            public float[] SidePercentages;
+            [Microsoft.Xna.Framework.Content.ContentSerializerAttribute]
+            public float MaxDist { get; set; }
+            [Microsoft.Xna.Framework.Content.ContentSerializerAttribute]
+            public float SpawnPeriod { get; set; }
+
+            /// <summary>
+            /// The loop body is empty, so this has no effect; it still throws when TypePercentages
+            /// is null.
+            /// </summary>
+            public void Initialize()
+            {
+                for (int i = 0; i < TypePercentages.Length - 1; ++i)
+                {
+
+                }
+            }
+        }
+
+        public List<SpawConfig> m_level_config;
+        public NPCType m_boss_type;
+
+        /// <summary>
+        /// Initializes each level config in order; throws when m_level_config is null.
+        /// </summary>
+        public void Initialize()
+        {
+            foreach (SpawConfig config in m_level_config)
+            {
+                config.Initialize();
+            }
+        }
+
+    }
+}
