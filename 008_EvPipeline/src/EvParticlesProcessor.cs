@@ -15,10 +15,10 @@ namespace EvPipeline
         #region Private Attributes
 
         /// <summary>
-        /// Resolved once, from the user-level EV_ENGINE environment variable; if that variable is
+        /// Resolved once, from the EV_ENGINE environment variable; if that variable is
         /// unset, Path.Combine gets null and the static initialization fails.
         /// </summary>
-        static readonly string SHADER_PATH = Path.Combine(System.Environment.GetEnvironmentVariable("EV_ENGINE", System.EnvironmentVariableTarget.User), "Content/Shaders/");
+        static readonly string SHADER_PATH = Path.Combine(System.Environment.GetEnvironmentVariable("EV_ENGINE"), "Content/Shaders/");
 
         #endregion
 

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Content.Pipeline.Processors;
 using Microsoft.Xna.Framework.Content.Pipeline.Graphics;
 using Microsoft.Xna.Framework.Content.Pipeline.Serialization.Compiler;
 using System.Xml.Serialization;
-using Microsoft.Xna.Framework.Content.Pipeline.Tasks;
 #endregion
 #region Using Statements
 using EvSharedStruct;

@@ -24,7 +24,7 @@ namespace EvPipeline
 
 
     //Get the name of the task that will handle this at runtime
-    public override string GetRuntimeReader(Microsoft.Xna.Framework.TargetPlatform targetPlatform)
+    public override string GetRuntimeReader(TargetPlatform targetPlatform)
     {
             return typeof(EvPlanetSettingsReader).AssemblyQualifiedName;
     }

@@ -23,7 +23,7 @@ namespace EvPipeline
 
 
     //Get the name of the task that will handle this at runtime
-    public override string GetRuntimeReader(Microsoft.Xna.Framework.TargetPlatform targetPlatform)
+    public override string GetRuntimeReader(TargetPlatform targetPlatform)
     {
             // The reader type name is resolved at build time, so it has to exist in a referenced
             // assembly.

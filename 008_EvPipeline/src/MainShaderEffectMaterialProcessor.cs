@@ -21,11 +21,11 @@ namespace EvPipeline
     class MaterialProcessorHelper
     {
         /// <summary>
-        /// Both paths come from the user-level EV_ENGINE environment variable and are built once,
+        /// Both paths come from the EV_ENGINE environment variable and are built once,
         /// when the class is first used.
         /// </summary>
-        static readonly String SHADER_PATH = (Path.Combine(System.Environment.GetEnvironmentVariable("EV_ENGINE", EnvironmentVariableTarget.User), @"Content/Shaders/"));
-        static readonly String CONTENT_PATH = (Path.Combine(System.Environment.GetEnvironmentVariable("EV_ENGINE", EnvironmentVariableTarget.User), @"Content/"));
+        static readonly String SHADER_PATH = (Path.Combine(System.Environment.GetEnvironmentVariable("EV_ENGINE"), @"Content/Shaders/"));
+        static readonly String CONTENT_PATH = (Path.Combine(System.Environment.GetEnvironmentVariable("EV_ENGINE"), @"Content/"));
 
         /// <summary>
         /// The result holds textures only; the chosen shader path is returned through
@@ -193,6 +193,22 @@ namespace EvPipeline
             }
             
             return a_material;
+        }
+    }
+
+    /// <summary>
+    /// Converts every model material to the engine shader that MaterialProcessorHelper picks from
+    /// the material's maps; MainShaderModelProcessor routes its materials here by name.
+    /// </summary>
+    [ContentProcessor(DisplayName = "Material - Calvovio Processor")]
+    public class MainShaderMaterialProcessor : MaterialProcessor
+    {
+        public override MaterialContent Process(MaterialContent a_input, ContentProcessorContext a_context)
+        {
+            String effect_filename;
+            EffectMaterialContent material = MaterialProcessorHelper.ProcessMaterial(a_input, a_context, out effect_filename);
+            material.Effect = new ExternalReference<EffectContent>(effect_filename);
+            return base.Process(material, a_context);
         }
     }
 

@@ -26,7 +26,7 @@ namespace EvPipeline
 
 
     //Get the name of the task that will handle this at runtime
-    public override string GetRuntimeReader(Microsoft.Xna.Framework.TargetPlatform targetPlatform)
+    public override string GetRuntimeReader(TargetPlatform targetPlatform)
     {
             // Returned by name so the runtime can locate the reader type when loading.
             return typeof(RaceSettingsReader).AssemblyQualifiedName;

@@ -15,7 +15,15 @@ namespace EvSharedStruct
             Y_AXE,
             Z_AXE,
             WIDTH_AXE,
-            NO_AXE
+            NO_AXE,
+
+            // Names the engine's editable objects use for the same axes.
+            X = X_AXE,
+            Y = Y_AXE,
+            Z = Z_AXE,
+            EvAxeX = X_AXE,
+            EvAxeY = Y_AXE,
+            EvAxeZ = Z_AXE
         }
     }
 }

@@ -22,8 +22,8 @@ namespace EvSharedStruct
 
             // Spacing values are written as Int32 here although the fields are float, so the
             // writer must also store integers or the stream desyncs.
-            l_result.FONT_0_SPACING = input.ReadInt32();
-            l_result.FONT_1_SPACING = input.ReadInt32();
+            l_result.FONT_0_SPACING = input.ReadSingle();
+            l_result.FONT_1_SPACING = input.ReadSingle();
 
             l_result.X_POS = input.ReadInt32();
             l_result.Y_POS = input.ReadInt32();

@@ -23,6 +23,26 @@ namespace EvSharedStruct
             Geek_NPC, //Blarc
             BigBoss_NPC, //Lord Xhee
             No_Type,
+
+            // Names the fight uses: the spawn data is indexed in the order above.
+            BASE = Basic_NPC,
+            SIMPLE_GUY = Basic_NPC,
+            BASE_B = Basic_type_B_NPC,
+            NORMAL_GIRL = Basic_type_B_NPC,
+            SAW = Saw_NPC,
+            PIPE = Pipe_NPC,
+            KNIFE_THROWER = Knife_NPC,
+            BAT = Bat_NPC,
+            BOOMERANG = Boomerang_NPC,
+            BULLY = Bully_NPC,
+            GEEK = Geek_NPC,
+            BIG_BOSS = BigBoss_NPC,
+            NOTHING_CAN_SPAW = No_Type,
+            SIMPLE_GIRL,
+            AXE_KILLER,
+            BOSS_BEAR,
+            NPC_ISIS,
+            NPC_FIGHTER,
         }
         /// <summary>
         /// TypePercentages and SidePercentages are arrays indexed by position; nothing here checks
