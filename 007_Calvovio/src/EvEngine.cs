@@ -10,10 +10,8 @@ using Microsoft.Xna.Framework.Storage;
 using Calvovio.EvGraphics;
 using Calvovio.EvSound;
 using Calvovio.EvCameras;
-using Calvovio.EvActors;
 using Calvovio.EvGraphics.EvParticles;
 using Calvovio.EvGameState;
-using Calvovio.EvTracks;
 using Calvovio.EvGameState.EvGameScreens;
 using Calvovio.EvPhysics;
 using EvSharedStruct;
@@ -105,9 +103,7 @@ namespace Calvovio
         static Matrix[] m_inverse_view_matrix = new Matrix[6];
         static Matrix m_projection_matrix = Matrix.Identity;
         EvGraphicWorld m_graphic_world = null;
-        EvManager<EvTrackLine> m_track_manager;
         EvLensFlare m_lensflare;
-        EvStarField m_starfield;
         bool m_step_by_step_physic;
         bool m_paused = false;
         private static ClockManager m_clock_manager;
@@ -117,9 +113,6 @@ namespace Calvovio
         static EvGlobalResourceManager m_global_resources_manager = null;
         public static EvLoadPlayerDataDelegate m_load_player_data_delagate = null;
         static StorageDevice m_storage_device = null;
-
-        // Pools
-        static EvPool<EvCollisionPlane> m_collision_plane_pool = new EvPool<EvCollisionPlane>(1);
 
         #endregion Fields
 
@@ -266,19 +259,9 @@ namespace Calvovio
         }
 
 
-        public void CreateStarfield()
-        {
-            m_starfield = new EvStarField(this);
-        }
-
         public void InitLensflare()
         {
             m_lensflare.Initialize();
-        }
-
-        public void InitStarfield()
-        {
-            m_starfield.Initialize();
         }
 
         public void ActivateGlow()
@@ -423,17 +406,6 @@ namespace Calvovio
             }
         }
 
-        public EvTrackLine TrackLine
-        {
-            get
-            {
-                // Index 0 is the only slot CreateTrack and CreateTrackLine fill. Reading this
-                // before either has run, or after ResetGameWorld, depends on EvManager's behavior
-                // when empty.
-                return m_track_manager[0];
-            }
-        }
-
         #endregion Properties
 
         #region Constructors
@@ -479,7 +451,6 @@ namespace Calvovio
             }
             m_sound_manager = new EvSoundManager3D(this);
             m_graphic_world = new EvGraphicWorld(this, a_world_file_name);
-            m_track_manager = new EvManager<EvTrackLine>(this);
 
             m_particles_systems_manager = new EvParticlesSystemManager(this);
 
@@ -509,11 +480,6 @@ namespace Calvovio
         }
         #endregion Constructors
         #region Public Methods and Operators
-
-        public void AddPlayer(EvSpaceGameShip a_player)
-        {
-            m_graphic_world.AddPlayer(a_player);
-        }
 
         void WindowClientSizeChanged(object sender, EventArgs e)
         {
@@ -589,7 +555,6 @@ namespace Calvovio
             m_sprite_manager.Initialize();
 
             m_particles_systems_manager.Initialize();
-            m_track_manager.Initialize();
             m_physic_manager.Initialize();
             m_graphic_world.Initialize();
             // The projection starts as camera 0's; Update switches it to camera 4's in horizontal
@@ -605,8 +570,6 @@ namespace Calvovio
             }
             if (m_lensflare != null)
                 m_lensflare.Initialize();
-            if (m_starfield != null)
-                m_starfield.Initialize();
 
             // The clock manager is made last; Update uses it, so Update must not run before
             // Initialize.
@@ -729,7 +692,6 @@ namespace Calvovio
             EvKeyboard.Update(a_game_time);
             EvMouse.Update(Game.IsActive, a_game_time);
             m_graphic_world.Update(a_game_time);
-            m_track_manager.Update(a_game_time);
             m_particles_systems_manager.Update(a_game_time);
             m_screen_manager.Update(a_game_time);
 
@@ -882,9 +844,6 @@ namespace Calvovio
             m_graphic_world.DrawSkyBox(a_game_time, a_viewport_index);
             m_graphic_world.Draw(a_game_time, a_viewport_index);
 
-            if (m_starfield != null)
-                m_starfield.Draw(a_game_time, m_camera_manager[a_viewport_index].Forward);
-            m_track_manager.Draw(a_game_time, a_viewport_index);
             m_particles_systems_manager.Draw(a_game_time, a_viewport_index);
             if (m_lensflare != null)
             {
@@ -989,69 +948,6 @@ namespace Calvovio
             base.UnloadContent();
         }
 
-        public EvCollisionPlane AddTemporaryPhysicHalfSpace(float an_offset, Vector3 a_normal)
-        {
-            EvCollisionPlane new_plane = new EvCollisionPlane(an_offset, a_normal);
-            return new_plane;
-        }
-
-        public EvCollisionPlane AddTemporaryPhysicHalfSpace(Vector3 a_point1, Vector3 a_point2, Vector3 a_point3, EvRigidBody a_body)
-        {
-
-            EvCollisionPlane new_plane = new EvCollisionPlane(a_point1, a_point2, a_point3, a_body);
-
-            return new_plane;
-        }
-
-        public EvCollisionBox AddTemporaryPhysicStaticBox(Vector3 a_position, Vector3 a_half_extent, Quaternion a_quat, EvRigidBody a_body)
-        {
-            EvCollisionBox ret = null;
-            ret = new EvCollisionBox();
-            // A zero mass and zero velocity make this a static box.
-            ret.SetState(a_position, a_quat, a_half_extent, Vector3.Zero, 0);
-
-            // Par defaut
-            ret.Activated = true;
-            ret.Restitution = 0.0f;
-            ret.CollidingBody = a_body;
-            return ret;
-        }
-
-        public EvCollisionSphere AddPhysicObject(float a_mass, float a_radius, Vector3 a_position, Quaternion an_orientation, Vector3 a_velocity,
-                                                bool is_activated, Vector3 an_acceleration, float a_linear_damping, float a_friction, float a_restitution)
-        {
-            EvCollisionSphere toReturn = new EvCollisionSphere();
-
-            toReturn.SetState(a_mass, a_radius, a_position, an_orientation, a_velocity, a_linear_damping, a_friction, a_restitution);
-            toReturn.Activated = is_activated;
-            toReturn.m_body.Acceleration = an_acceleration;
-
-            return toReturn;
-        }
-
-        public EvCollisionBox AddPhysicObject(float a_mass, Vector3 an_extents, Vector3 a_position, Quaternion an_orientation, Vector3 a_velocity,
-                                                 bool is_activated, Vector3 an_acceleration)
-        {
-            EvCollisionBox toReturn = new EvCollisionBox();
-
-            toReturn.SetState(a_position, an_orientation, an_extents, a_velocity, a_mass);
-            toReturn.m_body.Acceleration = an_acceleration;
-            return toReturn;
-        }
-
-        public EvCollisionCapsule AddPhysicObject(float a_mass, float a_radius, float a_length, Vector3 a_position,
-                                                    Quaternion a_orientation, Vector3 a_velocity, Vector3 a_acceleration, bool is_activated)
-        {
-            EvCollisionCapsule toReturn = new EvCollisionCapsule(a_radius, a_length);
-
-            // The capsule always gets fixed damping, friction and restitution values, whatever the
-            // caller passes.
-            toReturn.SetState(a_mass, a_position, a_orientation, a_acceleration, a_velocity, 0.9f, 0.8f, 0.5f, 0.5f);
-            toReturn.Activated = true;
-
-            return toReturn;
-        }
-
         public void SetPhysicWorldOnPause(bool a_pause)
         {
 
@@ -1113,10 +1009,6 @@ namespace Calvovio
             EvDebugOptions.SetOption("Physic.ShowCollisionSkin", false);
         }
 
-        public void AddForce(EvCollisionPrimitive a_collision_primitive, IEvForce a_force)
-        {
-        }
-
 
         public Ray CalculateCursorRay()
         {
@@ -1144,28 +1036,6 @@ namespace Calvovio
             return new Ray(near_point, direction);
         }
 
-        internal EvTrackLine CreateTrackLine(String a_file_name, ContentManager a_content_manager)
-        {
-            EvTrackLine new_track_line = new EvTrackLine(a_file_name, this, a_content_manager);
-            // Only one track line is kept: any existing track is dropped before the new one is
-            // added, so TrackLine (index 0) always refers to the latest one.
-            m_track_manager.RemoveAll();
-            m_track_manager.Add(new_track_line);
-            return new_track_line;
-        }
-        public EvTrack CreateTrack(String a_file_name, ContentManager a_content_manager)
-        {
-            EvTrack new_track = new EvTrack(a_file_name, this, a_content_manager);
-            // EvTrack goes into the same single-slot track manager, so creating it replaces any
-            // existing track line.
-            m_track_manager.RemoveAll();
-            m_track_manager.Add(new_track);
-            return new_track;
-        }
-        [Conditional("EV_EDITOR")]
-        void AddTrackToEditor(EvTrack a_track)
-        {
-        }
 
         /// <summary>
         /// Removes all models and light from the view and reset both the particle and track manager.
@@ -1176,10 +1046,6 @@ namespace Calvovio
         {
             // Starfield and lens flare are only deactivated here, not disposed. LensFlare and the
             // starfield keep their objects for reuse.
-            if (m_starfield != null)
-            {
-                m_starfield.m_is_activated = false;
-            }
             if (m_lensflare != null)
             {
                 m_lensflare.m_is_activated = false;
@@ -1194,7 +1060,6 @@ namespace Calvovio
                 // afterwards are added to this same disposed instance.
                 m_particles_systems_manager.Dispose();
             }
-            m_track_manager.RemoveAll();
             // Remove physic things
             if (m_physic_manager != null)
             {
@@ -1239,21 +1104,6 @@ namespace Calvovio
         internal void RemovePlanet(IEvEditable an_item_to_delete)
         {
             m_graphic_world.RemovePlanet(an_item_to_delete);
-        }
-
-        internal void CreateAIShip(String a_side, String a_type)
-        {
-            m_graphic_world.CreateAIShip(a_side, a_type);
-        }
-
-        internal void RemoveAIShip(IEvEditable an_item_to_delete)
-        {
-            m_graphic_world.RemoveAIShip(an_item_to_delete);
-        }
-
-        internal void RemoveMotherShip(IEvEditable an_item_to_delete)
-        {
-            m_graphic_world.RemoveMotherShip(an_item_to_delete);
         }
 
         internal void SaveWorld()
@@ -1314,17 +1164,6 @@ namespace Calvovio
             m_graphic_world.RemoveBackgroundObject(an_item_to_delete);
         }
 
-        public EvCollisionPlane AddTemporaryPhysicPlane(Vector3 a_point1, Vector3 a_point2, Vector3 a_point3, Vector3 a_point4, EvRigidBody a_body)
-        {
-            // The plane comes from a static pool, so callers should give it back through
-            // ReturnCollisionPlaneInPool when done. The pool is shared by all engine instances.
-            EvCollisionPlane new_plane = m_collision_plane_pool.Fetch();
-            new_plane.SetParameters(a_point1, a_point2, a_point3, a_point4, a_body);
-
-            ShowDebugTemporaryPhysicPlane(a_point1, a_point2, a_point3, a_point4);
-
-            return new_plane;
-        }
         [Conditional("DEBUG")]
         void ShowDebugTemporaryPhysicPlane(Vector3 a_point1, Vector3 a_point2, Vector3 a_point3, Vector3 a_point4)
         {
@@ -1380,11 +1219,6 @@ namespace Calvovio
         public bool CheckTrackTurboes(Vector3 a_position)
         {
             return m_graphic_world.CheckTrackTurboes(a_position);
-        }
-
-        public static void ReturnCollisionPlaneInPool(EvCollisionPlane a_plane)
-        {
-            m_collision_plane_pool.Return(a_plane);
         }
 
         internal void DisposeLensFlare()

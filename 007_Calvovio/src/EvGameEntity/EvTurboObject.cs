@@ -1,8 +1,7 @@
 using Calvovio.EvHelpers;
-using Calvovio.EvCameraManagement;
+using Calvovio.EvCameras;
 using Calvovio.EvDebug;
 using Calvovio.EvGraphics;
-using Calvovio.EvTracks;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -11,7 +10,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Calvovio.EvGraphics.EvParticles;
-using Calvovio.EvInputs;
+using Calvovio.EvInput;
 using EvSharedStruct;
 
 namespace Calvovio.EvGameEntity
@@ -179,31 +178,6 @@ namespace Calvovio.EvGameEntity
 
         #region Methods
 
-        /// <summary>
-        /// Does nothing if the plate's position does not project downward onto the track spline.
-        /// </summary>
-        internal void SnapToTrack(EvTrackLine a_track)
-        {
-            int index = 0;
-            float u = 0;
-            Matrix track_matrix;
-            float track_offset;
-            float speed_ratio;
-
-            if (a_track.GetCarTrackPositionOnSpline(Position, ref index, ref u, Vector3.Down, null))
-            {
-                a_track.GetTrackPositionMatrix(index, u,
-                    out track_offset, out speed_ratio, out track_matrix);
-
-                // The track's forward is negated and up is rebuilt from right and that forward, so
-                // the plate follows the track orientation.
-                Vector3 forward = -track_matrix.Forward;
-                Vector3 right = track_matrix.Right;
-                Vector3 up = Vector3.Cross(right, forward);
-
-                World = Matrix.CreateWorld(track_matrix.Translation, forward, up);
-            }
-        }
 
         #endregion
         #region IEvDrawableComponent Members

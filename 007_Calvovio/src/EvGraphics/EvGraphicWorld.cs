@@ -8,13 +8,11 @@ using Microsoft.Xna.Framework.Input;
 using System.Xml.Serialization;
 using System.Xml;
 using EvSharedStruct;
-using Calvovio.EvActors;
 using Calvovio.EvGameEntity;
 using Calvovio.EvGameEntity.EvAvatar;
 using Calvovio.EvGameEntity.EvLogicalEntity;
 using Calvovio.EvGraphics.EvLights;
 using Calvovio.EvHelpers;
-using Calvovio.EvShaderInfos;
 
 namespace Calvovio.EvGraphics
 {
@@ -43,9 +41,6 @@ namespace Calvovio.EvGraphics
         private EvHeightMapObject m_height_map;
 
         private EvManager<EvPlanet> m_planet_manager;
-
-        private EvManager<EvAIShip> m_ai_ship_manager;
-        private MotherShip m_mother_ship;
 
         #endregion
 
@@ -121,7 +116,6 @@ namespace Calvovio.EvGraphics
             m_locators_manager = new EvManager<EvLocator>(m_engine);
             m_avatar_objects_manager = new EvManager<EvAvatar>(m_engine);
             m_planet_manager = new EvManager<EvPlanet>(m_engine);
-            m_ai_ship_manager = new EvManager<EvAIShip>(m_engine);
             m_directional_light = new EvDirectionalLight(m_engine);
             m_file_name = a_file_name;
         }
@@ -187,12 +181,7 @@ namespace Calvovio.EvGraphics
             m_locators_manager.Initialize();
             m_avatar_objects_manager.Initialize();
             m_planet_manager.Initialize();
-            m_ai_ship_manager.Initialize();
 
-            if ( m_mother_ship != null )
-            {
-                m_mother_ship.Initialize();
-            }
 
             m_models_manager.Initialize();
             m_alpha_models_manager.Initialize();
@@ -317,24 +306,6 @@ namespace Calvovio.EvGraphics
                     _model.World = planet.WORLD_MATRIX;
                 }
 
-                foreach (EvSpaceGameShipSettings ai_ship in m_settings.AI_SHIP_LIST)
-                {
-                    EvSpaceGameShip spaceShip = CreateAIShip(ai_ship.SIDE, ai_ship.TYPE);
-
-                    // The same stored matrix is used as both the spawn point and the current
-                    // placement, so a ship starts where it was placed.
-                    spaceShip.SpawnMatrix = ai_ship.WORLD_MATRIX;
-                    spaceShip.World = ai_ship.WORLD_MATRIX;
-                }
-
-                if (m_settings.MOTHER_SHIP != null)
-                {
-                    EvSpaceGameShip MotherShip = CreateAIShip(m_settings.MOTHER_SHIP.SIDE, m_settings.MOTHER_SHIP.TYPE);
-
-                    MotherShip.SpawnMatrix = m_settings.MOTHER_SHIP.WORLD_MATRIX;
-                    MotherShip.World = m_settings.MOTHER_SHIP.WORLD_MATRIX;
-                }
-
                 // The lists below are checked for null because a settings file may leave them out.
                 if (m_settings.TURBO_OBJECTS_LIST != null)
                 {
@@ -387,20 +358,6 @@ namespace Calvovio.EvGraphics
                     }
                 }
 
-                // Opponent lists are built only after every ship has been created, because each
-                // list is taken from whatever ships the manager holds at that moment; building
-                // them inside the creation loop would leave early ships without the later ones.
-                for (int i = 0; i < m_ai_ship_manager.Count; ++i)
-                {
-                    m_ai_ship_manager[i].Opponent = CreateAIShipOpponentList(m_ai_ship_manager[i].Side);
-                }
-
-                // The mother ship was created before the pass above had finished, so it is added
-                // afterwards to the lists of every AI ship on another side.
-                if ( m_mother_ship != null )
-                {
-                    AddMotherShipAsOpponent(m_mother_ship.Side);
-                }
             }
         }
 
@@ -427,16 +384,6 @@ namespace Calvovio.EvGraphics
             m_asteroid_manager.Update(aGameTime);
             
             m_planet_manager.Update(aGameTime);
-
-            if ( !m_paused )
-            {
-              m_ai_ship_manager.Update(aGameTime);
-
-              if ( m_mother_ship != null )
-              {
-                m_mother_ship.Update(aGameTime);
-              }
-            }
 
             m_models_manager.Update(aGameTime);
             m_alpha_models_manager.Update(aGameTime);
@@ -528,8 +475,6 @@ namespace Calvovio.EvGraphics
 
             m_asteroid_manager.RemoveAll();
             m_planet_manager.RemoveAll();
-            m_ai_ship_manager.RemoveAll();
-            m_mother_ship = null;
             m_models_manager.RemoveAll();
             m_alpha_models_manager.RemoveAll();
 
@@ -621,42 +566,6 @@ namespace Calvovio.EvGraphics
                 m_settings.PLANETS_LIST.Add(planetSettings);
             }
 
-            for (int i = 0; i < m_ai_ship_manager.Count; ++i)
-            {
-                EvSpaceGameShipSettings aispaceGameShipSettings = new EvSpaceGameShipSettings();
-
-                aispaceGameShipSettings.WORLD_MATRIX = m_ai_ship_manager[i].SpaceGameShip.World;
-                aispaceGameShipSettings.SIDE = m_ai_ship_manager[i].Side;
-                // The type string must be one CreateAIShip recognises, so a saved ship can be
-                // rebuilt when the file is loaded; a ship of any other class keeps whatever TYPE
-                // the new settings object starts with.
-                if ( m_ai_ship_manager[i].SpaceGameShip is Hunter )
-                {
-                  aispaceGameShipSettings.TYPE = "Hunter";
-                }
-                else if ( m_ai_ship_manager[i].SpaceGameShip is Cruiser )
-                {
-                  aispaceGameShipSettings.TYPE = "Cruiser";
-                }
-                else if ( m_ai_ship_manager[i].SpaceGameShip is Destroyer )
-                {
-                  aispaceGameShipSettings.TYPE = "Destroyer";
-                }
-
-                m_settings.AI_SHIP_LIST.Add(aispaceGameShipSettings);
-            }
-
-            if ( m_mother_ship != null )
-            {
-              m_settings.MOTHER_SHIP = new EvSpaceGameShipSettings();
-              m_settings.MOTHER_SHIP.WORLD_MATRIX = m_mother_ship.World;
-              m_settings.MOTHER_SHIP.SIDE = m_mother_ship.Side;
-              m_settings.MOTHER_SHIP.TYPE = "MotherShip";
-            }
-            else
-            {
-              m_settings.MOTHER_SHIP = null;
-            }
             //si on avait pas touche a la height map, elle n existera pas parcequ on ne reload pas le monde propre ou on efface tout a chaque fois
             //donc il ne sera pas dans le xml, si on save dans le meme monde mais apres avoir recreer la height map, la HEIGHT_MAP n'apparaitra pas non plus            
             if (m_height_map != null)
@@ -744,131 +653,6 @@ namespace Calvovio.EvGraphics
             m_models_manager.Remove(planet_to_remove.Model);
         }
 
-        internal EvSpaceGameShip CreateAIShip(string a_side, string a_type )
-        {
-          EvSpaceGameShip ai_ship = null;
-          // Side and type are joined with no separator, so "Blue" and "Hunter" give "BlueHunter";
-          // the comparison is case sensitive, so "blueHunter" matches no case.
-          string side_type = a_side + a_type;
-
-          switch ( side_type )
-          {
-            case "BlueHunter":
-            case "RedHunter":
-              ai_ship = new Hunter(m_engine, side_type, m_content_manager);
-            break;
-            case "BlueDestroyer":
-            case "RedDestroyer":
-              ai_ship = new Destroyer(m_engine, side_type, m_content_manager);
-            break;
-            case "RedCruiser":
-            case "BlueCruiser":
-              ai_ship = new Cruiser(m_engine, side_type, m_content_manager);
-            break;
-            case "RedMotherShip":
-            case "BlueMotherShip":
-              m_mother_ship = new MotherShip(m_engine, side_type, m_content_manager);
-              // The mother ship's opponents are taken from the AI ships that already exist when it
-              // is created, so ships made afterwards are not in its list.
-              m_mother_ship.Opponents = CreateAIShipOpponentList(m_mother_ship.Side);
-              // The mother ship is kept in its own field and returns here, so it is never wrapped
-              // in an EvAIShip or added to the AI ship manager.
-              return m_mother_ship;
-          }
-
-          // A side and type pair that matches no case leaves ai_ship null, and an EvAIShip is
-          // still built around that null and added to the manager.
-          EvAIShip ai = new EvAIShip(m_engine, ai_ship); 
-          m_ai_ship_manager.Add(ai);
-          return ai_ship;
-        }
-
-        public void AddPlayer(EvSpaceGameShip a_player)
-        {
-            List<EvSpaceGameShip> opponent_list = new List<EvSpaceGameShip>();
-
-            for (int i = 0; i < m_ai_ship_manager.Count; ++i)
-            {
-                // Sides are compared ignoring case, so "Blue" and "blue" count as the same side
-                // and do not become opponents.
-                if ( string.Compare ( m_ai_ship_manager[i].Side, a_player.Side, true ) != 0)
-                {
-                    // The player is added both ways: each AI ship on another side gets the player
-                    // as an opponent, and the player's new list gets that ship.
-                    m_ai_ship_manager[i].Opponent.Add(a_player);
-                    opponent_list.Add(m_ai_ship_manager[i].SpaceGameShip);
-                }
-            }
-            //mothership
-            if ( m_mother_ship != null )
-            {
-                if ( string.Compare ( m_mother_ship.Side, a_player.Side, true ) != 0 )
-                {
-                    m_mother_ship.Opponents.Add(a_player);
-                    opponent_list.Add(m_mother_ship); 
-                }
-            }
-
-            // This replaces the player's opponent list; any opponents it had before this call are
-            // dropped.
-            a_player.Opponents = opponent_list;
-        }
-
-        private void AddMotherShipAsOpponent(string a_side)
-        {
-            for (int i = 0; i < m_ai_ship_manager.Count; ++i)
-            {
-                if (string.Compare(m_ai_ship_manager[i].Side, a_side, true) != 0)
-                {
-                    m_ai_ship_manager[i].Opponent.Add(m_mother_ship);
-                }
-            }
-        }
-
-        /// <summary>
-        /// Returns every ship in the AI ship manager whose side differs from a_side, ignoring case;
-        /// an empty manager gives an empty list, never null.
-        /// </summary>
-        private List<EvSpaceGameShip> CreateAIShipOpponentList(string a_side)
-        {
-            List<EvSpaceGameShip> opponent_list = new List<EvSpaceGameShip>();
-            for (int i = 0; i < m_ai_ship_manager.Count; ++i)
-            {
-                if (string.Compare(m_ai_ship_manager[i].Side, a_side, true) != 0)
-                {
-                    opponent_list.Add(m_ai_ship_manager[i].SpaceGameShip);
-                }
-            }
-            return opponent_list;
-        }
-
-        internal void RemoveAIShip(IEvEditable an_item_to_delete)
-        {
-            EvAIShip ai_ship_to_remove = an_item_to_delete as EvAIShip;
-
-            m_ai_ship_manager.Remove(an_item_to_delete);
-            m_models_manager.Remove(ai_ship_to_remove.SpaceGameShip.Model);
-
-            for (int i = 0; i < m_ai_ship_manager.Count; ++i)
-            {
-                // Once a ship is deleted it is taken out of every other ship's opponent list, so
-                // no ship keeps a deleted one as a target.
-                m_ai_ship_manager[i].RemoveFromOpponentList(ai_ship_to_remove.SpaceGameShip);
-            }
-        }
-
-        internal void RemoveMotherShip(IEvEditable an_item_to_delete)
-        {
-          for ( int i = 0; i < m_ai_ship_manager.Count; ++i  )
-          {
-            // The mother ship is taken out of every AI ship's opponent list before the field is
-            // cleared, because the lists still hold it.
-            m_ai_ship_manager[i].RemoveFromOpponentList(m_mother_ship);
-          }
-        
-          m_mother_ship = null;
-        }
- 
         internal void Save()
         {
             // A world with a name returns without doing anything; only a world without a name
@@ -1026,7 +810,6 @@ namespace Calvovio.EvGraphics
 
         protected override void UnloadContent()
         {
-            m_ai_ship_manager.RemoveAll();
             m_alpha_models_manager.RemoveAll();
             m_asteroid_manager.RemoveAll();
             m_background_objects_manager.RemoveAll();
@@ -1038,12 +821,6 @@ namespace Calvovio.EvGraphics
             }
             
             m_models_manager.RemoveAll();
-
-            if ( m_mother_ship != null )
-            {
-                m_mother_ship.Dispose();
-                m_mother_ship = null;
-            }
 
             m_planet_manager.RemoveAll();
 

@@ -13,17 +13,6 @@ namespace Calvovio.EvHelpers
         /// </summary>
         public const float MATH_EPSILON = 0.001f;
 
-        // Projects the point pointing towards the desired plane using the plane normal.
-        public static Vector3 ClosetPointPlane(Vector3 a_point, EvCollisionPlane a_plane)
-        {
-            // Signed distance of the point from the plane; exact only when the plane normal has
-            // unit length.
-            float dist = Vector3.Dot(a_plane.m_normal, a_point) - a_plane.m_plane_offset;
-            // Moves the point back along the normal by that distance. Example: normal (0,1,0),
-            // offset 2, point (3,5,1) gives distance 3 and result (3,2,1).
-            return a_point - dist * a_plane.m_normal;
-        }
-
         // Converts a direction into euler angles
         public static Vector3 AngleTo(Vector3 from, Vector3 location)
         {

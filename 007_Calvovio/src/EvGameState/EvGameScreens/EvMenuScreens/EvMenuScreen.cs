@@ -311,7 +311,7 @@ namespace Calvovio.EvGameState.EvGameScreens.EvMenuScreens
             // it starts at x 0. Otherwise it moves right by up to 512. Example: MenuPositionX 640
             // at 0.5 gives x 480.
             float transition_offset = (float)Math.Pow(TransitionPosition, 2);
-            if (ScreenState == ScreenState.TransitionOn)
+            if (ScreenState == EvScreenState.TransitionOn)
                 position.X -= transition_offset * MenuPositionX;
             else
                 position.X += transition_offset * 512;
