@@ -13,7 +13,7 @@ using Calvovio.EvCameras;
 using Calvovio.EvGraphics.EvParticles;
 using Calvovio.EvGameState;
 using Calvovio.EvGameState.EvGameScreens;
-using Calvovio.EvPhysics;
+using Calvovio.EvPhysics.EvJPhysics;
 using EvSharedStruct;
 using Calvovio.EvGameEntity;
 using Calvovio.EvGameEntity.EvAvatar;
@@ -54,6 +54,27 @@ namespace Calvovio
             SPLIT_NONE = 0,
             SPLIT_HORIZONTAL = 1,
             SPLIT_FOUR = 2,
+
+            // Names the games use for the same modes.
+            NO_SPLIT = SPLIT_NONE,
+            NONE = SPLIT_NONE,
+            None = SPLIT_NONE,
+            NoSplit = SPLIT_NONE,
+            NoSplitScreen = SPLIT_NONE,
+            NON_SPLIT_SCREEN = SPLIT_NONE,
+            EV_SPLIT_SCREEN_MODE_NONE = SPLIT_NONE,
+            FULLSCREEN = SPLIT_NONE,
+            SOLO = SPLIT_NONE,
+            ToggleDisplayed = SPLIT_NONE,
+            Screen_Player_One = SPLIT_NONE,
+            HORIZONTAL = SPLIT_HORIZONTAL,
+            HORIZONTAL_SPLIT_SCREEN = SPLIT_HORIZONTAL,
+            Screen_Player_2_Over = SPLIT_HORIZONTAL,
+            SQUARE = SPLIT_FOUR,
+            FULL_SPLIT_SCREEN = SPLIT_FOUR,
+            Viewport4 = SPLIT_FOUR,
+            DUAL_SCREEN_LANDSCAPE = SPLIT_FOUR,
+            TWO_PLAYERS = SPLIT_FOUR,
         }
 
         public delegate void EvLoadPlayerDataDelegate(bool a_load);
@@ -108,6 +129,8 @@ namespace Calvovio
         bool m_paused = false;
         private static ClockManager m_clock_manager;
         PhysicsManager m_physic_manager;
+        EvJPhysic m_j_physic;
+        EvManager<EvJPhysicEntity> m_j_physic_entities_manager;
 
         // Resources
         static EvGlobalResourceManager m_global_resources_manager = null;
@@ -124,8 +147,8 @@ namespace Calvovio
         }
 
         /// <summary>
-        /// true gives standard alpha blending: src*alpha + dst*(1-alpha), with alpha test off.
-        /// false turns blending off and alpha test back on.
+        /// true gives standard alpha blending: src*alpha + dst*(1-alpha).
+        /// false turns blending off (XNA 4.0 has no fixed-function alpha test).
         /// </summary>
         public bool AlphaBlending
         {
@@ -133,15 +156,11 @@ namespace Calvovio
             {
                 if (value)
                 {
-                    GraphicsDevice.RenderState.AlphaTestEnable = false;
-                    GraphicsDevice.RenderState.AlphaBlendEnable = true;
-                    GraphicsDevice.RenderState.SourceBlend = Blend.SourceAlpha;
-                    GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
+                    GraphicsDevice.BlendState = BlendState.NonPremultiplied;
                 }
                 else
                 {
-                    GraphicsDevice.RenderState.AlphaTestEnable = true;
-                    GraphicsDevice.RenderState.AlphaBlendEnable = false;
+                    GraphicsDevice.BlendState = BlendState.Opaque;
                 }
             }
         }
@@ -155,18 +174,13 @@ namespace Calvovio
             {
                 if (value)
                 {
-                    GraphicsDevice.RenderState.DepthBufferWriteEnable = false;
-                    GraphicsDevice.RenderState.AlphaTestEnable = true;
-                    GraphicsDevice.RenderState.AlphaBlendOperation = BlendFunction.Add;
-                    GraphicsDevice.RenderState.AlphaBlendEnable = true;
-                    GraphicsDevice.RenderState.SourceBlend = Blend.SourceAlpha;
-                    GraphicsDevice.RenderState.DestinationBlend = Blend.One;
+                    GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
+                    GraphicsDevice.BlendState = BlendState.Additive;
                 }
                 else
                 {
-                    GraphicsDevice.RenderState.AlphaTestEnable = true;
-                    GraphicsDevice.RenderState.AlphaBlendEnable = false;
-                    GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
+                    GraphicsDevice.BlendState = BlendState.Opaque;
+                    GraphicsDevice.DepthStencilState = DepthStencilState.Default;
                 }
             }
         }
@@ -351,6 +365,7 @@ namespace Calvovio
             set
             {
                 m_physic_manager.Pause = value;
+                m_j_physic.Pause = value;
                 m_paused = value;
                 m_graphic_world.Pause = value;
             }
@@ -429,6 +444,8 @@ namespace Calvovio
                 new EventHandler<PreparingDeviceSettingsEventArgs>(
                 GraphicsPreparingDeviceSettings);
             m_graphics_device_manager.PreferMultiSampling = true;
+            // The avatars' planar shadows use the stencil buffer.
+            m_graphics_device_manager.PreferredDepthStencilFormat = DepthFormat.Depth24Stencil8;
             a_game.IsFixedTimeStep = true;
 
             // 166666 ticks of 100 ns is 16.6666 ms, one frame at 60 Hz. This matches the vertical
@@ -469,6 +486,11 @@ namespace Calvovio
             m_physic_manager = new PhysicsManager(a_game);
             m_physic_manager.Gravity = new Vector3(0f, -10f, 0f);
             m_physic_manager.IsIntegratedOnUpdate = true;
+
+            // The JigLibX world: building it makes its physics system the current one, which the
+            // EvJ* physic objects join as they are created.
+            m_j_physic = new EvJPhysic();
+            m_j_physic_entities_manager = new EvManager<EvJPhysicEntity>(this);
 
 
             // The engine adds itself to the game's components, so XNA calls Initialize,
@@ -556,6 +578,7 @@ namespace Calvovio
 
             m_particles_systems_manager.Initialize();
             m_physic_manager.Initialize();
+            m_j_physic_entities_manager.Initialize();
             m_graphic_world.Initialize();
             // The projection starts as camera 0's; Update switches it to camera 4's in horizontal
             // split mode.
@@ -691,6 +714,9 @@ namespace Calvovio
             EvGamePadsManager.Update(a_game_time);
             EvKeyboard.Update(a_game_time);
             EvMouse.Update(Game.IsActive, a_game_time);
+            UpdatePhysics(a_game_time);
+            m_j_physic.Update(a_game_time);
+            m_j_physic_entities_manager.Update(a_game_time);
             m_graphic_world.Update(a_game_time);
             m_particles_systems_manager.Update(a_game_time);
             m_screen_manager.Update(a_game_time);
@@ -781,6 +807,9 @@ namespace Calvovio
 
         public override void Draw(GameTime a_game_time)
         {
+            // With the glow on, the frame is drawn into the glow's scene target, which the glow
+            // then combines onto the back buffer.
+            m_glow_post_effect.BeginScene();
             m_screen_manager.Draw(a_game_time);
 
             // While the screen manager is loading, no world viewport is drawn. Screens, glow,
@@ -837,8 +866,8 @@ namespace Calvovio
 
         private void DrawViewport(GameTime a_game_time, int a_viewport_index)
         {
-            // The camera draws first, then the skybox and world, then the starfield, track,
-            // particles and lens flare. Each layer draws over the ones before it in this viewport.
+            // The camera draws first, then the skybox and world, then the particles and lens
+            // flare. Each layer draws over the ones before it in this viewport.
             m_camera_manager[a_viewport_index].Draw(a_game_time);
 
             m_graphic_world.DrawSkyBox(a_game_time, a_viewport_index);
@@ -893,32 +922,20 @@ namespace Calvovio
 
         /// <summary>
         /// Returns the device to the engine's base state: opaque, depth tested and written,
-        /// wrapping anisotropic sampling on stage 0, counter-clockwise culling. Alpha testing uses
-        /// a cutoff of alpha &gt;= 90.
+        /// wrapping anisotropic sampling on stage 0, counter-clockwise culling. XNA 4.0 has no
+        /// fixed-function alpha test (the first version cut off below alpha 90).
         /// </summary>
         internal void ResetRenderStates()
         {
             AlphaBlending = false;
-            GraphicsDevice.RenderState.DepthBufferEnable = true;
-            GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
-            GraphicsDevice.SamplerStates[0].AddressU = TextureAddressMode.Wrap;
-            GraphicsDevice.SamplerStates[0].AddressV = TextureAddressMode.Wrap;
-            GraphicsDevice.SamplerStates[0].AddressW = TextureAddressMode.Wrap;
+            GraphicsDevice.DepthStencilState = DepthStencilState.Default;
+            // Wrapping anisotropic sampling (the mip filter is linear).
+            GraphicsDevice.SamplerStates[0] = SamplerState.AnisotropicWrap;
 
-            GraphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
+            GraphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise;
 
 
-            GraphicsDevice.SamplerStates[0].MinFilter = TextureFilter.Anisotropic;
-            GraphicsDevice.SamplerStates[0].MagFilter = TextureFilter.Anisotropic;
-            GraphicsDevice.SamplerStates[0].MipFilter = TextureFilter.Linear;
-
-
-            GraphicsDevice.RenderState.AlphaBlendEnable = false;
-            // If alpha test are needed, please enable before drawing!
-            GraphicsDevice.RenderState.AlphaTestEnable = true;
-
-            GraphicsDevice.RenderState.AlphaFunction = CompareFunction.GreaterEqual;
-            GraphicsDevice.RenderState.ReferenceAlpha = 90;
+            GraphicsDevice.BlendState = BlendState.Opaque;
         }
 
         /// <summary>
@@ -976,11 +993,11 @@ namespace Calvovio
             {
                 if (a_new_value)
                 {
-                    m_graphics_device_manager.GraphicsDevice.RenderState.FillMode = FillMode.WireFrame;
+                    m_graphics_device_manager.GraphicsDevice.RasterizerState = new RasterizerState { FillMode = FillMode.WireFrame };
                 }
                 else
                 {
-                    m_graphics_device_manager.GraphicsDevice.RenderState.FillMode = FillMode.Solid;
+                    m_graphics_device_manager.GraphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise;
                 }
             });
 
@@ -1038,14 +1055,14 @@ namespace Calvovio
 
 
         /// <summary>
-        /// Removes all models and light from the view and reset both the particle and track manager.
+        /// Removes all models and light from the view and reset the particle manager.
         /// 
         /// Can be used within the editor or any other scene while we only want to reset the level an not the game engine.
         /// </summary>
-        public void ResetGameWorld(bool a_except_avatars)
+        public void ResetGameWorld(bool a_except_avatars = false)
         {
-            // Starfield and lens flare are only deactivated here, not disposed. LensFlare and the
-            // starfield keep their objects for reuse.
+            // The lens flare is only deactivated here, not disposed. LensFlare keeps its object
+            // for reuse.
             if (m_lensflare != null)
             {
                 m_lensflare.m_is_activated = false;
@@ -1154,6 +1171,14 @@ namespace Calvovio
             return m_graphic_world.CreateAvatar(false, a_player_index, a_animation_array);
         }
 
+        /// <summary>
+        /// The player's avatar, with every animation loaded so far.
+        /// </summary>
+        public EvAvatar CreateAvatar(PlayerIndex a_player_index)
+        {
+            return CreateAvatar(a_player_index, EvAvatarAnimationsDictionary.GetAnimationKeys());
+        }
+
         public EvAvatar CreateAvatar(bool a_editor_created, int[] a_animation_array)
         {
             return m_graphic_world.CreateAvatar(a_editor_created, (String)null, a_animation_array);
@@ -1250,6 +1275,14 @@ namespace Calvovio
             EvAvatarAnimationsDictionary.AddAnimation(an_animation_key, animation_data, anim_even_data);
         }
 
+        /// <summary>
+        /// Loads an animation that avatars then play by its name (EvAvatar.PlayAnimation(string, ...)).
+        /// </summary>
+        public void LoadAnimation(String a_animation_name, ContentManager a_content_manager)
+        {
+            LoadAnimation(a_animation_name, a_content_manager, EvAvatarAnimationsDictionary.GetOrCreateAnimationKey(a_animation_name));
+        }
+
         public void RemoveStartingBlock(IEvEditable an_item_to_delete)
         {
             m_graphic_world.RemoveStartingBlock(an_item_to_delete);
@@ -1304,6 +1337,14 @@ namespace Calvovio
             return m_camera_manager[a_index];
         }
 
+        /// <summary>
+        /// The camera manager of the player's quarter view (player one is view 0).
+        /// </summary>
+        public EvCameraManager GetCameraManager(PlayerIndex a_player_index)
+        {
+            return GetCameraManager((int)a_player_index);
+        }
+
         public static String GetGamerTag(int a_player_number)
         {
             // Player numbers start at 0, but the default label starts at 1. Player 0 with no
@@ -1349,8 +1390,7 @@ namespace Calvovio
             PresentationParameters param =
                 e.GraphicsDeviceInformation.PresentationParameters;
 
-            param.MultiSampleQuality = 0;
-            param.MultiSampleType = MultiSampleType.FourSamples;
+            param.MultiSampleCount = 4;
         }
 
         internal void RotateLight(float p, float p_2)
@@ -1359,29 +1399,15 @@ namespace Calvovio
         }
 
         /// <summary>
-        /// Depth formats are tried from most stencil bits to fewest. It throws if the default
-        /// adapter supports none of them.
+        /// XNA 4.0 has one stencil format, Depth24Stencil8, which every profile supports. It
+        /// throws if the default adapter supports no profile.
         /// </summary>
         static DepthFormat SelectStencilMode()
         {
             GraphicsAdapter adapter = GraphicsAdapter.DefaultAdapter;
-            SurfaceFormat format = adapter.CurrentDisplayMode.Format;
 
-            if (adapter.CheckDepthStencilMatch(DeviceType.Hardware,
-                                               format, format, DepthFormat.Depth24Stencil8))
+            if (adapter.IsProfileSupported(GraphicsProfile.Reach))
                 return DepthFormat.Depth24Stencil8;
-
-            if (adapter.CheckDepthStencilMatch(DeviceType.Hardware,
-                                               format, format, DepthFormat.Depth24Stencil8Single))
-                return DepthFormat.Depth24Stencil8Single;
-
-            if (adapter.CheckDepthStencilMatch(DeviceType.Hardware,
-                                               format, format, DepthFormat.Depth24Stencil4))
-                return DepthFormat.Depth24Stencil4;
-
-            if (adapter.CheckDepthStencilMatch(DeviceType.Hardware,
-                                               format, format, DepthFormat.Depth15Stencil1))
-                return DepthFormat.Depth15Stencil1;
 
             throw new InvalidOperationException("Could Not Find Stencil Buffer for Default Adapter");
         }
@@ -1401,6 +1427,34 @@ namespace Calvovio
             // The entity is taken out of the graphic world and the physics manager both, so it is
             // neither drawn nor simulated.
             m_physic_manager.Remove(physic_entity.PhysicThing);
+        }
+
+        /// <summary>
+        /// A JigLibX entity: the physic object, with the model of that name (none for an empty
+        /// name) following it. The engine updates it.
+        /// </summary>
+        public EvJPhysicEntity CreatePhysicEntity(String a_model_name, ContentManager a_content_manager, bool a_from_editor, EvJPhysicObject a_physic_object)
+        {
+            EvJPhysicEntity physic_entity = new EvJPhysicEntity(a_model_name, a_content_manager, this, a_from_editor, a_physic_object);
+            m_j_physic_entities_manager.Add(physic_entity);
+            return physic_entity;
+        }
+
+        /// <summary>
+        /// Removes every JigLibX entity and starts a new, empty JigLibX world.
+        /// </summary>
+        public void ClearPhysicWorld()
+        {
+            for (int i = 0; i < m_j_physic_entities_manager.Count; i++)
+            {
+                if (m_j_physic_entities_manager[i].Model != null)
+                {
+                    m_graphic_world.RemoveModel(m_j_physic_entities_manager[i].Model);
+                }
+            }
+            m_j_physic_entities_manager.RemoveAll();
+            m_j_physic = new EvJPhysic();
+            m_j_physic.Pause = m_paused;
         }
 
         public ClockManager ClockManager()

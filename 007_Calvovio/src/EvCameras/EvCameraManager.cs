@@ -23,6 +23,26 @@ namespace Calvovio.EvCameras
             CAMERA_MODE_FPS,
             CAMERA_ORTHO,
             CAMERA_OFFSET_ON_MODEL_0,
+
+            // Names the games use. The cameras they set up with a target, a target position, a
+            // target shift and a camera offset are the offset-on-model camera; the orbit is the
+            // lock camera (yaw, pitch and distance around its target).
+            FLY = CAMERA_OFFSET_ON_MODEL_0,
+            RUN_CLOSE_CAMERA = CAMERA_OFFSET_ON_MODEL_0,
+            LONG_JUMP_CAM = CAMERA_OFFSET_ON_MODEL_0,
+            STOP_LOOK_AT = CAMERA_OFFSET_ON_MODEL_0,
+            CAMERA_LOOK_AT = CAMERA_OFFSET_ON_MODEL_0,
+            STATIC_CAMERA = CAMERA_OFFSET_ON_MODEL_0,
+            PODIUM = CAMERA_OFFSET_ON_MODEL_0,
+            LIFT_OFF = CAMERA_OFFSET_ON_MODEL_0,
+            FACE = CAMERA_OFFSET_ON_MODEL_0,
+            FOCUS = CAMERA_OFFSET_ON_MODEL_0,
+            FreeFocus = CAMERA_OFFSET_ON_MODEL_0,
+            DEFAULT = CAMERA_OFFSET_ON_MODEL_0,
+            AVATAR_NEW_POSITION = CAMERA_OFFSET_ON_MODEL_0,
+            CAMERA_AVATAR = CAMERA_OFFSET_ON_MODEL_0,
+            HUD_PhotoShootYawPitch = CAMERA_OFFSET_ON_MODEL_0,
+            CAMERA_ORBIT = LOCK_CAMERA,
         }
 
         /// <summary>

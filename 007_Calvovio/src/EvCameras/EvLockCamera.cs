@@ -135,7 +135,7 @@ namespace Calvovio.EvCameras
 
                 String strings = ToString();
 
-                Calvovio.EvDebug.EvDebugText.Print(strings, Microsoft.Xna.Framework.Graphics.Color.Bisque);
+                Calvovio.EvDebug.EvDebugText.Print(strings, Microsoft.Xna.Framework.Color.Bisque);
             }
         }
     }

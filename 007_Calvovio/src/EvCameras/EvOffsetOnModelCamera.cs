@@ -5,13 +5,11 @@ using Microsoft.Xna.Framework.Graphics;
 using EvSharedStruct;
 
 
-using Calvovio.EvBasics; 
 
 using Calvovio.EvGraphics; 
 
 using Calvovio.EvHelpers; 
 
-using Calvovio.EvMath; 
 
 
 #endregion input using

@@ -63,7 +63,7 @@ namespace Calvovio.EvFiniteStateMachine
         /// <summary>
         /// It sets the template members.
         /// </summary>
-        public void Set(T a_instance, PFNSTATE a_BeginState, PFNSTATET a_State, PFNSTATE a_EndState, string a_debug_name)
+        public void Set(T a_instance, PFNSTATE a_BeginState, PFNSTATET a_State, PFNSTATE a_EndState, string a_debug_name = null)
         {
             // The instance is stored but never read by the Execute methods; the callbacks must
             // capture any state they need.

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Calvovio.EvGraphics;
-using Calvovio.EvBasics;
 using Calvovio.EvHelpers;
 using EvSharedStruct;
 #endregion input using

@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using ZoomEngine_Animation;
+using ZoomEngine.Animation;
 using Calvovio.EvGraphics;
 using Calvovio.EvCameras;
 using Calvovio.EvInput;
@@ -14,8 +14,7 @@ using Henge3D;
 using Production = System.Boolean;
 using Calvovio.EvDebug;
 using EvSharedStruct;
-using EvSharedStruct.EvSharedEnum;
-using EvSharedStruct.EvSharedMathUtilities;
+using static EvSharedStruct.EvSharedEnum;
 
 namespace Calvovio.EvGameEntity
 {

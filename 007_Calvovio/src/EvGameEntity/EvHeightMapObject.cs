@@ -135,6 +135,13 @@ namespace Calvovio.EvGameEntity
             base.Update(gameTime);
         }
 
+        /// <summary>
+        /// The height map's model is drawn with the world's models.
+        /// </summary>
+        public void Draw(GameTime a_game_time, int a_split_screen_index)
+        {
+        }
+
         public void ResetCounters()
         {
         }

@@ -13,7 +13,6 @@ using Calvovio.EvResource;
 using Calvovio.EvGraphics;
 
 using Calvovio.EvGameState.EvGameScreens;
-using Calvovio.EvUI;
 using Calvovio.EvGameEntity.EvAvatar;
 
 namespace Calvovio.EvGameState
@@ -166,12 +165,12 @@ namespace Calvovio.EvGameState
             Rectangle l_screen_rectangle;
             // Drawn in a fixed 1280 by 720 space and scaled to the real game size.
             l_screen_rectangle = new Rectangle(0, 0, 1280, 720);
-            Color l_color = new Color(0,0,0,an_alpha);
+            Color l_color = new Color(0,0,0,(int)an_alpha);
             m_engine.GlobalResourceManager.BlankTexture.RenderOnScreen(l_screen_rectangle, l_color, SpriteBlendMode.AlphaBlend);
 
                 Matrix scaling_matrix = Matrix.CreateScale(new Vector3((float)m_engine.GameWidth / 1280.0f,
                                                                       (float)m_engine.GameHeight / 720.0f, 1.0f));                        
-                m_engine.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, scaling_matrix);
+                m_engine.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null, null, scaling_matrix);
                 m_engine.SpriteBatch.Draw(m_engine.GlobalResourceManager.BlankTexture.XnaTexture, l_screen_rectangle, l_color);
             m_engine.SpriteBatch.End();
         }

@@ -31,6 +31,28 @@ namespace Calvovio.EvGraphics
             TopRight,
             MiddleRight,
             BottomRight,
+
+            // Names the games use for the same anchors.
+            NONE = TopLeft,
+            Default = TopLeft,
+            Left = TopLeft,
+            LEFT = TopLeft,
+            UpperLeft = TopLeft,
+            Bottom_Left = BottomLeft,
+            Right = TopRight,
+            RIGHT = TopRight,
+            RightTop = TopRight,
+            CenteredTop = TopMiddle,
+            CENTER = Center,
+            Centered = Center,
+            CENTER_ALIGN = Center,
+            CenteredCenterAlign = Center,
+            HORIZONTAL_CENTER_VERTICAL_CENTER = Center,
+            Middle = Center,
+            CENTERED_2 = Center,
+            CENTERED_3 = Center,
+            CenteredLowerAlign = BottomMiddle,
+            HORIZONTAL_CENTER_VERTICAL_BOTTOM = BottomMiddle,
         }
 
         private const float TEXT_ANIMATION_SPEED = 1.0f;
@@ -148,6 +170,50 @@ namespace Calvovio.EvGraphics
             base.UnloadContent();
         }
 
+
+        #region DrawString with the text by reference
+
+        // The games pass their texts by reference; these forward to the overloads below.
+
+        /// <summary>
+        /// White text in the game font at size 1, its bottom-left corner on a_position.
+        /// </summary>
+        public void DrawString(ref string a_text, Vector2 a_position)
+        {
+            DrawString(a_text, a_position, Color.White, EvFontAlignment.BottomLeft, (int)FontIndex.GAME_FONT, 1.0f);
+        }
+
+        public void DrawString(ref string a_text, Vector2 a_position, int a_font_index)
+        {
+            DrawString(a_text, a_position, a_font_index);
+        }
+
+        public void DrawString(ref string a_text, Vector2 a_position, int a_font_index, float a_size)
+        {
+            DrawString(a_text, a_position, a_font_index, a_size);
+        }
+
+        public void DrawString(ref string a_text, Vector2 a_position, Color a_color, EvFontAlignment an_alignment, int a_font_index, float a_font_size)
+        {
+            DrawString(a_text, a_position, a_color, an_alignment, a_font_index, a_font_size);
+        }
+
+        public void DrawString(ref string a_text, Vector2 a_position, Color a_color, EvFontAlignment an_alignment, int a_font_index, float a_font_size, float a_rotation)
+        {
+            DrawString(a_text, a_position, a_color, an_alignment, a_font_index, a_font_size, a_rotation);
+        }
+
+        public void DrawString(Texture2D a_sprite, float a_sprite_scale, ref string a_text, Vector2 a_position, Color a_color, int a_font_index, float a_font_size, bool a_left_align)
+        {
+            DrawString(a_sprite, a_sprite_scale, a_text, a_position, a_color, a_font_index, a_font_size, a_left_align);
+        }
+
+        public void DrawString(Texture2D a_sprite, float a_sprite_scale, ref string a_text, Vector2 a_position, Color a_color, int a_font_index, float a_font_size)
+        {
+            DrawString(a_sprite, a_sprite_scale, a_text, a_position, a_color, a_font_index, a_font_size);
+        }
+
+        #endregion
 
         public void DrawString(string a_text, Vector2 a_position, int a_font_index)
         {
@@ -356,7 +422,7 @@ namespace Calvovio.EvGraphics
                 // Layout is done for 1280x720 and scaled to the real resolution.
                 Matrix scale_matrix = Matrix.CreateScale(new Vector3(m_engine.GameWidth / 1280.0f,
                     m_engine.GameHeight / 720.0f, 1.0f));
-                m_engine.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, scale_matrix);
+                m_engine.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null, null, scale_matrix);
 
                 foreach (EvTextToRender text_to_render in m_texts_to_render_list)
                 {
@@ -392,7 +458,7 @@ namespace Calvovio.EvGraphics
                                 text_to_render.m_font_size,
                                 SpriteEffects.None,
                                 0.0f);
-                            Color sprite_color = new Color(255, 255, 255, text_to_render.m_color.A);
+                            Color sprite_color = new Color(255, 255, 255, (int)text_to_render.m_color.A);
                             m_engine.SpriteBatch.Draw(
                                 text_to_render.m_sprite,
                                 sprite_rectangle,
@@ -412,7 +478,7 @@ namespace Calvovio.EvGraphics
                                 text_to_render.m_color);
                             position = text_to_render.m_position;
                             Rectangle sprite_rectangle = new Rectangle((int)position.X, (int)(position.Y + ((size.Y * text_to_render.m_font_size / 2.0f - (text_to_render.m_sprite.Height * text_to_render.m_sprite_scale)) * text_to_render.m_font_size) / 2), (int)(text_to_render.m_sprite.Width * text_to_render.m_sprite_scale), (int)(text_to_render.m_sprite.Height * text_to_render.m_sprite_scale));
-                            Color sprite_color = new Color(255, 255, 255, text_to_render.m_color.A);
+                            Color sprite_color = new Color(255, 255, 255, (int)text_to_render.m_color.A);
                             m_engine.SpriteBatch.Draw(
                                 text_to_render.m_sprite,
                                 sprite_rectangle,

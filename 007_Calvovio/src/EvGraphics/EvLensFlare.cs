@@ -32,6 +32,14 @@ namespace Calvovio.EvGraphics
         private VertexDeclaration vertexDeclaration;
         private VertexPositionColor[] queryVertices;
         private OcclusionQuery occlusionQuery;
+
+        /// <summary>
+        /// Blend state of the occlusion query square: it writes no colour.
+        /// </summary>
+        private static readonly BlendState s_color_write_disable = new BlendState
+        {
+            ColorWriteChannels = ColorWriteChannels.None
+        };
  
         private bool occlusionQueryActive;
         private float occlusionAlpha;
@@ -94,20 +102,21 @@ namespace Calvovio.EvGraphics
                 flare.Texture = Game.Content.Load<Texture2D>(Path.Combine(EvDirectories.ContentTextureFlareDirectory,flare.TextureName));
             }
 
-            basicEffect = new BasicEffect(GraphicsDevice, null);
+            basicEffect = new BasicEffect(GraphicsDevice);
             basicEffect.View = Matrix.Identity;
             basicEffect.VertexColorEnabled = true;
 
-            vertexDeclaration = new VertexDeclaration(GraphicsDevice, VertexPositionColor.VertexElements);
+            vertexDeclaration = new VertexDeclaration(VertexPositionColor.VertexDeclaration.GetVertexElements());
  
             queryVertices = new VertexPositionColor[4];
             // This is a querySize-pixel square centred on the origin; it is moved to the light
             // position each frame. A Z of -1 puts it at the far end of the 0..1 depth range of the
-            // query projection, so only pixels not covered by nearer geometry are counted.
+            // query projection, so only pixels not covered by nearer geometry are counted. The
+            // corners are in triangle strip order.
             queryVertices[0].Position = new Vector3(-querySize / 2, -querySize / 2, -1);
             queryVertices[1].Position = new Vector3(querySize / 2, -querySize / 2, -1);
-            queryVertices[2].Position = new Vector3(querySize / 2, querySize / 2, -1);
-            queryVertices[3].Position = new Vector3(-querySize / 2, querySize / 2, -1);
+            queryVertices[2].Position = new Vector3(-querySize / 2, querySize / 2, -1);
+            queryVertices[3].Position = new Vector3(querySize / 2, querySize / 2, -1);
  
             occlusionQuery = new OcclusionQuery(GraphicsDevice);
         }
@@ -160,7 +169,7 @@ namespace Calvovio.EvGraphics
         /// </summary>
         private void UpdateOcclusion(Vector2 lightPosition)
         {
-            if (!occlusionQuery.IsSupported)
+            if (occlusionQuery == null)
                 return;
  
             if (occlusionQueryActive)
@@ -173,14 +182,10 @@ namespace Calvovio.EvGraphics
                 occlusionAlpha = Math.Min(occlusionQuery.PixelCount / 10000f, 1);
             }
  
-            RenderState renderState = GraphicsDevice.RenderState;
- 
-            renderState.DepthBufferEnable = true;
-            renderState.DepthBufferWriteEnable = false;
-            renderState.AlphaTestEnable = false;
             // The query square writes neither colour nor depth; it only counts pixels that pass
             // the depth test.
-            renderState.ColorWriteChannels = 0;
+            GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
+            GraphicsDevice.BlendState = s_color_write_disable;
  
             Viewport viewport = GraphicsDevice.Viewport;
  
@@ -188,21 +193,15 @@ namespace Calvovio.EvGraphics
             // Pixel coordinates with y pointing down match the Project output and SpriteBatch, so
             // the square covers the spot where the glow is drawn.
             basicEffect.Projection = Matrix.CreateOrthographicOffCenter(0, viewport.Width, viewport.Height, 0, 0, 1);
-            basicEffect.Begin();
-            basicEffect.CurrentTechnique.Passes[0].Begin();
- 
-            GraphicsDevice.VertexDeclaration = vertexDeclaration;
+            basicEffect.CurrentTechnique.Passes[0].Apply();
  
             occlusionQuery.Begin();
-            GraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleFan, queryVertices, 0, 2);
+            GraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleStrip, queryVertices, 0, 2, vertexDeclaration);
             occlusionQuery.End();
  
-            basicEffect.CurrentTechnique.Passes[0].End();
-            basicEffect.End();
- 
             // Colour and depth writes are turned back on for later drawing.
-            renderState.ColorWriteChannels = ColorWriteChannels.All;
-            renderState.DepthBufferWriteEnable = true;
+            GraphicsDevice.BlendState = BlendState.Opaque;
+            GraphicsDevice.DepthStencilState = DepthStencilState.Default;
  
             occlusionQueryActive = true;
         }
@@ -215,7 +214,7 @@ namespace Calvovio.EvGraphics
             // gets a scale of about 0.78.
             float scale = glowSize * 2 / glowSprite.Width;
  
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             spriteBatch.Draw(glowSprite, lightPosition, null, new Color(glowColor), 0, origin, scale, SpriteEffects.None, 0);
             spriteBatch.End();
         }
@@ -227,7 +226,7 @@ namespace Calvovio.EvGraphics
             Vector2 screenCenter = new Vector2(viewport.Width, viewport.Height) / 2;
             Vector2 flareVector = screenCenter - lightPosition;
  
-            spriteBatch.Begin(SpriteBlendMode.Additive);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive);
  
             foreach (Flare flare in flares)
             {
@@ -253,14 +252,10 @@ namespace Calvovio.EvGraphics
         /// </summary>
         private void RestoreRenderStates()
         {
-            RenderState renderState = GraphicsDevice.RenderState;
-            renderState.DepthBufferEnable = true;
-            renderState.AlphaTestEnable = false;
-            renderState.AlphaBlendEnable = false;
+            GraphicsDevice.DepthStencilState = DepthStencilState.Default;
+            GraphicsDevice.BlendState = BlendState.Opaque;
  
-            SamplerState samplerState = GraphicsDevice.SamplerStates[0];
-            samplerState.AddressU = TextureAddressMode.Wrap;
-            samplerState.AddressV = TextureAddressMode.Wrap;
+            GraphicsDevice.SamplerStates[0] = SamplerState.LinearWrap;
         }
  
         /// <summary>

@@ -23,6 +23,15 @@ namespace Calvovio.EvGraphics
 		private Matrix m_world;
 		private EvEngine m_engine;
 		private bool m_loaded_from_editor;
+
+		/// <summary>
+		/// Planar shadows: counter-clockwise culling and a small depth bias.
+		/// </summary>
+		private static readonly RasterizerState s_shadow_rasterizer_state = new RasterizerState
+		{
+			CullMode = CullMode.CullCounterClockwiseFace,
+			DepthBias = -0.0001f,
+		};
         
         /// <summary>
         /// Static, so these counters add up across every EvModel instance; nothing here resets
@@ -81,6 +90,11 @@ namespace Calvovio.EvGraphics
         public BoundingSphere BoundingSphere { get => m_bounding_sphere; }
 
         internal bool LoadedFromEditor { set => m_loaded_from_editor = value; }
+
+        /// <summary>
+        /// When set, Draw first draws the model's planar shadow on the ground.
+        /// </summary>
+        public bool DrawShadows { get; set; }
         public Model Model { get => m_model; }
 		public string ModelName { get => m_model_name; }
 
@@ -227,6 +241,10 @@ namespace Calvovio.EvGraphics
                 bool contained = m_engine.GetCameraManager(a_split_screen_index).Frustrum.Contains(bounding_sphere) != ContainmentType.Disjoint;
                 if (contained)
 				{
+					if (DrawShadows)
+					{
+						DrawPlanarShadows(m_scale_factor, a_split_screen_index);
+					}
 					Render(m_scale_factor, a_split_screen_index, true);
 				}
 			}
@@ -259,14 +277,12 @@ namespace Calvovio.EvGraphics
 				BoundingSphere.Transform(ref local_world, out bounding_sphere);
 
 				// Depth test and depth writes are turned off so the flat shadow draws over the
-				// ground without z-fighting; only DepthBias is restored afterwards, so cull mode
-				// and depth flags stay changed for later draws.
-				GraphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
-				GraphicsDevice.RenderState.DepthBufferEnable = false;
+				// ground without z-fighting; only the rasterizer state (cull mode and bias) is
+				// restored afterwards, so the depth flags stay changed for later draws.
+				GraphicsDevice.DepthStencilState = DepthStencilState.None;
 
-				GraphicsDevice.RenderState.DepthBufferWriteEnable = false;
-				float previous_bias = GraphicsDevice.RenderState.DepthBias;
-				GraphicsDevice.RenderState.DepthBias = -0.0001f;
+				RasterizerState previous_bias = GraphicsDevice.RasterizerState;
+				GraphicsDevice.RasterizerState = s_shadow_rasterizer_state;
 
 				Matrix scaling_matrix = local_world;
 				Plane ground_plane = new Plane(Vector3.Up, 0f);
@@ -317,7 +333,7 @@ namespace Calvovio.EvGraphics
 					}
 					mesh.Draw();
 				}
-				GraphicsDevice.RenderState.DepthBias = previous_bias;
+				GraphicsDevice.RasterizerState = previous_bias;
 			}
 		}
 

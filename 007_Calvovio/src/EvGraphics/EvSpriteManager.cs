@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework;
 
 
 
-using Calvovio.EvResources;
+using Calvovio.EvResource;
 using Calvovio.EvMemory;
 
 
@@ -198,7 +198,7 @@ namespace Calvovio.EvGraphics
 
             // The scale maps the 1280x720 reference to the game size: 1920x1080 gives 1.5 on both
             // axes.
-            m_sprite_batch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, scale_matrix);
+            m_sprite_batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null, null, scale_matrix);
 
             for (int i = 0; i < m_sprites_list.Count; ++i)
             {

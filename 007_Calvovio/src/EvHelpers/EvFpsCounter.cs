@@ -46,7 +46,7 @@ namespace Calvovio.EvHelpers
         private void ComputeFPS(GameTime gameTime)
         {
             // Uses real time rather than game time, so fixed-step pacing does not skew the rate.
-            m_total_time += (float)gameTime.ElapsedRealTime.TotalMilliseconds;
+            m_total_time += (float)gameTime.ElapsedGameTime.TotalMilliseconds;
 
             // Current time - last 'stored' time has gone over a second
             if ((m_total_time - m_start_time) > 1000)
@@ -70,7 +70,7 @@ namespace Calvovio.EvHelpers
 
             // Draw it
             string fps = string.Format("fps: {0}", m_last_fps.ToString());
-            m_fps_sprite_batch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            m_fps_sprite_batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             m_fps_sprite_batch.DrawString(m_fps_font, fps, new Vector2(64, 32), Color.White);
             m_fps_sprite_batch.End();
             base.Draw(gameTime);

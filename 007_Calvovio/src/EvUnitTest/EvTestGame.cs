@@ -2,12 +2,10 @@ using Calvovio;
 using Calvovio.EvCameras;
 using Calvovio.EvInput;
 using EvSharedStruct;
-using Helpers;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System.Diagnostics;
 
-#if DEBUG
 namespace Calvovio.EvUnitTest
 {
     public class EvTestGame : Microsoft.Xna.Framework.Game
@@ -115,4 +113,3 @@ namespace Calvovio.EvUnitTest
     }
 }
 
-#endif

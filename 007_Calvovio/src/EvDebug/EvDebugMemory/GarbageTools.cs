@@ -1,6 +1,6 @@
 using Calvovio.EvGraphics;
-using Calvovio.EvGraphics.EvFontManager;
-using Calvovio.EvInputs;
+using static Calvovio.EvGraphics.EvFontManager;
+using Calvovio.EvInput;
 
 using Calvovio;
 using Microsoft.Xna.Framework;

@@ -26,6 +26,25 @@ namespace Calvovio.EvGameEntity.EvAvatar
         /// </summary>
         private const float MIDDLE_AVATAR_HEIGHT = 1.4989531f;
 
+        /// <summary>
+        /// Planar shadow states: stencil reset to 0 and only pixels still at 0 pass, each
+        /// incrementing it, with depth testing and writing off; a small depth bias.
+        /// </summary>
+        private static readonly DepthStencilState s_shadow_depth_stencil_state = new DepthStencilState
+        {
+            StencilEnable = true,
+            ReferenceStencil = 0,
+            StencilFunction = CompareFunction.Equal,
+            StencilPass = StencilOperation.Increment,
+            DepthBufferEnable = false,
+            DepthBufferWriteEnable = false,
+        };
+        private static readonly RasterizerState s_shadow_rasterizer_state = new RasterizerState
+        {
+            CullMode = CullMode.CullCounterClockwiseFace,
+            DepthBias = -0.0001f,
+        };
+
         private EvEngine m_engine;
 
         private AvatarDescription m_avatar_description;
@@ -520,6 +539,22 @@ namespace Calvovio.EvGameEntity.EvAvatar
            m_animation_player.PlayAnimation(a_animation_name, a_loop_animation, a_time, false);
         }
 
+        /// <summary>
+        /// Plays an animation loaded by name (EvEngine.LoadAnimation(string, ContentManager)).
+        /// </summary>
+        public void PlayAnimation(string a_animation_name, bool a_loop_animation)
+        {
+            PlayAnimation(EvAvatarAnimationsDictionary.GetAnimationKey(a_animation_name), a_loop_animation);
+        }
+
+        /// <summary>
+        /// Blends, over a_time seconds, into an animation loaded by name.
+        /// </summary>
+        public void PlayAnimation(string a_animation_name, bool a_loop_animation, float a_time)
+        {
+            PlayAnimation(EvAvatarAnimationsDictionary.GetAnimationKey(a_animation_name), a_loop_animation, a_time);
+        }
+
         public void PlayAnimation(int a_animation_name, bool a_loop_animation, float a_time, bool a_force_replay)
         {
             m_animation_player.PlayAnimation(a_animation_name, a_loop_animation, a_time, a_force_replay);
@@ -649,7 +684,7 @@ namespace Calvovio.EvGameEntity.EvAvatar
                 BoundingSphere.Transform(ref current_world_matrix, out transformed_sphere);
                 // The shadow matrix flattens the mesh and flips its winding, so the culled face is
                 // swapped for this pass.
-                GraphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace; //We need to invert the cull mode because the plan is rendered upside down.
+                GraphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise; //We need to invert the cull mode because the plan is rendered upside down.
 
 
                 // Stencil is reset to 0 and only pixels still equal to 0 pass, each incrementing
@@ -657,10 +692,7 @@ namespace Calvovio.EvGameEntity.EvAvatar
                 // flattened triangles do not stack.
                 GraphicsDevice.Clear(ClearOptions.Stencil, Color.Black, 0, 0);
 
-                GraphicsDevice.RenderState.StencilEnable = true;
-                GraphicsDevice.RenderState.ReferenceStencil = 0;
-                GraphicsDevice.RenderState.StencilFunction = CompareFunction.Equal;
-                GraphicsDevice.RenderState.StencilPass = StencilOperation.Increment;
+                GraphicsDevice.DepthStencilState = s_shadow_depth_stencil_state;
 
 
                 Vector3 light_color = m_avatar_render.AmbientLightColor;
@@ -671,12 +703,10 @@ namespace Calvovio.EvGameEntity.EvAvatar
                 m_avatar_render.AmbientLightColor = m_avatar_render.LightColor = -100 * Vector3.One;
 
 
-                // Depth testing and writing are turned off so the flat shadow is not hidden by the
-                // floor it lies on. Both are switched back on at the end.
-                GraphicsDevice.RenderState.DepthBufferEnable = false;
-                GraphicsDevice.RenderState.DepthBufferWriteEnable = false;
-                float depth_bias = GraphicsDevice.RenderState.DepthBias;
-                GraphicsDevice.RenderState.DepthBias = -0.0001f;
+                // Depth testing and writing are off in the shadow's depth-stencil state so the flat
+                // shadow is not hidden by the floor it lies on. Both are switched back on at the end.
+                RasterizerState depth_bias = GraphicsDevice.RasterizerState;
+                GraphicsDevice.RasterizerState = s_shadow_rasterizer_state;
 
 
 
@@ -699,11 +729,9 @@ namespace Calvovio.EvGameEntity.EvAvatar
                 m_avatar_render.World = current_world_matrix;
                 m_avatar_render.AmbientLightColor = light_color;
                 m_avatar_render.LightColor = no_light_color;
-                GraphicsDevice.RenderState.DepthBias = depth_bias;
+                GraphicsDevice.RasterizerState = depth_bias;
 
-                GraphicsDevice.RenderState.StencilEnable = false;
-                GraphicsDevice.RenderState.DepthBufferEnable = true;
-                GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
+                GraphicsDevice.DepthStencilState = DepthStencilState.Default;
             }
         }
 
@@ -760,6 +788,22 @@ namespace Calvovio.EvGameEntity.EvAvatar
         public void SetCurrentAnimationCallback(EvSharedStruct.EvAnimationEventName a_name, EvAvatarAnimation.AnimationCallBack a_call_back)
         {
             m_animation_player.SetCurrentAnimationCallback(a_name, a_call_back);
+        }
+
+        /// <summary>
+        /// Sets (or, with null, clears) the callback of the current animation's end.
+        /// </summary>
+        public void SetCurrentAnimationCallback(EvAvatarAnimation.AnimationCallBack a_call_back)
+        {
+            SetCurrentAnimationCallback(EvSharedStruct.EvAnimationEventName.ON_END_ANIMATION_EVENT, a_call_back);
+        }
+
+        /// <summary>
+        /// Sets (or, with null, clears) the callback of the next animation's end.
+        /// </summary>
+        public void SetNextAnimationCallback(EvAvatarAnimation.AnimationCallBack a_call_back)
+        {
+            SetNextAnimationCallback(EvSharedStruct.EvAnimationEventName.ON_END_ANIMATION_EVENT, a_call_back);
         }
 
         public void SetNextAnimationCallback(EvSharedStruct.EvAnimationEventName a_name, EvAvatarAnimation.AnimationCallBack a_call_back)

@@ -37,7 +37,59 @@ namespace Calvovio.EvGameEntity.EvAvatar
             Stand5,
             Stand6,
             Stand7,
-            Wave
+            Wave,
+
+            // Names the engine and the games give the presets above.
+            Man_Standing_Hip_Sway_Left = Stand0,
+            Woman_Standing_Weight_Shift_Left_Up = Stand7,
+            IDLE = Stand0,
+            INTERMEDIATE_IDLE = Stand1,
+            IDLING = Stand2,
+            SingleIdle = Stand3,
+            SingleStand = Stand4,
+            STAND_READY = Stand5,
+            VICTORY1 = Celebrate,
+            SingleVictory = Celebrate,
+            Dance_Example = Celebrate,
+            NeutralEmote_Success01 = Celebrate,
+            VICTORY2 = Clap,
+            INTERMEDIATE_CLAP = Clap,
+            Yahoo = Clap,
+            VICTORY3 = Wave,
+            Wave1 = Wave,
+            Hello = Wave,
+            VICTORY5 = Laugh,
+            AVATAR_EMOTION_20_LAUGH = Laugh,
+            NeutralEmote_Happy01_02 = Laugh,
+            KO = Cry,
+            DISAPPOINTED = Cry,
+            Defeated = Cry,
+            HARDFAN_KO = Angry,
+            Fighter_taunt_2 = Angry,
+            NeutralEmote_Angry01_02 = Angry,
+            FREE_THROW_ACQUIRE = Confused,
+            NeutralEmote_Denying01 = Confused,
+
+            // Custom animations the fight game plays by key ((int) of these values).
+            Idle = 40,
+            Walk,
+            Crouch,
+            HeroPunch,
+            HeroKick,
+            HeroCrouchedPunch,
+            HeroCrouchedKick,
+            HeroJumpUpward,
+            HeroJumpLevelOff,
+            HeroJumpPunch,
+            HeroJumpKick,
+            HeroHitUp,
+            HeroHitDown,
+            HeroHitCrouched,
+            HeroKO,
+            HeroKOHighPunch,
+            HeroKOHighKick,
+            HeroKOCrouchPunch,
+            HeroKOCrouchKick
         }
 
 
@@ -211,6 +263,7 @@ namespace Calvovio.EvGameEntity.EvAvatar
         {
             // uses graphe so animation do reset
             EvAvatarAnimation l_animation;
+            AddLoadedAnimation(an_animation_name);
 
             // Gets the specified animation and initializes it.
             m_animation_dictionary.TryGetValue(an_animation_name, out l_animation);
@@ -239,6 +292,7 @@ namespace Calvovio.EvGameEntity.EvAvatar
         public void PlayAnimation(int an_animation_name, bool a_loop_animation)
         {
             // get animation from dictionary
+            AddLoadedAnimation(an_animation_name);
             m_animation_dictionary.TryGetValue(an_animation_name, out m_current_animation);
             // Same shared dictionary entry as the blending overload: Reset rewinds the one
             // instance kept for this name.
@@ -250,6 +304,18 @@ namespace Calvovio.EvGameEntity.EvAvatar
                 m_target_animation = null;
             }
             m_is_looping = a_loop_animation;
+        }
+
+        /// <summary>
+        /// An animation loaded after this player was built (by name, or by a key the avatar was
+        /// not created with) joins its dictionary when it is first played.
+        /// </summary>
+        private void AddLoadedAnimation(int an_animation_name)
+        {
+            if (!m_animation_dictionary.ContainsKey(an_animation_name) && EvAvatarAnimationsDictionary.GetAnimation(an_animation_name) != null)
+            {
+                m_animation_dictionary.Add(an_animation_name, new EvAvatarAnimation(an_animation_name));
+            }
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using EvSharedStruct;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Calvovio.EvGameEntity.EvAvatar
 {
@@ -17,6 +18,48 @@ namespace Calvovio.EvGameEntity.EvAvatar
         private static Dictionary<int, EvAnimationEventData> m_animation_events_dictionary =
             new Dictionary<int, EvAnimationEventData>();
 
+        /// <summary>
+        /// Animations loaded by name get keys from here on, above the games' own keys.
+        /// </summary>
+        private const int FIRST_NAMED_ANIMATION_KEY = 1000;
+
+        private static Dictionary<string, int> m_animation_keys_dictionary = new Dictionary<string, int>();
+
+        /// <summary>
+        /// The key of a named animation, given to the name the first time it is asked for.
+        /// </summary>
+        internal static int GetOrCreateAnimationKey(string an_animation_name)
+        {
+            int key;
+            if (!m_animation_keys_dictionary.TryGetValue(an_animation_name, out key))
+            {
+                key = FIRST_NAMED_ANIMATION_KEY + m_animation_keys_dictionary.Count;
+                m_animation_keys_dictionary.Add(an_animation_name, key);
+            }
+            return key;
+        }
+
+        /// <summary>
+        /// The key of an animation loaded by name, or -1 for a name never loaded.
+        /// </summary>
+        public static int GetAnimationKey(string an_animation_name)
+        {
+            int key;
+            if (an_animation_name != null && m_animation_keys_dictionary.TryGetValue(an_animation_name, out key))
+            {
+                return key;
+            }
+            return -1;
+        }
+
+        /// <summary>
+        /// The keys of every animation loaded so far.
+        /// </summary>
+        public static int[] GetAnimationKeys()
+        {
+            return m_animation_dictionary.Keys.ToArray();
+        }
+
         internal static void AddAnimation(int an_animation_name, EvCustomAvatarAnimationData an_animation, EvAnimationEventData a_animation_events)
         {
             // The first registration of an id wins; later ones are ignored, which keeps the two
@@ -32,6 +75,7 @@ namespace Calvovio.EvGameEntity.EvAvatar
         {
             m_animation_dictionary.Clear();
             m_animation_events_dictionary.Clear();
+            m_animation_keys_dictionary.Clear();
         }
 
 

@@ -155,7 +155,7 @@ namespace Calvovio.EvGameState.EvGameScreens
 				textPosition.Y = textPosition.Y * VERTICAL_TEXT_POSITON_NORMALIZE_COORDINATE;
     
 				// and draw it like a pro
-				Color color = new Color(255, 255, 255, TransitionAlpha);
+				Color color = new Color(255, 255, 255, (int)TransitionAlpha);
     
 				//draw the background image
 				Rectangle screen_size_rect = new Rectangle(0,0, 1280, 720);
@@ -167,7 +167,7 @@ namespace Calvovio.EvGameState.EvGameScreens
 				
 				// Immediate mode with SaveState, so the device state used by the other screens is
 				// restored after End.
-				m_sprite_batch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.SaveState, scaling);
+				m_sprite_batch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, scaling);
 				// The tint uses TransitionAlpha on each colour channel, so the background fades
 				// from black during the transition.
 				m_sprite_batch.Draw(m_background_texture, screen_size_rect, texture_size_rect, new Color(TransitionAlpha, TransitionAlpha, TransitionAlpha), 0, Vector2.Zero, SpriteEffects.None, 0); 
@@ -220,7 +220,7 @@ namespace Calvovio.EvGameState.EvGameScreens
 
 			// Totals are the load start time plus only the latest delta, so they do not add up
 			// across loop passes.
-			return new GameTime(m_load_start_time.TotalRealTime + elapsed, elapsed,m_load_start_time.TotalGameTime + elapsed, elapsed);
+			return new GameTime(m_load_start_time.TotalGameTime + elapsed, elapsed);
 
 		}
 
@@ -232,6 +232,14 @@ namespace Calvovio.EvGameState.EvGameScreens
 		/// </summary>
 		/// <param name="an_engine"></param>
 		/// <param name="a_screens_to_load">The screens to load after the loading screen.</param>
+		/// <summary>
+		/// Loads one screen behind the default loading texture.
+		/// </summary>
+		public static void Load(EvEngine an_engine, EvScreenManager a_screen_manager, bool a_slow_loading, EvGameScreen a_screen_to_load)
+		{
+			Load(an_engine, a_screen_manager, a_slow_loading, null, a_screen_to_load);
+		}
+
 		public static void Load(EvEngine an_engine, EvScreenManager a_screen_manager, bool a_slow_loading, string a_texture_name, params EvGameScreen[] a_screens_to_load_array)
 		{
 			// Disable all of our input states until the load has finished.

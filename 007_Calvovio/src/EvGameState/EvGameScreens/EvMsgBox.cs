@@ -6,6 +6,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 using Calvovio.EvInput;
+using Calvovio.EvGraphics;
 
 namespace Calvovio.EvGameState.EvGameScreens
 {

@@ -148,7 +148,7 @@ namespace Calvovio.EvGameState.EvGameScreens
 
             // Red stays at 255 while green and blue scale with intensity: 1 gives (255, 255, 5)
             // and 0 gives (255, 0, 0).
-            Color col = new Color(255, (byte)(255 * intensity), (byte)(5 * intensity), TransitionAlpha);
+            Color col = new Color(255, (byte)(255 * intensity), (byte)(5 * intensity), (int)TransitionAlpha);
 
             // Draw the background and the text on it.
             spriteBatch.Begin();
@@ -346,8 +346,7 @@ namespace Calvovio.EvGameState.EvGameScreens
             // Converts Stopwatch ticks to TimeSpan ticks. For example, Frequency / 5 ticks becomes
             // 2,000,000 TimeSpan ticks, which is 200 ms.
             TimeSpan deltaTimeSpan = TimeSpan.FromTicks(delta * TimeSpan.TicksPerSecond / Stopwatch.Frequency);
-            return new GameTime(m_load_start_time.TotalRealTime + deltaTimeSpan, deltaTimeSpan,
-                     m_load_start_time.TotalGameTime + deltaTimeSpan, deltaTimeSpan);
+            return new GameTime(m_load_start_time.TotalGameTime + deltaTimeSpan, deltaTimeSpan);
         }
 
         /// <summary>

@@ -13,13 +13,23 @@ namespace Calvovio.EvGraphics.Ev2DItems
         public enum EvProgressBarOrientation
         {
             Vertical,
-            Horizontal
+            Horizontal,
+
+            // Names the games use for a bar filling sideways.
+            HORIZONTAL = Horizontal,
+            Right = Horizontal,
+            RIGHT = Horizontal,
+            RIGHT_ORIENTATION = Horizontal,
+            Left = Horizontal,
         }
 
         public enum EvProgressBarDirection
         {
             Straight,
-            Reverse
+            Reverse,
+
+            // Name the games use for a bar filling the usual way.
+            RIGHT = Straight,
         }
 
         public EvProgressBarOrientation Orientation

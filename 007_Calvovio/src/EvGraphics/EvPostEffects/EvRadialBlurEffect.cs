@@ -9,7 +9,7 @@ namespace Calvovio.EvGraphics.EvPostEffects
 {
     public class EvRadialBlurEffect : DrawableGameComponent
     {
-        private ResolveTexture2D m_resolve_target;
+        private RenderTarget2D m_resolve_target;
 
         private Effect m_radial_blur_effect;
 
@@ -85,40 +85,47 @@ namespace Calvovio.EvGraphics.EvPostEffects
          {
              PresentationParameters pp = GraphicsDevice.PresentationParameters;
 
-             // The texture matches the back buffer size and format, because ResolveBackBuffer
-             // requires that match.
-             m_resolve_target = new ResolveTexture2D(GraphicsDevice,
+             // The target matches the back buffer size and format, since the scene is drawn into it
+             // in place of the back buffer (BeginScene).
+             m_resolve_target = new RenderTarget2D(GraphicsDevice,
                                                      pp.BackBufferWidth,
                                                      pp.BackBufferHeight,
-                                                     1,
-                                                     pp.BackBufferFormat);
+                                                     false,
+                                                     pp.BackBufferFormat,
+                                                     pp.DepthStencilFormat);
              m_resolve_target.ContentLost += OnContentLost;
          }        
+
+        /// <summary>
+        /// Sends the scene drawing into the target this effect blurs; call it before the scene is
+        /// drawn.
+        /// </summary>
+        public void BeginScene()
+        {
+            if (Visible && m_resolve_target != null)
+            {
+                GraphicsDevice.SetRenderTarget(m_resolve_target);
+            }
+        }
 
         public override void Draw(GameTime gameTime)
         {           
             if (Visible) // s'il est visible
             {
-                // Copies the already rendered back buffer into the texture, so this component must
-                // draw after the scene it blurs.
-                GraphicsDevice.ResolveBackBuffer(m_resolve_target);                
+                // The scene was drawn into the target (BeginScene), so this component must draw
+                // after the scene it blurs; drawing goes back to the back buffer.
+                GraphicsDevice.SetRenderTarget(null);
 
                 // The full-screen quad has no depth, so depth testing is turned off here and
                 // turned back on below.
-                GraphicsDevice.RenderState.DepthBufferEnable = false;                               
+                GraphicsDevice.DepthStencilState = DepthStencilState.None;
 
-                EffectPass effect_pass = m_radial_blur_effect.CurrentTechnique.Passes[0];
-
-                // SaveStateMode.SaveState restores the render states that the sprite batch changes
-                // when End is called.
-                m_scene_sprite_batch.Begin(SpriteBlendMode.None,
-                                           SpriteSortMode.Deferred,
-                                           SaveStateMode.SaveState);
-
-                // The effect and its first pass are begun inside the batch, and Deferred mode
-                // delays drawing until End. The quad is then drawn through the radial blur shader.
-                m_radial_blur_effect.Begin();
-                effect_pass.Begin();
+                // Deferred mode delays drawing until End; the quad is then drawn through the
+                // radial blur shader given to Begin.
+                m_scene_sprite_batch.Begin(SpriteSortMode.Deferred,
+                                           BlendState.Opaque,
+                                           null, null, null,
+                                           m_radial_blur_effect);
 
 
                 // The rectangles are fixed at 1280x720 and do not follow the back buffer size used
@@ -128,12 +135,9 @@ namespace Calvovio.EvGraphics.EvPostEffects
                                           new Rectangle(0, 0, 1280, 720),
                                           Color.White);                
 
-                effect_pass.End();
-                m_radial_blur_effect.End();
-
                 m_scene_sprite_batch.End();
 
-                GraphicsDevice.RenderState.DepthBufferEnable = true;                                        
+                GraphicsDevice.DepthStencilState = DepthStencilState.Default;
             }
         }
     }

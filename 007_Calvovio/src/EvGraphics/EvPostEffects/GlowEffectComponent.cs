@@ -14,7 +14,7 @@ namespace Calvovio.EvGraphics.EvPostEffects
 {
     public class GlowEffectComponent : DrawableGameComponent
     {
-        ResolveTexture2D m_resolve_target;
+        RenderTarget2D m_resolve_target;
         RenderTarget2D m_first_render_target;
         RenderTarget2D m_second_render_target;
 
@@ -62,7 +62,19 @@ namespace Calvovio.EvGraphics.EvPostEffects
         }
 
         /// <summary>
-        /// Runs four passes per frame: copy the back buffer, extract bright areas into the first
+        /// Sends the scene drawing into the scene target, which the glow reads in Draw. The engine
+        /// calls it before it draws the frame; nothing changes while the glow is off.
+        /// </summary>
+        public void BeginScene()
+        {
+            if (Visible == true && m_first_render_target != null && m_second_render_target != null && m_resolve_target != null)
+            {
+                GraphicsDevice.SetRenderTarget(m_resolve_target);
+            }
+        }
+
+        /// <summary>
+        /// Runs four passes per frame: take the scene, extract bright areas into the first
         /// target, blur horizontally into the second, blur vertically back into the first, then
         /// combine onto the back buffer.
         /// </summary>
@@ -74,9 +86,9 @@ namespace Calvovio.EvGraphics.EvPostEffects
                 if (m_first_render_target != null && m_second_render_target != null && m_resolve_target != null)
                 {
 
-                    // The back buffer is copied out first because the passes below overwrite it
-                    // and the combine pass still needs the original scene.
-                    GraphicsDevice.ResolveBackBuffer(m_resolve_target);
+                    // The scene was drawn into its own target (BeginScene) because the combine pass
+                    // still needs the original scene.
+                    GraphicsDevice.SetRenderTarget(null);
 
                     ExtractGlow();
                     ApplyHorizontalBlur();
@@ -93,25 +105,14 @@ namespace Calvovio.EvGraphics.EvPostEffects
         /// </summary>
         private void CombineGlowAndBlur()
         {
-            GraphicsDevice.SetRenderTarget(0, null);
+            GraphicsDevice.SetRenderTarget(null);
             // Sampler 0 is taken by the sprite texture, so the scene goes in slot 1.
             GraphicsDevice.Textures[1] = m_resolve_target;
 
-            m_scene_sprite_batch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.None);
+            // The effect given to Begin is applied to the sprites, and only while the flag is on.
+            m_scene_sprite_batch.Begin(SpriteSortMode.Immediate, BlendState.Opaque, null, null, null, m_draw_final_glow == true ? m_combine_glow_effect : null);
             
-            if (m_draw_final_glow == true)
-            {
-                m_combine_glow_effect.Begin();
-                m_combine_glow_effect.CurrentTechnique.Passes[0].Begin();
-            }
-            
-            m_scene_sprite_batch.Draw(m_first_render_target.GetTexture(), new Rectangle(0, 0, m_resolve_target.Width, m_resolve_target.Height), Color.White);
-            
-            if (m_draw_final_glow == true)
-            {
-                m_combine_glow_effect.CurrentTechnique.Passes[0].End();
-                m_combine_glow_effect.End();
-            }
+            m_scene_sprite_batch.Draw(m_first_render_target, new Rectangle(0, 0, m_resolve_target.Width, m_resolve_target.Height), Color.White);
 
             m_scene_sprite_batch.End();
         }
@@ -191,25 +192,13 @@ namespace Calvovio.EvGraphics.EvPostEffects
         /// </summary>
         private void ApplyVerticalBlur()
         {
-            GraphicsDevice.SetRenderTarget(0, m_first_render_target);
-
-            m_scene_sprite_batch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.None);
+            GraphicsDevice.SetRenderTarget(m_first_render_target);
 
             // When the flag is off, the texture is copied through without blurring and the chain
             // still runs.
-            if (m_render_vertical == true)
-            {
-                m_vertical_gaussian_blur_effect.Begin();
-                m_vertical_gaussian_blur_effect.CurrentTechnique.Passes[0].Begin();
-            }
+            m_scene_sprite_batch.Begin(SpriteSortMode.Immediate, BlendState.Opaque, null, null, null, m_render_vertical == true ? m_vertical_gaussian_blur_effect : null);
 
-            m_scene_sprite_batch.Draw(m_second_render_target.GetTexture(), new Rectangle(0, 0, m_second_render_target.Width, m_second_render_target.Height), Color.White);
-
-            if (m_render_vertical == true)
-            {
-                m_vertical_gaussian_blur_effect.End();
-                m_vertical_gaussian_blur_effect.CurrentTechnique.Passes[0].End();
-            }
+            m_scene_sprite_batch.Draw(m_second_render_target, new Rectangle(0, 0, m_second_render_target.Width, m_second_render_target.Height), Color.White);
 
             m_scene_sprite_batch.End();
         }
@@ -220,52 +209,25 @@ namespace Calvovio.EvGraphics.EvPostEffects
         /// </summary>
         private void ApplyHorizontalBlur()
         {
-            GraphicsDevice.SetRenderTarget(0, m_second_render_target);
+            GraphicsDevice.SetRenderTarget(m_second_render_target);
 
-            m_scene_sprite_batch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.None);
+            m_scene_sprite_batch.Begin(SpriteSortMode.Immediate, BlendState.Opaque, null, null, null, m_render_horizontal == true ? m_horizontal_gaussian_blur_effect : null);
 
+            m_scene_sprite_batch.Draw(m_first_render_target, new Rectangle(0, 0, m_first_render_target.Width, m_first_render_target.Height), Color.White);
 
-            if (m_render_horizontal == true)
-            {
-                m_horizontal_gaussian_blur_effect.Begin();
-                m_horizontal_gaussian_blur_effect.CurrentTechnique.Passes[0].Begin();
-            }
-
-            m_scene_sprite_batch.Draw(m_first_render_target.GetTexture(), new Rectangle(0, 0, m_first_render_target.Width, m_first_render_target.Height), Color.White);
-
-            if (m_render_horizontal == true)
-            {
-                m_horizontal_gaussian_blur_effect.End();
-                m_horizontal_gaussian_blur_effect.CurrentTechnique.Passes[0].End();
-            }
             m_scene_sprite_batch.End();
         }
 
         private void ExtractGlow()
         {
-            GraphicsDevice.SetRenderTarget(0, m_first_render_target);
+            GraphicsDevice.SetRenderTarget(m_first_render_target);
 
-            m_scene_sprite_batch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.None);
-
-
-            if(m_render_extract_glow == true)
-            {
-                m_extract_glow_effect.Begin();
-                m_extract_glow_effect.CurrentTechnique.Passes[0].Begin();
-            }
+            m_scene_sprite_batch.Begin(SpriteSortMode.Immediate, BlendState.Opaque, null, null, null, m_render_extract_glow == true ? m_extract_glow_effect : null);
             
             // The full-size scene is drawn into a half-size target, so this pass also downsamples.
             m_scene_sprite_batch.Draw(m_resolve_target, new Rectangle(0, 0, m_first_render_target.Width, m_first_render_target.Height), Color.White);
             
-            // The batch is ended before the effect here, while the blur and combine passes end the
-            // effect inside the batch; the order differs between the passes.
             m_scene_sprite_batch.End();
-
-            if (m_render_extract_glow == true)
-            {
-                m_extract_glow_effect.CurrentTechnique.Passes[0].End();
-                m_extract_glow_effect.End();
-            }
         }
 
         public override void Initialize()
@@ -579,10 +541,10 @@ namespace Calvovio.EvGraphics.EvPostEffects
         private void CreatesTargets()
         {
             PresentationParameters t_pp = GraphicsDevice.PresentationParameters;
-            m_resolve_target = new ResolveTexture2D(GraphicsDevice, t_pp.BackBufferWidth, t_pp.BackBufferHeight, 1, t_pp.BackBufferFormat);
+            m_resolve_target = new RenderTarget2D(GraphicsDevice, t_pp.BackBufferWidth, t_pp.BackBufferHeight, false, t_pp.BackBufferFormat, t_pp.DepthStencilFormat, t_pp.MultiSampleCount, RenderTargetUsage.DiscardContents);
             m_resolve_target.ContentLost += OnContentLost;
-            m_first_render_target = new RenderTarget2D(GraphicsDevice, t_pp.BackBufferWidth / 2, t_pp.BackBufferHeight / 2, 1, t_pp.BackBufferFormat, t_pp.MultiSampleType, t_pp.MultiSampleQuality);
-            m_second_render_target = new RenderTarget2D(GraphicsDevice, t_pp.BackBufferWidth / 2, t_pp.BackBufferHeight / 2, 1, t_pp.BackBufferFormat, t_pp.MultiSampleType, t_pp.MultiSampleQuality);
+            m_first_render_target = new RenderTarget2D(GraphicsDevice, t_pp.BackBufferWidth / 2, t_pp.BackBufferHeight / 2, false, t_pp.BackBufferFormat, DepthFormat.None, t_pp.MultiSampleCount, RenderTargetUsage.DiscardContents);
+            m_second_render_target = new RenderTarget2D(GraphicsDevice, t_pp.BackBufferWidth / 2, t_pp.BackBufferHeight / 2, false, t_pp.BackBufferFormat, DepthFormat.None, t_pp.MultiSampleCount, RenderTargetUsage.DiscardContents);
       }
     }
 }

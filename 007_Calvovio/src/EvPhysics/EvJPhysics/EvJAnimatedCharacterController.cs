@@ -3,7 +3,6 @@ using JigLibX.Physics;
 using JigLibX.Geometry;
 using JigLibX.Math;
 
-using SkinnedModel;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;

@@ -13,7 +13,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Calvovio.EvDebug;
 using Calvovio.EvGameEntity;
 using Calvovio.EvGameEntity.EvAvatar;
-using Calvovio.EvAnimation;
 using Calvovio.EvInput;
 using Calvovio.EvHelpers;
 using Calvovio.EvGraphics;

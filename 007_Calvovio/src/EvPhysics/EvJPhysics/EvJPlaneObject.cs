@@ -4,6 +4,7 @@ using JigLibX.Physics;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using JigLibX.Geometry;
+using Plane = JigLibX.Geometry.Plane;
 using Calvovio.EvHelpers;
 
 namespace Calvovio.EvPhysics.EvJPhysics

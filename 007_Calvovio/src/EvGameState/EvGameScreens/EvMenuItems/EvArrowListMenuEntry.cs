@@ -1,7 +1,8 @@
 using Calvovio.EvGameState.EvGameScreens.EvMenuScreens;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Calvovio.EvGraphics.EvFontManager;
+using static Calvovio.EvGraphics.EvFontManager;
+using Calvovio.EvGraphics;
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Audio;

@@ -10,7 +10,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 
-using Calvovio.EvGraphics.EvFontManager;
+using static Calvovio.EvGraphics.EvFontManager;
 
 namespace Calvovio.EvGameState.EvGameScreens.EvMenuItems
 {

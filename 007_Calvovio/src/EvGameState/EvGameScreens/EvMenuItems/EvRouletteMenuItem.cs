@@ -14,8 +14,8 @@ namespace Calvovio.EvGameState.EvGameScreens.EvMenuItems
       private string m_background_name;
       private float m_entry_scale = 1f;
       private Vector4 m_current_color = Color.White.ToVector4();
-      private Vector4 m_transition_color = Color.TransparentBlack.ToVector4();
-      private Vector4 m_old_color = Color.TransparentBlack.ToVector4();
+      private Vector4 m_transition_color = Color.Transparent.ToVector4();
+      private Vector4 m_old_color = Color.Transparent.ToVector4();
       private float m_transition_scale;
       private float m_old_scale;
       private float m_Y_space_between_entries = 10f;
