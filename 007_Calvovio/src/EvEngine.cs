@@ -435,6 +435,8 @@ namespace Calvovio
         {
             // Setup the graphics device for the game
             m_graphics_device_manager = new GraphicsDeviceManager(a_game);
+            // The Xbox 360's profile: the lens flare's occlusion queries need it.
+            m_graphics_device_manager.GraphicsProfile = GraphicsProfile.HiDef;
             m_graphics_device_manager.PreferredBackBufferWidth = 1280;
             m_graphics_device_manager.PreferredBackBufferHeight = 720;
 
@@ -1268,8 +1270,8 @@ namespace Calvovio
         {
             // The animation and its events load from parallel folders. The events asset has the
             // same name plus "_events".
-            EvCustomAvatarAnimationData animation_data = (EvCustomAvatarAnimationData)a_content_manager.Load<EvCustomAvatarAnimationData>(Path.Combine(EvDirectories.ContentAnimationDirectory, a_animation_name));
-            EvAnimationEventData anim_even_data = (EvAnimationEventData)a_content_manager.Load<EvAnimationEventData>(Path.Combine(EvDirectories.ContentAnimationEventsDirectory, a_animation_name + "_events"));
+            EvCustomAvatarAnimationData animation_data = (EvCustomAvatarAnimationData)a_content_manager.Load<EvCustomAvatarAnimationData>(Path.Combine(EvDirectories.ContentAnimationDirectory, a_animation_name.Replace('\\', '/')));
+            EvAnimationEventData anim_even_data = (EvAnimationEventData)a_content_manager.Load<EvAnimationEventData>(Path.Combine(EvDirectories.ContentAnimationEventsDirectory, a_animation_name.Replace('\\', '/') + "_events"));
 
             animation_data.Name = a_animation_name;
             EvAvatarAnimationsDictionary.AddAnimation(an_animation_key, animation_data, anim_even_data);

@@ -256,7 +256,7 @@ namespace Calvovio.EvGraphics
             // is created.
             if (m_file_name != null && m_file_name != "")
             {
-                string directory = Path.Combine(EvDirectories.ContentSettingsDirectory, m_file_name);
+                string directory = Path.Combine(EvDirectories.ContentSettingsDirectory, m_file_name.Replace('\\', '/'));
                 
                 // These settings replace the defaults set in the field, and the light created
                 // below reads its colours and directions from them.

@@ -176,7 +176,8 @@ namespace Calvovio.EvGraphics
 			{
 				if (!m_loaded_from_editor)
 				{
-					String load_path = System.IO.Path.Combine(EvSharedStruct.EvDirectories.ContentModelDirectory, m_model_name);
+					// Names such as "Stadium\\jumpboard" use '\\', which is no separator on Linux.
+					String load_path = System.IO.Path.Combine(EvSharedStruct.EvDirectories.ContentModelDirectory, m_model_name.Replace('\\', '/'));
 					m_model = m_content.Load<Model>(load_path);
 				}
 				else

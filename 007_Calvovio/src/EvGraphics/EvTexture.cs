@@ -47,7 +47,8 @@ namespace Calvovio.EvGraphics
 		public void Load(ContentManager a_content_manager)
 		{
 			// The file name is resolved under the shared Texture2D content directory.
-			string texture_to_load = Path.Combine(EvSharedStruct.EvDirectories.ContentTexture2DDirectory, m_file_name);
+			// Names such as "flags\\flag_USA" use '\\', which is no separator on Linux.
+			string texture_to_load = Path.Combine(EvSharedStruct.EvDirectories.ContentTexture2DDirectory, m_file_name.Replace('\\', '/'));
 			if (a_content_manager == null)
 				throw new System.ArgumentNullException("a_content_manager", "Unable to create texture without a valid content manager");
 			

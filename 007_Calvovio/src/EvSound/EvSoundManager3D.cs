@@ -95,9 +95,11 @@ namespace Calvovio.EvSound
             {
                 return;
             }
-            m_audio_engine = new AudioEngine(engine_path);
-            m_wave_bank = new WaveBank(m_audio_engine, Path.Combine(EvDirectories.ContentSoundDirectory, WAVE_BANK_FILE_NAME));
-            m_sound_bank = new SoundBank(m_audio_engine, Path.Combine(EvDirectories.ContentSoundDirectory, SOUND_BANK_FILE_NAME));
+            // MonoGame opens XACT files through TitleContainer, which takes paths relative to the program's folder.
+            string sound_directory = Path.GetRelativePath(System.AppContext.BaseDirectory, EvDirectories.ContentSoundDirectory);
+            m_audio_engine = new AudioEngine(Path.Combine(sound_directory, AUDIO_ENGINE_FILE_NAME));
+            m_wave_bank = new WaveBank(m_audio_engine, Path.Combine(sound_directory, WAVE_BANK_FILE_NAME));
+            m_sound_bank = new SoundBank(m_audio_engine, Path.Combine(sound_directory, SOUND_BANK_FILE_NAME));
 
             SetVolume(MUSIC_CATEGORY, EvEngine.DefaultMusicVolume);
             SetVolume(DEFAULT_CATEGORY, EvEngine.DefaultSoundFxVolume);
@@ -117,7 +119,7 @@ namespace Calvovio.EvSound
             {
                 m_streamed_wave_bank.Dispose();
             }
-            m_streamed_wave_bank = new WaveBank(m_audio_engine, Path.Combine(EvDirectories.ContentSoundDirectory, a_file_name), 0, STREAMING_PACKET_SIZE);
+            m_streamed_wave_bank = new WaveBank(m_audio_engine, Path.Combine(Path.GetRelativePath(System.AppContext.BaseDirectory, EvDirectories.ContentSoundDirectory), a_file_name), 0, STREAMING_PACKET_SIZE);
             m_streamed_wave_bank_name = a_file_name;
         }
 

@@ -332,7 +332,7 @@ namespace Calvovio.EvGameEntity.EvAvatar
         {
             m_description_file_name = a_description_file_name;
             m_engine = a_engine;
-            byte[] desc = a_engine.Game.Content.Load<byte[]>(Path.Combine(EvDirectories.ContentAvatarDirectory, a_description_file_name));
+            byte[] desc = a_engine.Game.Content.Load<byte[]>(Path.Combine(EvDirectories.ContentAvatarDirectory, a_description_file_name.Replace('\\', '/')));
             m_avatar_description = new AvatarDescription(desc);
 
             CalculateBoundingSphere();

@@ -474,8 +474,13 @@ namespace Calvovio.EvGameEntity.EvAvatar
 
         internal void GetBonesLocalTransformsAtEvent(EvAnimationEventName a_event_name, ref Matrix[] avatar_bone_transforms)
         {
-            // Assigns the stored array itself, so the caller's writes change the event snapshot.
-            avatar_bone_transforms = m_events_array[(int)a_event_name].BonesLocalTransforms;
+            // Copies the stored snapshot into the caller's array (made when missing), so the
+            // caller's writes leave the snapshot as it is.
+            if (avatar_bone_transforms == null || avatar_bone_transforms.Length != m_events_array[(int)a_event_name].BonesLocalTransforms.Length)
+            {
+                avatar_bone_transforms = new Matrix[m_events_array[(int)a_event_name].BonesLocalTransforms.Length];
+            }
+            m_events_array[(int)a_event_name].BonesLocalTransforms.CopyTo(avatar_bone_transforms, 0);
         }
     }
 }

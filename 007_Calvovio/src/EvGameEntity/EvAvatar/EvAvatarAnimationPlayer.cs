@@ -142,7 +142,11 @@ namespace Calvovio.EvGameEntity.EvAvatar
             // is replaced.
             EvAvatarAnimationsDictionary.BuildDictionary(animations_names_array, out m_animation_dictionary);
             // --- starting by an to prevent a crash and display a t posed model ---
-            PlayAnimation(animations_names_array[0], true);
+            // An avatar made before any animation is loaded (a player selection) stands in a preset.
+            if (animations_names_array != null && animations_names_array.Length > 0 && m_animation_dictionary.ContainsKey(animations_names_array[0]))
+                PlayAnimation(animations_names_array[0], true);
+            else
+                PlayAnimation(EvAvatarGenderNeutralAnimationPreset.Stand0, true);
         }
 
         /// <summary>

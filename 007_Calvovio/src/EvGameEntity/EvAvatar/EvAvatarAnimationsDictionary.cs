@@ -108,6 +108,9 @@ namespace Calvovio.EvGameEntity.EvAvatar
                 a_dictionary = new Dictionary<int, EvAvatarAnimation>(a_animations_name_array.Length);
                 for (int i = 0; i < a_animations_name_array.Length; i++ )
                 {
+                    // A key not loaded yet (a world avatar made before the game loads its animations)
+                    // joins later, when it is first played.
+                    if (GetAnimation(a_animations_name_array[i]) != null)
                     a_dictionary.Add(a_animations_name_array[i], new EvAvatarAnimation(a_animations_name_array[i] ));
                 }
             }

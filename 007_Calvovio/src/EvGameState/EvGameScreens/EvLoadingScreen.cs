@@ -60,11 +60,11 @@ namespace Calvovio.EvGameState.EvGameScreens
 
 			TransitionOnTime = TimeSpan.FromSeconds(1.0);
 
-			// Only slow loads get a worker thread; without one nothing redraws the screen while
-			// the queued screens are being added.
+			// No load gets a worker thread: OpenGL draws only on the game thread, so nothing
+			// redraws the screen while the queued screens are being added.
 			if (a_slow_loading)
 			{
-				m_background_thread = new Thread(new ThreadStart(BackgroundWorkerThread));
+				m_background_thread = null;
 				// Manual reset, so once Set the wait loop in BackgroundWorkerThread returns true
 				// on every later check and the thread ends.
 				m_background_thread_exit = new ManualResetEvent(false);
@@ -270,7 +270,7 @@ namespace Calvovio.EvGameState.EvGameScreens
 
             // The name is joined under the texture directory and loaded through this screen's own
             // content manager, so UnloadContent frees it.
-            m_background_texture = m_content.Load<Texture2D>(Path.Combine(EvDirectories.ContentTexture2DDirectory, m_texture_name));
+            m_background_texture = m_content.Load<Texture2D>(Path.Combine(EvDirectories.ContentTexture2DDirectory, m_texture_name.Replace('\\', '/')));
 
 			if (m_sprite_batch == null)
 			{

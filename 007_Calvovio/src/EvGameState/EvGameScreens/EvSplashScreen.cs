@@ -87,8 +87,9 @@ namespace Calvovio.EvGameState.EvGameScreens
 
             m_sprite_font = m_content.Load<SpriteFont>(Path.Combine(EvSharedStruct.EvDirectories.ContentFontDirectory, FONT_NAME));
 
-            // The thread is only created here. Update starts it when TIME_TO_WAIT has elapsed.
-            m_background_thread = new Thread(BackgroundWorkerThread);
+            // No worker thread redraws the splash while the resources load: OpenGL draws only on
+            // the game thread, so the load runs there between two ordinary frames.
+            m_background_thread = null;
             // A ManualResetEvent stays signaled once Set, so the worker's wait loop exits on its
             // next check.
             m_background_thread_exit = new ManualResetEvent(false);
@@ -190,8 +191,8 @@ namespace Calvovio.EvGameState.EvGameScreens
                             m_load_start_time = a_game_time;
                             m_background_thread.Start();
                         }
-                        // Runs on the update thread and blocks it. Meanwhile the worker redraws
-                        // the loading text about every 200 ms.
+                        // Runs on the update thread and blocks it; the loading text stays on
+                        // screen until the next frame.
                         this.ScreenManager.LoadGlobalResources();
                         if (m_background_thread != null)
                         {
@@ -241,10 +242,11 @@ namespace Calvovio.EvGameState.EvGameScreens
                             }
                         }
                     }
-                    else if (EvGamePadsManager.GetGamePad(PlayerIndex.One).StartJustPressed)
+                    else if (EvGamePadsManager.GetGamePad(PlayerIndex.One).StartJustPressed || EvKeyboard.IsJustPressed(Keys.Enter))
                     {
                         // Pads are checked from One to Four, and the first one whose Start was
-                        // just pressed becomes the default player.
+                        // just pressed becomes the default player; Enter on the keyboard counts
+                        // as the first pad's Start.
                         EvEngine.DefaultPlayerIndex = PlayerIndex.One;
 
                         // Saving needs a signed-in gamer on the chosen pad. Without one, the

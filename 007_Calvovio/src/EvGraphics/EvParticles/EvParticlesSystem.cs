@@ -124,7 +124,7 @@ namespace Calvovio.EvGraphics.EvParticles
         /// </summary>
         protected override void LoadContent()
         {
-            m_settings = m_content.Load<EvParticlesSettings>(Path.Combine(EvDirectories.ContentParticlesDirectory, m_file_name));
+            m_settings = m_content.Load<EvParticlesSettings>(Path.Combine(EvDirectories.ContentParticlesDirectory, m_file_name.Replace('\\', '/')));
 
             m_blend_state = new BlendState();
             m_blend_state.ColorSourceBlend = m_settings.m_source_blend;

@@ -25,8 +25,10 @@ namespace Calvovio.EvGraphics.EvPostEffects
         Effect m_horizontal_gaussian_blur_effect;
         Effect m_vertical_gaussian_blur_effect;
 
-        bool m_render_extract_glow;
-        bool m_render_horizontal;
+        // On from the start like the two passes below: the engine sets Visible on a component that
+        // is visible already, so OnVisibleChanged never turns these on.
+        bool m_render_extract_glow = true;
+        bool m_render_horizontal = true;
         bool m_render_vertical = true;
         bool m_draw_final_glow = true;
         bool m_use_white_effect = false;
