@@ -50,14 +50,14 @@ namespace AvatarRun
             }
 
             texture = AvatarDash.game.Content.Load<Texture2D>("avalanche");
-            quadEffect = AvatarDash.game.Content.Load<Effect>("simpleEffect");
+            quadEffect = AvatarDash.game.Content.Load<Effect>("SimpleEffect");
             effect = AvatarDash.game.Content.Load<Effect>("RimEffect");
             Model temp2 = AvatarDash.game.Content.Load<Model>("avalancheChunk");
             chunk = new MeshTexture();
             chunk.mesh = temp2.Meshes[0];
             chunk.mesh.MeshParts[0].Effect = effect;
             chunk.texture = AvatarDash.game.Content.Load<Texture2D>("mountainDeco");
-            vertDec = new VertexDeclaration(AvatarDash.game.GraphicsDevice, VertexPositionTexture.VertexElements);
+            vertDec = VertexPositionTexture.VertexDeclaration;
 
         }
 
@@ -97,22 +97,18 @@ namespace AvatarRun
             }
             // Chunks are drawn first with depth writes on; the translucent quads follow without
             // writing depth.
-            AvatarDash.game.GraphicsDevice.VertexDeclaration = vertDec;
             AvatarDash.game.GraphicsDevice.Textures[0] = texture;
             quadEffect.Parameters["View"].SetValue(camera.View);
             quadEffect.Parameters["Projection"].SetValue(camera.Projection);
-            AvatarDash.game.GraphicsDevice.RenderState.DepthBufferWriteEnable = false;
+            AvatarDash.game.GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
             quadEffect.Parameters["Fade"].SetValue(1.0f);
             for (int i = 0; i < quads.Count; i++)
             {
                 quadEffect.Parameters["World"].SetValue(quads[i].world);
-                quadEffect.Begin();
-                quadEffect.CurrentTechnique.Passes[0].Begin();
+                quadEffect.CurrentTechnique.Passes[0].Apply();
                 AvatarDash.game.GraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleStrip, quads[i].verts, 0, 2);
-                quadEffect.CurrentTechnique.Passes[0].End();
-                quadEffect.End();
             }
-            AvatarDash.game.GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
+            AvatarDash.game.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
         }
     }
 }

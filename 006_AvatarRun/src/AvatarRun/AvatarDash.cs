@@ -86,13 +86,16 @@ namespace AvatarRun
             Content.RootDirectory = "Content";
             graphics.PreferredBackBufferWidth = 1280;
             graphics.PreferredBackBufferHeight = 720;
-            graphics.PreferMultiSampling = true;
+            // Off: MonoGame DesktopGL fails to create the device where the display has no
+            // multisampled visual (Xvfb) instead of falling back.
+            graphics.PreferMultiSampling = false;
             Components.Add(new GamerServicesComponent(this));
             Components.Add(new HighscoreComponent(this, null, "AvatarDash"));
             game = this;
-            // The time step is variable, so all motion and timers must scale by ElapsedGameTime
-            // rather than assume a fixed frame length.
-            this.IsFixedTimeStep = false;
+            // A fixed 60 Hz step, as on the console: with a variable step a short frame after a long
+            // one (a software renderer) fails the landing test in Player.findRunSurface and stops
+            // the runner. Motion and timers still scale by ElapsedGameTime.
+            this.IsFixedTimeStep = true;
         }
 
         /// <summary>
@@ -724,7 +727,7 @@ namespace AvatarRun
             }
             else
             {
-                GraphicsDevice.RenderState.DepthBufferEnable = true;
+                GraphicsDevice.DepthStencilState = DepthStencilState.Default;
                 if (menus.selectedTheme == 0)
                 {
                     waterEffect.Parameters["Time"].SetValue((float)gameTime.TotalGameTime.TotalSeconds);
@@ -744,7 +747,7 @@ namespace AvatarRun
                     {
                         continue;
                     }
-                    GraphicsDevice.SetRenderTarget(0, renderTargets[k]);
+                    GraphicsDevice.SetRenderTarget(renderTargets[k]);
                     GraphicsDevice.Clear(Color.CornflowerBlue);
                     if (menus.selectedTheme == 0)
                     {
@@ -774,10 +777,10 @@ namespace AvatarRun
                         GraphicsDevice.Textures[0] = mountainSky.texture;
                         mountainSky.mesh.Draw();
                     }
-                    GraphicsDevice.RenderState.DepthBufferEnable = true;
+                    GraphicsDevice.DepthStencilState = DepthStencilState.Default;
                     players[k].Draw(renderTargets[k]);
                     
-                    GraphicsDevice.RenderState.DepthBufferEnable = true;
+                    GraphicsDevice.DepthStencilState = DepthStencilState.Default;
 
                     //draw island
                     if (menus.selectedTheme == 0)
@@ -788,13 +791,13 @@ namespace AvatarRun
                         effect.Parameters["LightDir"].SetValue(new Vector3(0, 1, -1));
                         effect.Parameters["EyePos"].SetValue(players[k].camera.Position);
                         GraphicsDevice.Textures[0] = island.texture;
-                        GraphicsDevice.RenderState.AlphaBlendEnable = true;
+                        GraphicsDevice.BlendState = BlendState.NonPremultiplied;
                         for (int i = 0; i < islands.Count; i++)
                         {
                             effect.Parameters["World"].SetValue(Matrix.CreateScale(2,2,1) * Matrix.CreateRotationZ(islands[i].W) * Matrix.CreateRotationX(-1.57f) * Matrix.CreateTranslation(new Vector3(islands[i].X, islands[i].Y, islands[i].Z)));
                             island.mesh.Draw();
                         }
-                        GraphicsDevice.RenderState.AlphaBlendEnable = false;
+                        GraphicsDevice.BlendState = BlendState.Opaque;
                         //end draw island
 
                         //draw shark
@@ -832,7 +835,7 @@ namespace AvatarRun
                     }
                     else
                     {
-                        GraphicsDevice.RenderState.AlphaBlendEnable = true;
+                        GraphicsDevice.BlendState = BlendState.NonPremultiplied;
                         fogEffect.Parameters["World"].SetValue(Matrix.CreateScale(7, 3, 3) * Matrix.CreateTranslation(new Vector3(players[k].camera.Position.X, 0, 0)) * Matrix.CreateRotationX(-1.57f));
                         fogEffect.Parameters["View"].SetValue(players[k].camera.View);
                         fogEffect.Parameters["Projection"].SetValue(players[k].camera.Projection);
@@ -879,7 +882,7 @@ namespace AvatarRun
                     // either "time's up" (clock reached 0 in timed mode) or "game over".
                     if (players[k].gameOver && gameOverTimer > 0)
                     {
-                        spriteBatch.Begin();
+                        spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                         spriteBatch.Draw(darken, new Rectangle(0, 0, renderTargets[0].Width, renderTargets[0].Height), Color.White);
                         if (menus.selectedGametype == 0 && speedRunCounter <= 0)
                         {
@@ -893,7 +896,7 @@ namespace AvatarRun
                     }
                     if (paused && !players[k].gameOver)
                     {
-                        spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+                        spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                         spriteBatch.Draw(darken, new Rectangle(0, 0, 1280, 720), Color.White);
                         spriteBatch.Draw(pausedText, new Vector2(640, renderTargets[k].Height * 0.5f), null, Color.White, 0, new Vector2(pausedText.Width, pausedText.Height) * 0.5f, 1.0f, SpriteEffects.None, 0);
                         spriteBatch.End();
@@ -901,7 +904,7 @@ namespace AvatarRun
                 }
                 // Restores the back buffer before the per-player textures are composed onto the
                 // screen.
-                GraphicsDevice.SetRenderTarget(0, null);
+                GraphicsDevice.SetRenderTarget(null);
                 if (players.Count > 0)
                 {
                     bool allGameOver = true;
@@ -922,7 +925,7 @@ namespace AvatarRun
                         {
                             if (menus.currentScreen == Screens.Ingame && menus.targetScreen != Screens.Stats)
                             {
-                                spriteBatch.Begin();
+                                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                                 spriteBatch.Draw(gameOverText, new Vector2(640, renderTargets[0].Height * 0.5f), null, Color.White, 0, new Vector2(gameOverText.Width, gameOverText.Height) * 0.5f, 1.0f, SpriteEffects.None, 0);
                                 spriteBatch.End();
                             }
@@ -932,14 +935,14 @@ namespace AvatarRun
                             menus.switchTo(Screens.Stats);
                         }
                     }
-                    spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
+                    spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque);
                     // Views are stacked vertically. With two players the offset is 720 / 2 = 360,
                     // so player 2's view starts at Y = 360.
                     Vector2 trans = new Vector2(0, graphics.PreferredBackBufferHeight / players.Count);
 
                     for (int i = 0; i < players.Count; i++)
                     {
-                        spriteBatch.Draw(renderTargets[i].GetTexture(), trans * i, Color.White);
+                        spriteBatch.Draw(renderTargets[i], trans * i, Color.White);
                     }
                     spriteBatch.End();
                 }
@@ -991,7 +994,7 @@ namespace AvatarRun
             {
                 // PreserveContents keeps each target's contents between binding it for drawing and
                 // reading it back when the views are composed.
-                RenderTarget2D renderTarget = new RenderTarget2D(GraphicsDevice, (int)renderTargetResolution.X, (int)renderTargetResolution.Y, 0, SurfaceFormat.Color, GraphicsDevice.PresentationParameters.MultiSampleType, GraphicsDevice.PresentationParameters.MultiSampleQuality, RenderTargetUsage.PreserveContents);
+                RenderTarget2D renderTarget = new RenderTarget2D(GraphicsDevice, (int)renderTargetResolution.X, (int)renderTargetResolution.Y, false, SurfaceFormat.Color, DepthFormat.Depth24, GraphicsDevice.PresentationParameters.MultiSampleCount, RenderTargetUsage.PreserveContents);
                 players[i].UpdateAspectRatio(aspect);
                 renderTargets.Add(renderTarget);
             }

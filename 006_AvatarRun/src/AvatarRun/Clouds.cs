@@ -87,7 +87,7 @@ namespace AvatarRun
             }
 
             //Create vertex declaration
-            vertDec = new VertexDeclaration(AvatarDash.game.GraphicsDevice, VertexPositionTexture.VertexElements);
+            vertDec = VertexPositionTexture.VertexDeclaration;
             
         }
 
@@ -123,8 +123,8 @@ namespace AvatarRun
 
             // Blending is turned on and left on after drawing; depth writes are off so overlapping
             // transparent clouds do not hide each other.
-            AvatarDash.game.GraphicsDevice.RenderState.AlphaBlendEnable = true;
-            AvatarDash.game.GraphicsDevice.RenderState.DepthBufferWriteEnable = false;
+            AvatarDash.game.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
+            AvatarDash.game.GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
 
             // Each cloud is scaled by 2, moved to follow the camera's X, then turned about -90
             // degrees on X, so the offset is applied before the rotation.
@@ -141,7 +141,7 @@ namespace AvatarRun
             }
 
             // Depth writes go back on so later opaque geometry sorts correctly.
-            AvatarDash.game.GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
+            AvatarDash.game.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
         }
     }
 }

@@ -77,7 +77,6 @@ namespace AvatarRun
             effect.Parameters["Projection"].SetValue(camera.Projection);
             effect.Parameters["LightDir"].SetValue(new Vector3(0, 1, -1));
             effect.Parameters["WaterTint"].SetValue(0f);
-            effect.CommitChanges();
             AvatarDash.game.GraphicsDevice.Textures[0] = texture;
             model.Meshes[0].Draw();
         }

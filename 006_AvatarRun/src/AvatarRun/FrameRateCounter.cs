@@ -62,7 +62,7 @@ namespace AvatarRun
 
 			String fps = string.Format("fps: {0}", frameRate);
 
-			spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+			spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
 			// A black copy offset by (2, 1) behind the white text forms a drop shadow.
 			spriteBatch.DrawString(spriteFont, fps, new Vector2(66, 33), Color.Black);

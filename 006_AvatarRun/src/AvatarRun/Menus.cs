@@ -953,7 +953,7 @@ namespace AvatarRun
         public void Draw()
         {
             // draws the background images to the screen
-            AvatarDash.game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+            AvatarDash.game.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             // The menu backdrop is left out on the stats screen, and on the purchase screen when
             // it was reached mid-game, so what lies behind stays visible.
             if (currentScreen != Screens.Stats)
@@ -1134,7 +1134,7 @@ namespace AvatarRun
 
                     // draw the 3D
                     AvatarDash.game.spriteBatch.End();
-                    AvatarDash.game.GraphicsDevice.RenderState.DepthBufferEnable = true;
+                    AvatarDash.game.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
 
                     effect.Parameters["View"].SetValue(View);
                     effect.Parameters["Projection"].SetValue(Projection);
@@ -1158,7 +1158,7 @@ namespace AvatarRun
                         themeSelectModels[1][i].mesh.Draw();
                     }
 
-                    AvatarDash.game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+                    AvatarDash.game.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
                     if (Guide.IsTrialMode)
                     {

@@ -24,7 +24,7 @@ namespace AvatarRun
 
         public Octopus()
         {
-            vertDec = new VertexDeclaration(AvatarDash.game.GraphicsDevice, VertexPositionTexture.VertexElements);
+            vertDec = VertexPositionTexture.VertexDeclaration;
             float length = 20;
 
             baseRotation.Add(0.4f);
@@ -110,18 +110,17 @@ namespace AvatarRun
 
         public void Draw(Camera camera)
         {
-            AvatarDash.game.GraphicsDevice.VertexDeclaration = vertDec;
 
             effect.Parameters["View"].SetValue(camera.View);
             effect.Parameters["Projection"].SetValue(camera.Projection);
             effect.Parameters["Fade"].SetValue(1.0f);
             AvatarDash.game.GraphicsDevice.Textures[0] = texture;
-            AvatarDash.game.GraphicsDevice.RenderState.AlphaBlendEnable = true;
+            AvatarDash.game.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
 
             // Depth writes are off while the blended strips draw so overlapping arms don't hide
             // each other's translucent edges; they are switched back on below for later draw
             // calls.
-            AvatarDash.game.GraphicsDevice.RenderState.DepthBufferWriteEnable = false;
+            AvatarDash.game.GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
 
             for (int j = 0; j < arms.Count; j++)
             {
@@ -130,15 +129,12 @@ namespace AvatarRun
                 if (verts[j].Count > 2)
                 {
                     effect.Parameters["World"].SetValue(Matrix.CreateRotationZ(baseRotation[j]) * Matrix.CreateTranslation(basePos[j]));
-                    effect.Begin();
-                    effect.Techniques[0].Passes[0].Begin();
+                    effect.Techniques[0].Passes[0].Apply();
                     AvatarDash.game.GraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleStrip, verts[j].ToArray(), 0, verts[j].Count - 2);
-                    effect.Techniques[0].Passes[0].End();
-                    effect.End();
                 }
             }
 
-            AvatarDash.game.GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
+            AvatarDash.game.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
         }
     }
 }

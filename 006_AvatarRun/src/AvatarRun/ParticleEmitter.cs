@@ -50,7 +50,7 @@ namespace AvatarRun
                 gravity = -Vector3.UnitY;
             else gravity = Vector3.Zero;
 
-            vertDec = new VertexDeclaration(AvatarDash.game.GraphicsDevice, VertexPositionTexture.VertexElements);
+            vertDec = VertexPositionTexture.VertexDeclaration;
         }
 
         public void Update(GameTime gameTime)
@@ -69,14 +69,13 @@ namespace AvatarRun
         public void Draw(Camera camera)
         {
 
-            AvatarDash.game.GraphicsDevice.VertexDeclaration = vertDec;
             AvatarDash.game.GraphicsDevice.Textures[0] = texture;
             effect.Parameters["View"].SetValue(camera.View);
 
             effect.Parameters["Projection"].SetValue(camera.Projection);
             // Depth writes are off so overlapping translucent particles do not hide one another;
             // they are restored after the loop.
-            AvatarDash.game.GraphicsDevice.RenderState.DepthBufferWriteEnable = false;
+            AvatarDash.game.GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
             for (int i = 0; i < particles.Count; i++){
                 // The Fade parameter is set per particle because particles in one emitter may
                 // differ in fade.
@@ -89,15 +88,12 @@ namespace AvatarRun
                     effect.Parameters["World"].SetValue(Matrix.CreateScale(particles[i].scale) * Matrix.CreateBillboard(particles[i].quad.position, camera.Position, camera.Up, camera.Direction));
                 else
                     effect.Parameters["World"].SetValue(Matrix.CreateBillboard(particles[i].quad.position, camera.Position, camera.Up, camera.Direction));
-                // Each particle gets its own Begin/End so the World and Fade values just set are
+                // Each particle gets its own Apply so the World and Fade values just set are
                 // applied before drawing.
-                effect.Begin();
-                effect.CurrentTechnique.Passes[0].Begin();
+                effect.CurrentTechnique.Passes[0].Apply();
                 AvatarDash.game.GraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleStrip, particles[i].quad.verts, 0, 2);
-                effect.CurrentTechnique.Passes[0].End();
-                effect.End();
             }
-            AvatarDash.game.GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
+            AvatarDash.game.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
             
         }
     }

@@ -81,7 +81,7 @@ namespace AvatarRun
                 effect = AvatarDash.game.Content.Load<Effect>("RimEffect");
                 depthEffect = AvatarDash.game.Content.Load<Effect>("Depth");
 
-                debugEffect = new Microsoft.Xna.Framework.Graphics.BasicEffect(graphics, null);
+                debugEffect = new Microsoft.Xna.Framework.Graphics.BasicEffect(graphics);
                 debugEffect.World = Microsoft.Xna.Framework.Matrix.Identity;
 
                 // Loads deco1 to deco5 into list slots 0 to 4. Decoration indices chosen below
@@ -321,8 +321,8 @@ namespace AvatarRun
             // the original pos.Z.
             position.Z -= platformSize.Z;
 
-            Microsoft.Xna.Framework.Graphics.Color color = Microsoft.Xna.Framework.Graphics.Color.White;
-            Microsoft.Xna.Framework.Graphics.Color colorWhite = Microsoft.Xna.Framework.Graphics.Color.Gray;
+            Microsoft.Xna.Framework.Color color = Microsoft.Xna.Framework.Color.White;
+            Microsoft.Xna.Framework.Color colorWhite = Microsoft.Xna.Framework.Color.Gray;
 
             // Each corner is position plus a factor times the size per axis. For example, minB is
             // X - (length + 0.5), Y - 15 × height, Z - 16.
@@ -436,7 +436,7 @@ namespace AvatarRun
             // bottom and sides.
             if (camera.Frustum.Contains(collision) == ContainmentType.Disjoint)
                 return;
-            AvatarDash.game.GraphicsDevice.RenderState.DepthBufferEnable = true;
+            AvatarDash.game.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
             if (collapsable)
             {
                 effect.Parameters["Projection"].SetValue(camera.Projection);
@@ -469,15 +469,10 @@ namespace AvatarRun
                 {
                     case 0:
                         AvatarDash.game.GraphicsDevice.Textures[0] = woodPlat.texture;
-                        // CommitChanges is needed after setting parameters inside an active effect
-                        // pass. Without it, the new World value and texture are not applied to
-                        // this draw.
-                        effect.CommitChanges();
                         woodPlat.mesh.Draw();
                         break;
                     default:
                         AvatarDash.game.GraphicsDevice.Textures[0] = ropeBridge.texture;
-                        effect.CommitChanges();
                         ropeBridge.mesh.Draw();
                         break;
                 }
@@ -509,33 +504,27 @@ namespace AvatarRun
                 if (AvatarDash.game.menus.selectedTheme == 0)
                 {
                     AvatarDash.game.GraphicsDevice.Textures[0] = leftEndBeach.texture;
-                    effect.CommitChanges();
                     leftEndBeach.mesh.Draw();
 
                     effect.Parameters["World"].SetValue(rightWorld);
                     AvatarDash.game.GraphicsDevice.Textures[0] = rightEndBeach.texture;
-                    effect.CommitChanges();
                     rightEndBeach.mesh.Draw();
 
                     effect.Parameters["World"].SetValue(midWorld);
                     AvatarDash.game.GraphicsDevice.Textures[0] = middleBeach.texture;
-                    effect.CommitChanges();
                     middleBeach.mesh.Draw();
                 }
                 else
                 {
                     AvatarDash.game.GraphicsDevice.Textures[0] = leftEndMountain.texture;
-                    effect.CommitChanges();
                     leftEndMountain.mesh.Draw();
 
                     effect.Parameters["World"].SetValue(rightWorld);
                     AvatarDash.game.GraphicsDevice.Textures[0] = rightEndMountain.texture;
-                    effect.CommitChanges();
                     rightEndMountain.mesh.Draw();
 
                     effect.Parameters["World"].SetValue(midWorld);
                     AvatarDash.game.GraphicsDevice.Textures[0] = middleMountain.texture;
-                    effect.CommitChanges();
                     middleMountain.mesh.Draw();
                 }
 
@@ -561,7 +550,6 @@ namespace AvatarRun
                             effect.Parameters["World"].SetValue(decoWorld[i]);
                         }
                         AvatarDash.game.GraphicsDevice.Textures[0] = decoModels[decoIdx[i]].texture;
-                        effect.CommitChanges();
                         decoModels[decoIdx[i]].mesh.Draw();
                     }
                 }
@@ -574,7 +562,6 @@ namespace AvatarRun
                         // Winter decorations reuse the same indices, so both lists must hold at
                         // least five models.
                         AvatarDash.game.GraphicsDevice.Textures[0] = mountainDecoModels[decoIdx[i]].texture;
-                        effect.CommitChanges();
                         mountainDecoModels[decoIdx[i]].mesh.Draw();
                     }
                 }
@@ -586,12 +573,10 @@ namespace AvatarRun
                     {
                         case 0:
                             AvatarDash.game.GraphicsDevice.Textures[0] = arch.texture;
-                            effect.CommitChanges();
                             arch.mesh.Draw();
                             break;
                         default:
                             AvatarDash.game.GraphicsDevice.Textures[0] = snowArch.texture;
-                            effect.CommitChanges();
                             snowArch.mesh.Draw();
                             break;
                     }

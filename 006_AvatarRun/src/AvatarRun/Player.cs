@@ -118,7 +118,7 @@ namespace AvatarRun
             hudBackdrop = AvatarDash.game.Content.Load<Texture2D>("hud");
             // 64x64 target for the HUD mugshot; PreserveContents keeps the image after the target
             // is switched away, since it is drawn once and reused every frame.
-            playerHead = new RenderTarget2D(AvatarDash.game.GraphicsDevice, 64, 64, 1, SurfaceFormat.Color, AvatarDash.game.GraphicsDevice.PresentationParameters.MultiSampleType, AvatarDash.game.GraphicsDevice.PresentationParameters.MultiSampleQuality, RenderTargetUsage.PreserveContents);
+            playerHead = new RenderTarget2D(AvatarDash.game.GraphicsDevice, 64, 64, false, SurfaceFormat.Color, DepthFormat.Depth24, AvatarDash.game.GraphicsDevice.PresentationParameters.MultiSampleCount, RenderTargetUsage.PreserveContents);
             sweatBar = AvatarDash.game.Content.Load<Texture2D>("sweatBar");
             shadow = new MeshTexture();
             Model shadowModel = AvatarDash.game.Content.Load<Model>("shadowMesh");
@@ -276,8 +276,8 @@ namespace AvatarRun
             animController.Play(animController.Animations[AvatarAnims.Mugshot], 0);
             animController.Update(new TimeSpan(0, 0, 0, 0, 100));
             // Change the render target to our Mugshot
-            AvatarDash.game.GraphicsDevice.SetRenderTarget(0, playerHead);
-            AvatarDash.game.GraphicsDevice.Clear(Color.TransparentBlack);
+            AvatarDash.game.GraphicsDevice.SetRenderTarget(playerHead);
+            AvatarDash.game.GraphicsDevice.Clear(Color.Transparent);
 
             //Camera settings
             Matrix view = Matrix.CreateLookAt(Vector3.UnitZ, Vector3.Zero, Vector3.UnitY);
@@ -293,7 +293,7 @@ namespace AvatarRun
             avatarRenderer.Draw(animController.BoneTransforms, customExpression);
 
             // Change the render target back to the backbuffer
-            AvatarDash.game.GraphicsDevice.SetRenderTarget(0, null);
+            AvatarDash.game.GraphicsDevice.SetRenderTarget(null);
             mugshotDrawn = true;
 
             // The renderer is shared with the main scene, so the gameplay view and projection must
@@ -729,7 +729,7 @@ namespace AvatarRun
                 if (!mugshotDrawn)
                 {
                     renderMugshot();
-                    AvatarDash.game.GraphicsDevice.SetRenderTarget(0, rt);
+                    AvatarDash.game.GraphicsDevice.SetRenderTarget(rt);
                 }
                 avatarRenderer.Draw(animController.BoneTransforms, customExpression);
             }
@@ -756,16 +756,16 @@ namespace AvatarRun
             shadowEffect.Parameters["Projection"].SetValue(camera.Projection);
             shadowEffect.Parameters["Fade"].SetValue(shadowFade * 0.75f);
 
-            AvatarDash.game.GraphicsDevice.RenderState.AlphaBlendEnable = true;
-            AvatarDash.game.GraphicsDevice.RenderState.DepthBufferWriteEnable = false;
+            AvatarDash.game.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
+            AvatarDash.game.GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
             AvatarDash.game.GraphicsDevice.Textures[0] = shadow.texture;
             shadow.mesh.Draw();
-            AvatarDash.game.GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
+            AvatarDash.game.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
         }
 
         public void drawHud(int idx)
         {
-            AvatarDash.game.GraphicsDevice.RenderState.AlphaBlendEnable = true;
+            AvatarDash.game.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
             for (int i = 0; i < particleEmitters.Count; i++)
             {
                 particleEmitters[i].Draw(camera);
@@ -784,11 +784,11 @@ namespace AvatarRun
                     offset.Y = -60;
                 }
             }
-            AvatarDash.game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+            AvatarDash.game.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             AvatarDash.game.spriteBatch.Draw(hudBackdrop, hudPos + offset, Color.White);
             if (mugshotDrawn)
             {
-                AvatarDash.game.spriteBatch.Draw(playerHead.GetTexture(), mugshotPos + offset, Color.White);
+                AvatarDash.game.spriteBatch.Draw(playerHead, mugshotPos + offset, Color.White);
             }
             AvatarDash.game.spriteBatch.DrawString(AvatarDash.game.hudFont, score.ToString("0."), scorePos + offset, Color.White);
             if (AvatarDash.game.menus.selectedGametype == (int)Gametype.SpeedRun)

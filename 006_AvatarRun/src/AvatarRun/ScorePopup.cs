@@ -40,7 +40,7 @@ namespace AvatarRun
                 verts[2].TextureCoordinate = new Vector2(1, 0);
                 verts[3].TextureCoordinate = new Vector2(0, 0);
 
-                vertDec = new VertexDeclaration(AvatarDash.game.GraphicsDevice, VertexPositionTexture.VertexElements);
+                vertDec = VertexPositionTexture.VertexDeclaration;
             }
             position = pos;
             fade = 1;
@@ -64,10 +64,8 @@ namespace AvatarRun
 
             // Depth writes are off so the transparent quad hides nothing drawn after it. Only
             // depth writes are restored at the end; blend states stay set.
-            AvatarDash.game.GraphicsDevice.RenderState.DepthBufferWriteEnable = false;
-            AvatarDash.game.GraphicsDevice.RenderState.AlphaBlendEnable = true;
-            AvatarDash.game.GraphicsDevice.RenderState.SourceBlend = Blend.SourceAlpha;
-            AvatarDash.game.GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
+            AvatarDash.game.GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
+            AvatarDash.game.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
 
             // Type 0 shows plus25; any other value shows plus50.
             if (type == 0)
@@ -79,18 +77,13 @@ namespace AvatarRun
                 AvatarDash.game.GraphicsDevice.Textures[0] = plus50;
             }
 
-            AvatarDash.game.GraphicsDevice.VertexDeclaration = vertDec;
-
-            effect.Begin();
-            effect.CurrentTechnique.Passes[0].Begin();
+            effect.CurrentTechnique.Passes[0].Apply();
 
             // Four strip vertices make two triangles.
             AvatarDash.game.GraphicsDevice.DrawUserPrimitives<VertexPositionTexture>(PrimitiveType.TriangleStrip, verts, 0, 2);
 
-            effect.CurrentTechnique.Passes[0].End();
-            effect.End();
 
-            AvatarDash.game.GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
+            AvatarDash.game.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
         }
     }
 

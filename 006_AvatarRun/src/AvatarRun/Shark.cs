@@ -104,13 +104,11 @@ namespace AvatarRun
             rimLight.Parameters["WaterTint"].SetValue(0f);
             rimLight.Parameters["World"].SetValue(Matrix.CreateScale(3) * Matrix.CreateRotationY(finRot) * Matrix.CreateTranslation(finPos));
             AvatarDash.game.GraphicsDevice.Textures[0] = sharkFins.texture;
-            rimLight.CommitChanges();
             sharkFins.mesh.Draw();
 
             // 3.14 then -1.57 about Z leaves a net quarter turn, standing the body upright.
             rimLight.Parameters["World"].SetValue(Matrix.CreateScale(4) * Matrix.CreateRotationZ(3.14f) * Matrix.CreateRotationZ(-1.57f) * Matrix.CreateTranslation(sharkPos));
             AvatarDash.game.GraphicsDevice.Textures[0] = shark.texture;
-            rimLight.CommitChanges();
             shark.mesh.Draw();
 
         }
