@@ -9,13 +9,10 @@ using Calvovio.EvGameState;
 using Henge3D.Physics;
 using Calvovio.EvGameState.EvGameScreens;
 using Microsoft.Xna.Framework.Input;
-using Calvovio.EvCharacter;
-using Calvovio.EvObjects;
 using ZoomEngine.Animation;
 using Calvovio.EvGameState.EvGameScreens.EvMenuScreens;
 using Calvovio.EvGameState.EvGameScreens.EvMenuItems;
 using AvatarBowling;
-using Calvovio.EvMath;
 using System.IO;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Storage;
@@ -26,7 +23,7 @@ namespace AvatarBowling
     /// Game entry point; builds the engine, sets physics pool sizes, queues the main menu and saves
     /// settings when content is unloaded.
     /// </summary>
-    public class AvatarBowling : Game
+    public class AvatarBowling : Microsoft.Xna.Framework.Game
     {
         /// <summary>
         /// Also sizes the physics contact pool in the constructor, so raising it raises
@@ -65,7 +62,7 @@ namespace AvatarBowling
         {
             // The save container is opened under EvEngine.GameTitle, so changing this string moves
             // the save location and existing saves are no longer found.
-            EvEngine.GameTitle = "Avatar Jump";
+            EvEngine.GameTitle = GAME_TITLE;
             Content.RootDirectory = "Content";
 
             m_engine = new EvEngine(this);

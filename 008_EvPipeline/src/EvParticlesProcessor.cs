@@ -79,7 +79,7 @@ namespace EvPipeline
             }
 
             //Chain to the response processor
-            input.m_effect = context.Convert<MaterialContent, MaterialContent>(mat_effect, "MaterialProcessor");
+            input.m_effect = context.Convert<MaterialContent, MaterialContent>(mat_effect, "EngineMaterialProcessor");
 
             return input;            
         }

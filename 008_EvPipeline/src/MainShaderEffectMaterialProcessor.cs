@@ -201,7 +201,7 @@ namespace EvPipeline
     /// the material's maps; MainShaderModelProcessor routes its materials here by name.
     /// </summary>
     [ContentProcessor(DisplayName = "Material - Calvovio Processor")]
-    public class MainShaderMaterialProcessor : MaterialProcessor
+    public class MainShaderMaterialProcessor : EngineMaterialProcessor
     {
         public override MaterialContent Process(MaterialContent a_input, ContentProcessorContext a_context)
         {
@@ -209,6 +209,49 @@ namespace EvPipeline
             EffectMaterialContent material = MaterialProcessorHelper.ProcessMaterial(a_input, a_context, out effect_filename);
             material.Effect = new ExternalReference<EffectContent>(effect_filename);
             return base.Process(material, a_context);
+        }
+    }
+
+    /// <summary>
+    /// A material processor for materials that use the engine's shaders and textures (models,
+    /// particle systems).
+    /// </summary>
+    [ContentProcessor(DisplayName = "Material - Calvovio engine assets")]
+    public class EngineMaterialProcessor : MaterialProcessor
+    {
+
+        /// <summary>
+        /// The engine's shaders lie outside the game's content folder: they are built under the
+        /// name they have in the engine's content (Shaders/DiffuseShader...), inside the game's
+        /// output, where the model's reference can reach them.
+        /// </summary>
+        protected override ExternalReference<CompiledEffectContent> BuildEffect(ExternalReference<EffectContent> an_effect, ContentProcessorContext a_context)
+        {
+            return a_context.BuildAsset<EffectContent, CompiledEffectContent>(an_effect, "EffectProcessor", null, "EffectImporter", EngineAssetName(an_effect.Filename));
+        }
+
+        /// <summary>
+        /// Same for the engine's textures (black.dds).
+        /// </summary>
+        protected override ExternalReference<TextureContent> BuildTexture(string a_texture_name, ExternalReference<TextureContent> a_texture, ContentProcessorContext a_context)
+        {
+            string asset_name = EngineAssetName(a_texture.Filename);
+            if (asset_name == null)
+                return base.BuildTexture(a_texture_name, a_texture, a_context);
+            return a_context.BuildAsset<TextureContent, TextureContent>(a_texture, "TextureProcessor", null, null, asset_name);
+        }
+
+        /// <summary>
+        /// The asset name of a file of the engine's content folder (EV_ENGINE/Content), or null.
+        /// </summary>
+        static string EngineAssetName(string a_filename)
+        {
+            string engine_content = Path.GetFullPath(Path.Combine(System.Environment.GetEnvironmentVariable("EV_ENGINE"), "Content")) + Path.DirectorySeparatorChar;
+            string full = Path.GetFullPath(a_filename);
+            if (!full.StartsWith(engine_content))
+                return null;
+            string relative = full.Substring(engine_content.Length);
+            return Path.Combine(Path.GetDirectoryName(relative), Path.GetFileNameWithoutExtension(relative)).Replace('\\', '/');
         }
     }
 

@@ -136,6 +136,12 @@ namespace Henge3D.Physics
         private bool m_wake_pending;
 
         /// <summary>
+        /// Set to inactive since the last step: Jitter2 puts the body to sleep only at the next step,
+        /// and moving it before then would wake it.
+        /// </summary>
+        private bool m_sleep_pending;
+
+        /// <summary>
         /// Centre of mass in the body's local frame, and the mass properties when the model gives them.
         /// </summary>
         private Vector3 m_center_of_mass;
@@ -221,7 +227,7 @@ namespace Henge3D.Physics
         {
             get
             {
-                if (m_frozen)
+                if (m_frozen || m_sleep_pending)
                     return false;
                 if (m_body == null)
                     return m_active;
@@ -231,6 +237,7 @@ namespace Henge3D.Physics
             {
                 m_active = value;
                 m_wake_pending = value && !m_frozen;
+                m_sleep_pending = !value && !m_frozen;
                 if (m_body != null && !m_frozen)
                     m_body.SetActivationState(value);
             }
@@ -297,6 +304,7 @@ namespace Henge3D.Physics
         {
             m_frozen = true;
             m_wake_pending = false;
+            m_sleep_pending = false;
             m_linear_velocity = Vector3.Zero;
             m_angular_velocity = Vector3.Zero;
             if (m_body != null)
@@ -311,6 +319,7 @@ namespace Henge3D.Physics
             m_frozen = false;
             m_active = true;
             m_wake_pending = true;
+            m_sleep_pending = false;
             if (m_body != null)
                 m_body.MotionType = MotionType.Dynamic;
         }
@@ -324,6 +333,7 @@ namespace Henge3D.Physics
             {
                 m_body.Torque += ToJVector(a_torque);
                 m_body.SetActivationState(true);
+                m_sleep_pending = false;
             }
         }
 
@@ -337,6 +347,7 @@ namespace Henge3D.Physics
                 JVector at = m_body.Position + ToJVector(a_offset);
                 m_body.ApplyImpulse(ToJVector(a_impulse), at, true);
                 m_wake_pending = true;
+                m_sleep_pending = false;
             }
         }
 
@@ -433,6 +444,7 @@ namespace Henge3D.Physics
         internal void AfterStep()
         {
             m_wake_pending = false;
+            m_sleep_pending = false;
             if (OnCollision == null || m_body == null || !m_body.IsActive)
                 return;
             foreach (Arbiter arbiter in m_body.Contacts)

@@ -37,6 +37,10 @@ namespace JigLibX.Physics
         private bool m_has_inertia;
         private float m_deactivation_time = -1f;
         private bool m_wake_pending;
+        /// <summary>
+        /// A velocity set on a body that Jitter2 put (back) to sleep in the same step: retried.
+        /// </summary>
+        private bool m_velocity_pending;
 
         #endregion
 
@@ -130,7 +134,10 @@ namespace JigLibX.Physics
             {
                 m_velocity = value;
                 if (m_body != null && m_body.MotionType != MotionType.Static)
+                {
                     m_body.Velocity = JitterConvert.ToJVector(value);
+                    m_velocity_pending = true;
+                }
             }
         }
 
@@ -253,9 +260,24 @@ namespace JigLibX.Physics
             m_system = null;
         }
 
+        /// <summary>
+        /// Jitter2 can put a body to sleep in the very step that a new velocity and SetActive
+        /// reach it (its rest timer had run out): it is woken again with that velocity.
+        /// </summary>
+        internal void BeforeStep()
+        {
+            if (m_velocity_pending && m_body != null && !m_body.IsActive)
+            {
+                m_body.SetActivationState(true);
+                m_body.Velocity = JitterConvert.ToJVector(m_velocity);
+            }
+        }
+
         internal void AfterStep()
         {
-            m_wake_pending = false;
+            if (m_body == null || m_body.IsActive)
+                m_velocity_pending = false;
+            m_wake_pending = m_velocity_pending;
         }
 
         /// <summary>
@@ -465,6 +487,8 @@ namespace JigLibX.Physics
                 return;
             foreach (Controller controller in m_controllers.ToArray())
                 controller.UpdateController(a_dt);
+            foreach (Body body in m_bodies)
+                body.BeforeStep();
             m_world.Step(a_dt, false);
             foreach (Body body in m_bodies)
                 body.AfterStep();

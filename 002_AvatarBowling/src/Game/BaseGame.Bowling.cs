@@ -6,12 +6,9 @@ using Calvovio.EvUnitTest;
 using Calvovio.EvGraphics;
 using Calvovio.EvSound;
 
-using Calvovio.EvMenuState;
 using Calvovio.EvFiniteStateMachine;
-using Calvovio.EvVirtualKeyboard;
 using Calvovio.EvHelpers;
 using Calvovio.EvGraphics.EvParticles;
-using Calvovio.EvGraphics.EvModelJoint;
 
 using Henge3D;
 using Henge3D.Physics;
@@ -21,14 +18,11 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Calvovio.EvGameEntity.EvAvatar;
-using Calvovio.EvGameEntity.EvAvatar.EvAvatarCharacter;
 using Microsoft.Xna.Framework.GamerServices;
-using Calvovio.EvGame;
 using ZoomEngine.Animation;
 
 using AvatarBowling.GameScreens;
 using Calvovio.EvCameras;
-using Calvovio.EvHighScore;
 #endregion
 
 namespace AvatarBowling.Game

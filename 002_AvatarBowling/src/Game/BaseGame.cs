@@ -20,7 +20,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Calvovio.EvGraphics.EvParticles;
-using Calvovio.EvGame;
 using ZoomEngine.Animation;
 using AvatarBowling.GameScreens;
 using Calvovio.EvInput;
@@ -1564,8 +1563,8 @@ namespace AvatarBowling.Game
                 SetCameraOnBall();
                 m_trail_fx_emitter.Start(a_ball_start_position, m_game_time);
                 m_ball_has_been_thrown = true;
-                // The fourth argument repeats ElapsedRealTime rather than ElapsedGameTime.
-                m_ball_time_of_throw = new GameTime(m_game_time.TotalRealTime, m_game_time.ElapsedRealTime, m_game_time.TotalGameTime, m_game_time.ElapsedRealTime);
+                // XNA 4.0's GameTime holds the game time only (no real time).
+                m_ball_time_of_throw = new GameTime(m_game_time.TotalGameTime, m_game_time.ElapsedGameTime);
             }
         }
 

@@ -196,7 +196,7 @@ namespace AvatarBowling.Game
                 {// rendering stuff
                     // Clearing the screen is the only rendering done, so the scene is shown
                     // through whatever the engine draws.
-                    engine.ClearScreen(Microsoft.Xna.Framework.Graphics.Color.CornflowerBlue);
+                    engine.ClearScreen(Microsoft.Xna.Framework.Color.CornflowerBlue);
                 }
             );
         }
@@ -261,7 +261,7 @@ namespace AvatarBowling.Game
                 }
                 , delegate(Microsoft.Xna.Framework.GameTime a_game_time)
                 {// rendering stuff
-                    engine.ClearScreen(Microsoft.Xna.Framework.Graphics.Color.CornflowerBlue);
+                    engine.ClearScreen(Microsoft.Xna.Framework.Color.CornflowerBlue);
                 }
             );
         }
@@ -307,7 +307,7 @@ namespace AvatarBowling.Game
                 }
                 , delegate(Microsoft.Xna.Framework.GameTime a_game_time)
                 {// rendering stuff
-                    engine.ClearScreen(Microsoft.Xna.Framework.Graphics.Color.CornflowerBlue);
+                    engine.ClearScreen(Microsoft.Xna.Framework.Color.CornflowerBlue);
                 }
             );
         }
@@ -354,7 +354,7 @@ namespace AvatarBowling.Game
                 }
                 , delegate(Microsoft.Xna.Framework.GameTime a_game_time)
                 {// rendering stuff
-                    engine.ClearScreen(Microsoft.Xna.Framework.Graphics.Color.CornflowerBlue);
+                    engine.ClearScreen(Microsoft.Xna.Framework.Color.CornflowerBlue);
                 }
             );
         }
@@ -393,7 +393,7 @@ namespace AvatarBowling.Game
                 }
                 , delegate(Microsoft.Xna.Framework.GameTime a_game_time)
                 {// rendering stuff
-                    engine.ClearScreen(Microsoft.Xna.Framework.Graphics.Color.CornflowerBlue);
+                    engine.ClearScreen(Microsoft.Xna.Framework.Color.CornflowerBlue);
                 }
             );
         }

@@ -22,7 +22,7 @@ using Calvovio.EvGraphics;
 using Calvovio.EvInput;
 using Calvovio.EvGameEntity.EvAvatar;
 using Calvovio.EvCameras;
-using Calvovio.EvGameEntity.EvAvatar.EvAvatarAnimationPlayer;
+using static Calvovio.EvGameEntity.EvAvatar.EvAvatarAnimationPlayer;
 using ZoomEngine.Animation;
 using System.IO;
 
@@ -220,7 +220,7 @@ namespace AvatarBowling.GameScreens
         readonly Vector3 LIGHT_DIRECTION = new Vector3(0, -0.5f, .5f);
         readonly Vector3 AVATAR_AMBIENT_COLOR = new Vector3(0.25f, 0.25f, 0.25f);
         readonly Vector3 LIGHT_COLOR = new Vector3(1, 0.95f, 0.8f);
-        readonly Color BACKGROUND_COLOR = new Color(1, 1, 1);
+        readonly Color BACKGROUND_COLOR = new Color(1f, 1f, 1f);
         readonly string PRESS_START_TO_JOIN_TEXT = "Press A to join";
 
         /// <summary>

@@ -125,6 +125,12 @@ namespace Calvovio.EvCameras
         /// Setting an avatar clears the model target, and setting Target clears the avatar, so at
         /// most one is set at a time.
         /// </summary>
+        /// <summary>
+        /// Set for a camera placed by position and target: the offset-on-model camera then keeps
+        /// the position it is given.
+        /// </summary>
+        internal bool FixedPosition { get; set; }
+
         public EvAvatar AvatarTarget
         {
             get

@@ -169,7 +169,7 @@ namespace Calvovio.EvCameras
         public EvAvatar AvatarTarget
         {
             get { return (m_camera_list[m_current_camera_index].AvatarTarget); }
-            set { m_camera_list[m_current_camera_index].AvatarTarget = value; }
+            set { m_camera_list[m_current_camera_index].AvatarTarget = value; m_camera_list[m_current_camera_index].FixedPosition = false; }
         }
 
         public Vector3 Forward
@@ -215,7 +215,7 @@ namespace Calvovio.EvCameras
         public Vector3 CameraOffset
         {
             get { return (m_camera_list[m_current_camera_index].CameraOffset); }
-            set { m_camera_list[m_current_camera_index].CameraOffset = value; }
+            set { m_camera_list[m_current_camera_index].CameraOffset = value; m_camera_list[m_current_camera_index].FixedPosition = false; }
         }
 
         public float Stiffness
@@ -355,6 +355,15 @@ namespace Calvovio.EvCameras
                     {
                         EvChaseCamera free_cam = (camera as EvChaseCamera);
                         free_cam.Target = a_camera_data.Model;
+                        break;
+                    }
+
+                case CameraType.CAMERA_OFFSET_ON_MODEL_0:
+                    {
+                        // A camera given by its position and target stays where it is put
+                        // (bowling follows the ball by moving it).
+                        camera.AvatarTarget = null;
+                        camera.FixedPosition = true;
                         break;
                     }
 

@@ -51,6 +51,9 @@ namespace Calvovio.EvCameras
                 // looking at the last stored target position.
                 TargetPosition = AvatarTarget.Position;
             }
+            else if (FixedPosition)
+            {
+            }
             else if (base.Target == null)
             {
                 m_position = TargetPosition + CameraOffset;

@@ -498,6 +498,12 @@ namespace Calvovio.EvGameEntity.EvAvatar
         public override void Initialize()
         {
             base.Initialize();
+            // An avatar disposed by a world reset and added to the world again (the next event of
+            // a championship) loads its renderer and animations again.
+            if (m_animation_player == null)
+            {
+                LoadContent();
+            }
         }
 
         protected override void LoadContent()

@@ -106,6 +106,9 @@ namespace Calvovio.EvPhysics.EvJPhysics
                     new_pos = m_avatar.Position;
 
                 Vector3 movement = new_pos - m_old_pos;
+                // Root-bone positions are in the avatar's own frame: the body moves by their world offset.
+                if (m_use_root_bone)
+                    movement = Vector3.TransformNormal(movement, m_avatar.World);
 
                 // Displacement over one step as a velocity, e.g. 0.02 moved in dt 0.004 gives 5
                 // units/s. A dt of zero gives infinite or NaN velocity.

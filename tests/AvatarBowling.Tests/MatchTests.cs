@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+namespace AvatarGames.Tests
+{
+    /// <summary>
+    /// A real match played with the virtual pad: the ball rolls, the physics knocks pins down,
+    /// the game counts them into its scoreboard.
+    /// </summary>
+    [Collection("Bowling")]
+    public class MatchTests
+    {
+        BowlingFixture m_fixture;
+
+        public MatchTests(BowlingFixture a_fixture)
+        {
+            m_fixture = a_fixture;
+        }
+
+        [Fact]
+        public void AThrowKnocksPinsDownThatTheScoreboardCounts()
+        {
+            int l_recorded = 0;
+            int l_fallen = 0;
+            int l_counted = 0;
+            m_fixture.Run(Script(), 120);
+            Assert.True(l_fallen > 0, "no pin was moved off its spot by the ball");
+            Assert.Equal(l_counted, l_recorded);
+            Assert.True(l_recorded > 0, "no pin counted");
+
+            IEnumerable<object> Script()
+            {
+                foreach (object l_frame in m_fixture.EnsureMatch().Concat(m_fixture.Throw(0)))
+                {
+                    yield return l_frame;
+                }
+                object l_match = m_fixture.Match;
+                foreach (object l_pin in (Array)BowlingFixture.Field(l_match, "m_pin_array"))
+                {
+                    object l_entity = BowlingFixture.Field(l_pin, "m_physic_entity");
+                    Vector3 l_position = (Vector3)BowlingFixture.Property(l_entity, "Position");
+                    Vector3 l_spot = (Vector3)BowlingFixture.Field(l_pin, "m_default_pos");
+                    if (Vector3.Distance(l_position, l_spot) > 0.15f)
+                    {
+                        l_fallen++;
+                    }
+                    if ((bool)BowlingFixture.Field(l_pin, "m_is_out"))
+                    {
+                        l_counted++;
+                    }
+                }
+                Array l_boards = (Array)BowlingFixture.Field(l_match, "m_score_board");
+                Array l_frames = (Array)BowlingFixture.Field(l_boards.GetValue(0), "m_frames_array");
+                l_recorded = (int)BowlingFixture.Field(l_frames.GetValue(0), "m_first_throw_pins_out_count");
+            }
+        }
+    }
+}
