@@ -3,19 +3,11 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.GamerServices;
 using Calvovio;
-using Calvovio.EvCollision;
 using Calvovio.EvFiniteStateMachine;
 using Calvovio.EvGraphics;
 using Calvovio.EvHelpers;
-using Calvovio.EvShaders;
 using Calvovio.EvSound;
-using Calvovio.EvTextureAnimation;
-using Calvovio.EvTrace;
-using Calvovio.ZEngine.Animation;
-using AvatarKungFu.Core;
-using AvatarKungFu.GameStats;
 using AvatarKungFu.Games.GameObjects;
-using Calvovio.EvScripting;
 
 namespace AvatarKungFu.GameScreens
 {

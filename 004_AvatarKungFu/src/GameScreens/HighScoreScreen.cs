@@ -13,7 +13,6 @@ using Calvovio.EvGameState.EvGameScreens.EvMenuScreens;
 using EvSharedStruct;
 using Calvovio.EvGraphics;
 using Calvovio.EvHighScores;
-using Calvovio.EvMusic;
 using Calvovio.EvGameState.EvGameScreens;
 using Calvovio.EvHelpers;
 using System.Text;

@@ -29,6 +29,39 @@ namespace AvatarKungFu.GameScreens
         private EvRouletteMenuItem m_buy_entry;
         private EvRouletteMenuItem m_play_game_entry;
 
+        #region Constructor
+        /// <summary>
+        /// Builds the roulette entries: play, options, high scores, tell a friend, then the buy
+        /// entry (trial, Xbox 360 builds only). B asks to quit (OnCancel).
+        /// </summary>
+        public MainMenuScreen(string a_title, Calvovio.EvEngine an_engine)
+            : base(a_title, MENU_SELECT, an_engine)
+        {
+            m_play_game_entry = new EvRouletteMenuItem(GameResource.PlayGame, GameResource.PlayGameStatus, BACKGROUND_NAME);
+            EvRouletteMenuItem l_options_entry = new EvRouletteMenuItem(GameResource.Options, GameResource.OptionsStatus, BACKGROUND_NAME);
+            EvRouletteMenuItem l_high_scores_entry = new EvRouletteMenuItem("High Scores", "", BACKGROUND_NAME);
+            EvRouletteMenuItem l_tell_entry = new EvRouletteMenuItem(GameResource.TellToFriend, GameResource.TellToFriendStatus, BACKGROUND_NAME);
+
+            m_play_game_entry.m_on_selected_event += new EventHandler<EventArgs>(OnPlayGameSelection);
+            l_options_entry.m_on_selected_event += new EventHandler<EventArgs>(OnOptionsSelection);
+            l_high_scores_entry.m_on_selected_event += new EventHandler<EventArgs>(OnHighScoreSelection);
+            l_tell_entry.m_on_selected_event += new EventHandler<EventArgs>(OnTellToFriend);
+
+            SetEntryParameters(m_play_game_entry);
+            SetEntryParameters(l_options_entry);
+            SetEntryParameters(l_high_scores_entry);
+            SetEntryParameters(l_tell_entry);
+
+            MenuEntries.Add(m_play_game_entry);
+            MenuEntries.Add(l_options_entry);
+            MenuEntries.Add(l_high_scores_entry);
+            MenuEntries.Add(l_tell_entry);
+
+            CreateBuyEntry();
+            AddBuyEntry();
+        }
+        #endregion
+
         /// <summary>
         /// Because of Conditional, calls to this method, including the argument evaluation, are
         /// compiled out unless XBOX360 is defined.

@@ -6,11 +6,8 @@ using Microsoft.Xna.Framework.Graphics;
 using AvatarKungFu.Games.GameObjects;
 
 using Calvovio;
-using Calvovio.EvAI;
 using Calvovio.EvGraphics;
 using Calvovio.EvGraphics.Ev2DItems;
-using Calvovio.EvAL;
-using Calvovio.EvFile;
 using Calvovio.EvFiniteStateMachine;
 using Calvovio.EvGameState;
 using Calvovio.EvGameState.EvGameScreens;
@@ -19,8 +16,7 @@ using Calvovio.EvGameState.EvGameScreens.EvMenuScreens;
 using Calvovio.EvInput;
 
 using Calvovio.EvGameEntity.EvAvatar;
-using Calvovio.EvGameEntity.EvAvatar.EvAvatarBones;
-using Calvovio.EvGameEntity.EvAvatar.EvAvatarAnimation;
+using static Calvovio.EvGameEntity.EvAvatar.EvAvatarAnimation;
 
 
 namespace AvatarKungFu.GameScreens

@@ -17,24 +17,15 @@ using Microsoft.Xna.Framework.Storage;
 
 // Calvovio
 using Calvovio;
-using Calvovio.EvActors;
 using Calvovio.EvCameras;
 using Calvovio.EvGameState;
 using Calvovio.EvGameEntity;
 using Calvovio.EvGameEntity.EvAvatar;
-using Calvovio.EvGameEntity.EvAvatar.EvAvatarEntity;
-using Calvovio.EvGameEntity.EvElements;
-using Calvovio.EvGameEntity.EvElements.EvElementEntity;
 using Calvovio.EvGameState.EvGameScreens;
 using Calvovio.EvGameState.EvGameScreens.EvMenuScreens;
 using Calvovio.EvGameState.EvGameScreens.EvMenuItems;
 using Calvovio.EvGraphics;
-using Calvovio.EvSoundSystem;
 using Calvovio.EvPhysics;
-using Calvovio.EvPhysics.EvAvatar;
-using Calvovio.EvCriteria;
-using Calvovio.EvIntermediate;
-using Calvovio.EvMath;
 using Calvovio.EvInput;
 
 // Game

@@ -801,9 +801,9 @@ namespace AvatarKungFu.Games.GameObjects
             AvatarBone dwWorldBoneFrame = HERO_CROUCH_KICK_BONE;
             // The same transform buffer is refilled by each call, so the position at End1 must be
             // copied into p1 before the End2 sample overwrites it.
-            m_player_avatar.GetWorldTransformsAtEvent(EvAnimationEventName.End1, out m_tmp_bones_transforms);
+            m_player_avatar.GetWorldTransformsAtEvent(EvAnimationEventName.End1, ref m_tmp_bones_transforms);
             Vector3 p1 = m_tmp_bones_transforms[(int)dwWorldBoneFrame].Translation;
-            m_player_avatar.GetWorldTransformsAtEvent(EvAnimationEventName.End2, out m_tmp_bones_transforms);
+            m_player_avatar.GetWorldTransformsAtEvent(EvAnimationEventName.End2, ref m_tmp_bones_transforms);
             Vector3 p2 = m_tmp_bones_transforms[(int)dwWorldBoneFrame].Translation;
             // The strike is resolved as the segment the kick bone travels between the End1 and
             // End2 events of the animation.
@@ -848,9 +848,9 @@ namespace AvatarKungFu.Games.GameObjects
         {
             Matrix world = Matrix.Identity;
             AvatarBone dwWorldBoneFrame = HERO_CROUCH_PUNCH_BONE;
-            m_player_avatar.GetWorldTransformsAtEvent(EvAnimationEventName.End1, out m_tmp_bones_transforms);
+            m_player_avatar.GetWorldTransformsAtEvent(EvAnimationEventName.End1, ref m_tmp_bones_transforms);
             Vector3 p1 = m_tmp_bones_transforms[(int)dwWorldBoneFrame].Translation;
-            m_player_avatar.GetWorldTransformsAtEvent(EvAnimationEventName.End2, out m_tmp_bones_transforms);
+            m_player_avatar.GetWorldTransformsAtEvent(EvAnimationEventName.End2, ref m_tmp_bones_transforms);
             Vector3 p2 = m_tmp_bones_transforms[(int)dwWorldBoneFrame].Translation;
             m_game.PlayerStrike(p1, p2, BaseGame.StrokeType.CROUCH_PUNCH, CROUCH_PUNCH_DAMAGES);
             m_strike_emitter.Stop();
@@ -1045,9 +1045,9 @@ namespace AvatarKungFu.Games.GameObjects
         {
             Matrix world = Matrix.Identity;
             AvatarBone dwWorldBoneFrame = HERO_KICK_BONE;
-            m_player_avatar.GetWorldTransformsAtEvent(EvAnimationEventName.End1, out m_tmp_bones_transforms);
+            m_player_avatar.GetWorldTransformsAtEvent(EvAnimationEventName.End1, ref m_tmp_bones_transforms);
             Vector3 p1 = m_tmp_bones_transforms[(int)dwWorldBoneFrame].Translation;
-            m_player_avatar.GetWorldTransformsAtEvent(EvAnimationEventName.End2, out m_tmp_bones_transforms);
+            m_player_avatar.GetWorldTransformsAtEvent(EvAnimationEventName.End2, ref m_tmp_bones_transforms);
             Vector3 p2 = m_tmp_bones_transforms[(int)dwWorldBoneFrame].Translation;
             m_game.PlayerStrike(p1, p2, BaseGame.StrokeType.JUMP_KICK, JUMP_KICK_DAMAGES);
             m_strike_emitter.Stop();
@@ -1057,9 +1057,9 @@ namespace AvatarKungFu.Games.GameObjects
         {
             Matrix world = Matrix.Identity;
             AvatarBone dwWorldBoneFrame = HERO_PUNCH_BONE;
-            m_player_avatar.GetWorldTransformsAtEvent(EvAnimationEventName.End1, out m_tmp_bones_transforms);
+            m_player_avatar.GetWorldTransformsAtEvent(EvAnimationEventName.End1, ref m_tmp_bones_transforms);
             Vector3 p1 = m_tmp_bones_transforms[(int)dwWorldBoneFrame].Translation;
-            m_player_avatar.GetWorldTransformsAtEvent(EvAnimationEventName.End2, out m_tmp_bones_transforms);
+            m_player_avatar.GetWorldTransformsAtEvent(EvAnimationEventName.End2, ref m_tmp_bones_transforms);
             Vector3 p2 = m_tmp_bones_transforms[(int)dwWorldBoneFrame].Translation;
             m_game.PlayerStrike(p1, p2, BaseGame.StrokeType.JUMP_PUNCH, JUMP_PUNCH_DAMAGES);
             m_strike_emitter.Stop();
@@ -1125,9 +1125,9 @@ namespace AvatarKungFu.Games.GameObjects
         {
             Matrix world = Matrix.Identity;
             AvatarBone dwWorldBoneFrame = HERO_KICK_BONE;
-            m_player_avatar.GetWorldTransformsAtEvent(EvAnimationEventName.End1, out m_tmp_bones_transforms);
+            m_player_avatar.GetWorldTransformsAtEvent(EvAnimationEventName.End1, ref m_tmp_bones_transforms);
             Vector3 p1 = m_tmp_bones_transforms[(int)dwWorldBoneFrame].Translation;
-            m_player_avatar.GetWorldTransformsAtEvent(EvAnimationEventName.End2, out m_tmp_bones_transforms);
+            m_player_avatar.GetWorldTransformsAtEvent(EvAnimationEventName.End2, ref m_tmp_bones_transforms);
             Vector3 p2 = m_tmp_bones_transforms[(int)dwWorldBoneFrame].Translation;
             m_game.PlayerStrike(p1, p2, BaseGame.StrokeType.HIGH_KICK, HIGH_KICK_DAMAGES);
             m_strike_emitter.Stop();
@@ -1176,9 +1176,9 @@ namespace AvatarKungFu.Games.GameObjects
         {
             Matrix world = Matrix.Identity;
             AvatarBone dwWorldBoneFrame = HERO_PUNCH_BONE;
-            m_player_avatar.GetWorldTransformsAtEvent(EvAnimationEventName.End1, out m_tmp_bones_transforms);
+            m_player_avatar.GetWorldTransformsAtEvent(EvAnimationEventName.End1, ref m_tmp_bones_transforms);
             Vector3 p1 = m_tmp_bones_transforms[(int)dwWorldBoneFrame].Translation;
-            m_player_avatar.GetWorldTransformsAtEvent(EvAnimationEventName.End2, out m_tmp_bones_transforms);
+            m_player_avatar.GetWorldTransformsAtEvent(EvAnimationEventName.End2, ref m_tmp_bones_transforms);
             Vector3 p2 = m_tmp_bones_transforms[(int)dwWorldBoneFrame].Translation;
             m_game.PlayerStrike(p1, p2, BaseGame.StrokeType.HIGH_PUNCH, HIGH_PUNCH_DAMAGES);
             m_strike_emitter.Stop();
@@ -1534,10 +1534,10 @@ namespace AvatarKungFu.Games.GameObjects
                 Matrix world = Matrix.Identity;
                 AvatarBone dwWorldBoneFrame = HERO_PUNCH_BONE;
 
-                m_player_avatar.GetWorldTransformsAtEvent(EvAnimationEventName.End1, out m_tmp_bones_transforms);
+                m_player_avatar.GetWorldTransformsAtEvent(EvAnimationEventName.End1, ref m_tmp_bones_transforms);
 
                 Vector3 p1 = m_tmp_bones_transforms[(int)dwWorldBoneFrame].Translation;
-                m_player_avatar.GetWorldTransformsAtEvent(EvAnimationEventName.End2, out m_tmp_bones_transforms);
+                m_player_avatar.GetWorldTransformsAtEvent(EvAnimationEventName.End2, ref m_tmp_bones_transforms);
                 Vector3 p2 = m_tmp_bones_transforms[(int)dwWorldBoneFrame].Translation;
             }
         }

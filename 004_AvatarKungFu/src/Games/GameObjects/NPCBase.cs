@@ -7,20 +7,19 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
+using Calvovio;
 using Calvovio.EvGraphics;
 using Calvovio.EvGraphics.EvParticles;
 using Calvovio.EvSound;
 using Calvovio.EvGameEntity.EvAvatar;
 using Calvovio.EvInput;
 using Calvovio.EvFiniteStateMachine;
-using Calvovio.EvAI;
 using Calvovio.EvDebug;
 using Calvovio.EvHelpers;
 using EvSharedStruct;
 using AvatarKungFu.GameScreens;
 using AvatarKungFu.Games.GameObjects;
 using Game = AvatarKungFu.BaseGame;
-using PrimitiveModels;
 
 using System.Diagnostics;
 
@@ -182,56 +181,56 @@ namespace AvatarKungFu.Games.GameObjects
 
             // The outer sphere is tested first so the per-part tests run only when the capsule is
             // near; the first part hit wins and plays the effect once.
-            if (a_bounding_sphere.Intersects(ref m_collision_skin.m_global_sphere, ref a_collision_point, ref normal))
+            if (a_bounding_sphere.Intersects(ref m_collision_skin.m_global_sphere, out a_collision_point, out normal))
             {
-                if (a_bounding_sphere.Intersects(ref m_collision_skin.m_head_sphere, ref a_collision_point, ref normal))
+                if (a_bounding_sphere.Intersects(ref m_collision_skin.m_head_sphere, out a_collision_point, out normal))
                 {
                     PlayHitFX(a_collision_point, a_stroke_type);
                     return true;
                 }
-                if (a_bounding_sphere.Intersects(ref m_collision_skin.m_back_upper_sphere, ref a_collision_point, ref normal))
-                {
-                    PlayHitFX(a_collision_point, a_stroke_type);
-
-                    return true;
-                }
-                if (a_bounding_sphere.Intersects(ref m_collision_skin.m_back_lower_sphere, ref a_collision_point, ref normal))
+                if (a_bounding_sphere.Intersects(ref m_collision_skin.m_back_upper_sphere, out a_collision_point, out normal))
                 {
                     PlayHitFX(a_collision_point, a_stroke_type);
 
                     return true;
                 }
-                if (a_bounding_sphere.Intersects(ref m_collision_skin.m_hip_left, ref a_collision_point, ref normal))
+                if (a_bounding_sphere.Intersects(ref m_collision_skin.m_back_lower_sphere, out a_collision_point, out normal))
                 {
                     PlayHitFX(a_collision_point, a_stroke_type);
 
                     return true;
                 }
-                if (a_bounding_sphere.Intersects(ref m_collision_skin.m_hip_right, ref a_collision_point, ref normal))
+                if (a_bounding_sphere.Intersects(ref m_collision_skin.m_hip_left, out a_collision_point, out normal))
                 {
                     PlayHitFX(a_collision_point, a_stroke_type);
 
                     return true;
                 }
-                if (a_bounding_sphere.Intersects(ref m_collision_skin.m_knee_left, ref a_collision_point, ref normal))
+                if (a_bounding_sphere.Intersects(ref m_collision_skin.m_hip_right, out a_collision_point, out normal))
                 {
                     PlayHitFX(a_collision_point, a_stroke_type);
 
                     return true;
                 }
-                if (a_bounding_sphere.Intersects(ref m_collision_skin.m_knee_right, ref a_collision_point, ref normal))
+                if (a_bounding_sphere.Intersects(ref m_collision_skin.m_knee_left, out a_collision_point, out normal))
                 {
                     PlayHitFX(a_collision_point, a_stroke_type);
 
                     return true;
                 }
-                if (a_bounding_sphere.Intersects(ref m_collision_skin.m_ankle_left, ref a_collision_point, ref normal))
+                if (a_bounding_sphere.Intersects(ref m_collision_skin.m_knee_right, out a_collision_point, out normal))
                 {
                     PlayHitFX(a_collision_point, a_stroke_type);
 
                     return true;
                 }
-                if (a_bounding_sphere.Intersects(ref m_collision_skin.m_ankle_right, ref a_collision_point, ref normal))
+                if (a_bounding_sphere.Intersects(ref m_collision_skin.m_ankle_left, out a_collision_point, out normal))
+                {
+                    PlayHitFX(a_collision_point, a_stroke_type);
+
+                    return true;
+                }
+                if (a_bounding_sphere.Intersects(ref m_collision_skin.m_ankle_right, out a_collision_point, out normal))
                 {
                     PlayHitFX(a_collision_point, a_stroke_type);
 

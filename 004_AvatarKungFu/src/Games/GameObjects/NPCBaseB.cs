@@ -1,11 +1,9 @@
 using System;
 using Microsoft.Xna.Framework.GamerServices;
 using EvSharedStruct;
-using Calvovio.EvEnum;
 using Calvovio.EvGameState;
 using Microsoft.Xna.Framework;
-using Calvovio.EvGame;
-using Calvovio.EvGameEntity.EvAvatar.EvAvatarAnimation;
+using static Calvovio.EvGameEntity.EvAvatar.EvAvatarAnimation;
 using Calvovio.EvHelpers;
 using Calvovio.EvFiniteStateMachine;
 

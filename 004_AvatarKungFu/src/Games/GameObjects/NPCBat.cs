@@ -103,7 +103,7 @@ namespace AvatarKungFu.Games.GameObjects
 
         // Here if the Hero has started a high striking action, we want to compute  if the NPC need to guard itself
         // We will put the NPC in a guard position next state update according if the striking distance is negative
-       internal override void HeroHighAttackBegin(Vector3 a_hero_position, EvSharedStruct.BaseGame.StrokeType a_stroke_type)
+       internal override void HeroHighAttackBegin(Vector3 a_hero_position, BaseGame.StrokeType a_stroke_type)
         {
             // Only kicks and jump punches can trigger a guard; other strokes are ignored.
             if ((a_stroke_type == BaseGame.StrokeType.HIGH_KICK) ||
@@ -235,7 +235,7 @@ namespace AvatarKungFu.Games.GameObjects
             v /= (float)(m_engine.GameTime.TotalGameTime.TotalSeconds - m_time.TotalSeconds);
 
             // The hit is tested along the club segment P1 to P2 with 200 damage.
-            m_manager.Game.NPCAttack(p1, p2, EvSharedStruct.BaseGame.StrokeType.BAT_HIT, 200f, v);
+            m_manager.Game.NPCAttack(p1, p2, BaseGame.StrokeType.BAT_HIT, 200f, v);
         }
 
         EvAvatarAnimation.AnimationCallBack _OnNPCBatStrikeCB;

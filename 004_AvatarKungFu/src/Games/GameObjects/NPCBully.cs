@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using EvSharedStruct;
 
 using Calvovio;
-using Calvovio.EvGameEntity.EvAvatar.EvAvatarAnimation;
+using static Calvovio.EvGameEntity.EvAvatar.EvAvatarAnimation;
 using Calvovio.EvFiniteStateMachine;
 
 

@@ -1,16 +1,10 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Calvovio;
-using Calvovio.EvCollision;
 using Calvovio.EvFiniteStateMachine;
 using Calvovio.EvGraphics;
 using Calvovio.EvHelpers;
-using Calvovio.EvRegistery;
-using Calvovio.EvShaders;
 using Calvovio.EvSound;
-using Calvovio.EvTextureAnimation;
-using Calvovio.EvTrace;
-using Calvovio.EvScripting;
 using EvSharedStruct;
 
 namespace AvatarKungFu.Games.GameObjects

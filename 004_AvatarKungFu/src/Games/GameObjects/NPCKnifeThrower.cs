@@ -10,7 +10,7 @@ using Calvovio;
 using Calvovio.EvGraphics;
 using Calvovio.EvHelpers;
 using Calvovio.EvGameEntity.EvAvatar;
-using Calvovio.EvGameEntity.EvAvatar.EvAvatarAnimation;
+using static Calvovio.EvGameEntity.EvAvatar.EvAvatarAnimation;
 using Calvovio.EvInput;
 using Calvovio.EvUnitTest;
 

@@ -4,7 +4,6 @@ using Calvovio;
 using Calvovio.EvHelpers;
 using Calvovio.EvFiniteStateMachine;
 using Calvovio.EvGraphics;
-using Calvovio.EvGraphics.EvMisc;
 using Calvovio.EvGraphics.EvParticles;
 using Calvovio.EvGameEntity;
 using Calvovio.EvGameEntity.EvAvatar;

@@ -149,7 +149,7 @@ namespace AvatarKungFu.Games.GameObjects
         [Conditional("DEBUG")]
         private void DebugDrawMoveCapsule()
         {
-            if (EvDebugOptions.GetOption("Render.DebugDrawProjectiles") == 0)
+            if (EvDebugOptions.GetOption("Render.DebugDrawProjectiles") == false)
                 return;
         }
     }

@@ -82,7 +82,7 @@ namespace AvatarKungFu.Games.GameObjects
         
         #region attributes & properties
         SpwanConfigSettings m_spawn_config;
-        EvGraphics.EvManager<NPCBase> m_NPCs_manager;
+        EvManager<NPCBase> m_NPCs_manager;
         public Boolean Enable { get; set; }
         public ContentManager ContentManager { get; private set; }
         public BaseGame Game
@@ -114,7 +114,7 @@ namespace AvatarKungFu.Games.GameObjects
         #region constructor
         public SpawnManager(EvEngine a_engine)
         {
-            m_NPCs_manager = new EvGraphics.EvManager<NPCBase>(a_engine);
+            m_NPCs_manager = new EvManager<NPCBase>(a_engine);
             m_engine = a_engine;
             m_life_bar = new EvProgressBar(LIFE_BAR_FILE_NAME, m_engine.ScreenManager);
             m_life_bar.Direction = EvProgressBar.EvProgressBarDirection.RIGHT;
