@@ -2,7 +2,8 @@
 # Writes Avatar Kung Fu's blank placeholder content (see README): the weapon and hazard models (in centimetres,
 # because MainShaderModelProcessor scales models by 0.01), the NPC avatar descriptions, the particle systems, the
 # spawn waves of levels 0-14, the avatar clips of BaseGame.ANIMATIONS_NAME with their events, and AvatarKungFu.mgcb
-# that builds them all. Run from anywhere: python3 make_placeholders.py
+# that builds them all. The program's build runs it before the content build (AvatarKungFu.csproj); by hand:
+# python3 make_placeholders.py
 import math
 import os
 import random
@@ -17,6 +18,9 @@ ENGINE_BLANK = "../../007_Calvovio/Content/blank.png"
 
 def write(path, text):
     full = os.path.join(HERE, path)
+    # An unchanged file keeps its time, so the content build does not rebuild it.
+    if os.path.exists(full) and open(full).read() == text:
+        return
     os.makedirs(os.path.dirname(full), exist_ok=True)
     with open(full, "w") as f:
         f.write(text)
