@@ -8,7 +8,8 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
 using Microsoft.Xna.Framework.Media;
 
-using Calvovio.EvEngine;
+using Calvovio;
+using static Calvovio.EvEngine;
 using Calvovio.EvGameState.EvGameScreens;
 using Calvovio.EvSettings;
 using AvatarHurdle.GameScreen;

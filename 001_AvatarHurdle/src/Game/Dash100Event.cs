@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Content;
 using Calvovio;
 using Calvovio.EvDebug;
 using Calvovio.EvFiniteStateMachine;
-using Calvovio.EvFiniteStateMachine.States;
 using Calvovio.EvGraphics;
 using Calvovio.EvHelpers;
 using System.Diagnostics;

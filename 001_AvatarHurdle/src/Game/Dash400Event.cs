@@ -46,7 +46,7 @@ namespace AvatarHurdle.Game
 
         #endregion //Fields
 
-        public Dash400Event(EvEngine a_engine, ContentManager a_content_manager, GameScreen.GameScreen a_game_screen, AvatarHurdle.GameScreen.EventType a_event_type)
+        public Dash400Event(EvEngine a_engine, ContentManager a_content_manager, GameScreen.GameScreen a_game_screen, global::AvatarHurdle.GameScreen.EventType a_event_type)
             : base(a_engine, a_content_manager, a_game_screen, a_event_type) { }
 
         [Conditional("DEBUG")]

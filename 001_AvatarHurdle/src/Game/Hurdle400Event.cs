@@ -94,7 +94,7 @@ namespace AvatarHurdle.Game
         {
             for (int i = 0; i < m_runners.Length; i++)
             {
-                m_runners[i] = new AvatarHurdle.Game.GameObject.Hurdler(m_engine, this, (EvStartingBlockSettings.EvStartingEntityBlockID)i, m_game_screen.PlayerConfigArray[i].Avatar, m_game_screen.PlayerConfigArray[i].IsHuman,m_game_screen.PlayerConfigArray[i].NickName,m_game_screen.PlayerConfigArray[i].Country, m_event_type);
+                m_runners[i] = new global::AvatarHurdle.Game.GameObject.Hurdler(m_engine, this, (EvStartingBlockSettings.EvStartingEntityBlockID)i, m_game_screen.PlayerConfigArray[i].Avatar, m_game_screen.PlayerConfigArray[i].IsHuman,m_game_screen.PlayerConfigArray[i].NickName,m_game_screen.PlayerConfigArray[i].Country, m_event_type);
             }
         }
 

@@ -5,17 +5,16 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Content;
 using Calvovio.EvGameEntity;
-using Calvovio.EvEngine;
+using Calvovio;
+using static Calvovio.EvEngine;
 using Calvovio.EvFiniteStateMachine;
-using Calvovio.EvLocalization;
 using Calvovio.EvInput;
 using Calvovio.EvGameEntity.EvAvatar;
 using EvSharedStruct;
 using Calvovio.EvGameState;
 using Calvovio.EvGameState.EvGameScreens;
-using Calvovio.EvMemoryCard;
-using Calvovio.EvParticleEngine;
 using AvatarHurdle.Game;
+using AvatarHurdle.Game.GameObject;
 
 namespace AvatarHurdle.GameScreen
 {

@@ -1,11 +1,11 @@
 using System;
 using System.Linq;
 using System.Text;
-using Calvovio.EvEngine;
+using Calvovio;
+using static Calvovio.EvEngine;
 using Calvovio.EvGraphics;
 using Calvovio.EvGameState;
 using Calvovio.EvGameState.EvGameScreens.EvMenuScreens;
-using Calvovio.EvSharedState;
 using Calvovio.EvHelpers;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

@@ -6,12 +6,10 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
-using Calvovio.EvEngineUtilities;
 using Calvovio.EvGameState;
 using Calvovio.EvGameState.EvGameScreens;
 using Calvovio.EvGameState.EvGameScreens.EvMenuItems;
 using Calvovio.EvGameState.EvGameScreens.EvMenuScreens;
-using Calvovio.EvSpecificMenuItems;
 using Calvovio.EvGraphics;
 
 using AvatarHurdle.GameScreen;
@@ -39,6 +37,38 @@ namespace AvatarHurdle.GameScreen
 	private EvRouletteMenuItem triple_jump_mode;
 
 	bool m_init = false;
+	#endregion
+
+	#region constructor
+	/// <summary>
+	/// Entries in order: 110m hurdles, 400m hurdles, championship, high scores, options, and in
+	/// trial mode the buy entry last.
+	/// </summary>
+	public MainMenuScreen(string a_title, Calvovio.EvEngine a_engine)
+		: base(a_title, MENU_SELECT, a_engine)
+	{
+		long_jump_mode = AddEntry("110m Hurdles", "Run the 110 meters hurdles", On110mHurdleSelection);
+		triple_jump_mode = AddEntry("400m Hurdles", "Run the 400 meters hurdles", On400mHurdleSelection);
+		championship_mode = AddEntry("Championship", "110m hurdles then 400m hurdles, for the medals", OnChampionshipSelection);
+		high_score = AddEntry("High Scores", "Local and online best times", OnHighScoreSelection);
+		AddEntry("Options", "Music and sound effects volume", OnOptionsSelection);
+		if (Guide.IsTrialMode)
+		{
+			m_buy_entry = AddEntry(GameResource.BuyGame, GameResource.BuyGameStatus, OnBuyGame);
+		}
+	}
+
+	/// <summary>
+	/// Adds one entry that calls a_handler when selected.
+	/// </summary>
+	private EvRouletteMenuItem AddEntry(string a_text, string a_status_text, EventHandler<EventArgs> a_handler)
+	{
+		EvRouletteMenuItem l_entry = new EvRouletteMenuItem(a_text, a_status_text, BACKGROUND_NAME);
+		l_entry.m_on_selected_event += a_handler;
+		SetEntryParameters(l_entry);
+		MenuEntries.Add(l_entry);
+		return l_entry;
+	}
 	#endregion
 
 	#region draw

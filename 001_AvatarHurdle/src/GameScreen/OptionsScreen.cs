@@ -173,10 +173,9 @@ namespace AvatarHurdle.GameScreen
             {
                 if (MenuEntries[m_selected_entry] != null)
                 {
-                    // Entry indices 2 and 3 are the music and effects rows; the constructor adds
-                    // only two entries here, so these index values rest on how the base class
-                    // numbers entries.
-                    if (m_selected_entry == 2)
+                    // Entry indices 0 and 1 are the music and effects rows, the only two entries
+                    // the constructor adds.
+                    if (m_selected_entry == 0)
                     {
                         if ((EvGamePadsManager.GetGamePad(EvEngine.DefaultPlayerIndex).StickLeftX < 0f)
                             || (EvGamePadsManager.GetGamePad(EvEngine.DefaultPlayerIndex).LeftPressed)
@@ -196,7 +195,7 @@ namespace AvatarHurdle.GameScreen
                            
                         }
                     }
-                    else if (m_selected_entry == 3)
+                    else if (m_selected_entry == 1)
                     {
                         if ((EvGamePadsManager.GetGamePad(EvEngine.DefaultPlayerIndex).StickLeftX < 0f)
                             || (EvGamePadsManager.GetGamePad(EvEngine.DefaultPlayerIndex).LeftPressed)

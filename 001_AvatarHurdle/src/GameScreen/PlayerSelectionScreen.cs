@@ -8,9 +8,7 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 
 using Calvovio;
-using Calvovio.EvEngineUtilities;
 using Calvovio.EvPhysics;
-using Calvovio.EvGameEntity.EvSharedAnimation;
 using Calvovio.EvGameEntity.EvAvatar;
 using Calvovio.EvGraphics;
 using Calvovio.EvCameras;
@@ -22,7 +20,6 @@ using Calvovio.EvInput;
 
 using EvSharedStruct;
 using System.IO;
-using Calvovio.EvSpecificMenuItems;
 
 namespace AvatarHurdle.GameScreen
 {

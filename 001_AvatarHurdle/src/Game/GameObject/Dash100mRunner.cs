@@ -4,7 +4,6 @@ using System;
 using System.Diagnostics;
 using AvatarHurdle.GameScreen;
 using Calvovio;
-using Calvovio.EvAudio;
 using Calvovio.EvCameras;
 using Calvovio.EvDebug;
 using Calvovio.EvFiniteStateMachine;
@@ -137,6 +136,58 @@ namespace AvatarHurdle.Game.GameObject
         protected int m_button_pressed_count;
         protected float m_debug_race_duration;
         protected bool m_can_update;
+
+        #endregion
+
+        #region constructor
+
+        /// <summary>
+        /// Name of the dust particle system that follows each runner.
+        /// </summary>
+        const string DUST_PARTICLES_NAME = "dust";
+
+        /// <summary>
+        /// Runner a_ID (lane and pad) of a_event, on a_avatar, running the distance of a_event_type.
+        /// </summary>
+        public Dash100mRunner(EvEngine a_engine, Dash100Event a_event, EvStartingBlockSettings.EvStartingEntityBlockID a_ID, EvAvatar a_avatar,
+                              bool a_is_human, string a_nick_name, PlayerSelectionScreen.PlayerCountry a_country, EventType a_event_type)
+            : base(a_engine.Game)
+        {
+            m_engine = a_engine;
+            m_event = a_event;
+            m_starting_block_id = a_ID;
+            m_player_index = (Microsoft.Xna.Framework.PlayerIndex)a_ID;
+            m_avatar = a_avatar;
+            m_is_human = a_is_human;
+            m_nick_name = a_nick_name;
+            m_country = a_country;
+            m_distance_to_run = Dash100Event.GetDistanceAccordingToEvent(a_event_type);
+
+            // One offset per camera manager (0 to 5): behind and above the runner, looking at its head.
+            CAMERA_OFFSET = new Vector3[6];
+            CAMERA_TARGET_OFFSET = new Vector3[6];
+            for (int i = 0; i < CAMERA_OFFSET.Length; i++)
+            {
+                CAMERA_OFFSET[i] = new Vector3(0.0f, 2.0f, -5.0f);
+                CAMERA_TARGET_OFFSET[i] = new Vector3(0.0f, 1.8f, 0.0f);
+            }
+
+            // The first press that counts is A: it needs B to be the last one pressed.
+            m_B_button_pressed = true;
+
+            m_FSM = new EvFSMTemplate<Dash100mRunner>(this);
+            m_start_event_state = new EvStateTemplate<Dash100mRunner>();
+            m_start_event_state.Set(this, BeginStartEventState, StartEventState, EndStartEventState);
+            m_race_event_state = new EvStateTemplate<Dash100mRunner>();
+            m_race_event_state.Set(this, BeginRaceEventState, RaceEventState, EndRaceEventState);
+            m_podium_race_state = new EvStateTemplate<Dash100mRunner>();
+            m_podium_race_state.Set(this, BeginPodiumEventState, PodiumEventState, EndPodiumEventState);
+            m_bad_start_state = new EvStateTemplate<Dash100mRunner>();
+            m_bad_start_state.Set(this, BeginBadStartState, BadStartState, EndBadStartState);
+
+            m_particle_system = a_engine.CreateParticleSystem(DUST_PARTICLES_NAME, a_event.ContentManager);
+            m_particle_emitter = new EvParticlesEmitter(m_particle_system);
+        }
 
         #endregion
 

@@ -7,13 +7,10 @@ using Calvovio.EvGameEntity;
 using Calvovio.EvGameEntity.EvAvatar;
 using Calvovio.EvInput;
 using Calvovio.EvHelpers;
-using Calvovio.EvGraphics.EvFonts;
 using Calvovio.EvGraphics.EvParticles;
 using Calvovio.EvCameras;
 using Calvovio.EvDebug;
-using Calvovio.EvHelpers.EvHelpersPresetAnimation;
 using EvSharedStruct;
-using EvSharedStruct.EvEvent;
 using AvatarHurdle.GameScreen;
 
 namespace AvatarHurdle.Game.GameObject
@@ -31,6 +28,27 @@ namespace AvatarHurdle.Game.GameObject
         public const float JUMP_HEIGHT_OFFSET = 0.37f; //measure up to the top of the bar, not bcs of anim
 
         public const float HIGH_JUMP_LOWER_JUMP = 01.54f;
+
+        /// <summary>
+        /// Run-up length to the take-off point, in metres.
+        /// </summary>
+        const float LongJumpPlateformPosition = HighJumpEvent.HIGH_JUMP_DISTANCE_TO_RUN;
+        /// <summary>
+        /// Height of the avatar standing on the high-jump floor.
+        /// </summary>
+        const float INITIAL_AVATAR_Y = HighJumpEvent.HIGH_JUMP_FLOOR_ALTITUDE;
+        /// <summary>
+        /// Lowest AI run-up speed; below about 3.4 m/s the jump arc has no solution.
+        /// </summary>
+        const float MIN_AI_HIGH_JUMP_SPEED = 5f;
+        /// <summary>
+        /// Largest amount an AI run-up speed may fall under its target.
+        /// </summary>
+        const float RandomSpeedFactor = 0.5f;
+        /// <summary>
+        /// One chance in this many, each frame, that an AI adapts its speed.
+        /// </summary>
+        const byte NB_HIGH_SPED_ADAPTMENT_ATTEMPT = 3;
 
         float m_max_height;
         Vector3 m_starting_position;
@@ -237,7 +255,7 @@ namespace AvatarHurdle.Game.GameObject
         {
             EvStartingBlockSettings.EvStartingBlockType type = EvStartingBlockSettings.EvStartingBlockType.HIGH_JUMP_LANDING;
 
-            if (m_player_index != a_current_player_index)//resetting spectators
+            if ((int)m_player_index != a_current_player_index)//resetting spectators
             {
                 m_starting_block = m_engine.GetStartingBlock(type,
                     (EvStartingBlockSettings.EvStartingEntityBlockID)LongJumpAttendee.m_first_spectator_empty_pos);

@@ -9,7 +9,6 @@ using Calvovio.EvGameEntity;
 using Calvovio.EvGraphics;
 using Calvovio.EvInput;
 using Calvovio.EvHelpers;
-using Calvovio.EvGraphics.EvFonts;
 using EvSharedStruct;
 
 namespace AvatarHurdle.Game.GameObject
@@ -19,6 +18,10 @@ namespace AvatarHurdle.Game.GameObject
         Hurdle[] m_hurdle_array;
         const float FIRST_HURDLE_POS = 13.72f;
         const float DISTANCE_BETWEEN_HURDLE = 9.14f;
+        /// <summary>
+        /// Race length of the 110 m hurdles, in metres.
+        /// </summary>
+        internal const float HURDLE_EVENT_110 = 110f;
 
         ClockManager m_clock_manager;
 
@@ -80,7 +83,7 @@ namespace AvatarHurdle.Game.GameObject
 
             if (m_human_players_count != 1) wr_pos = WORLD_RECORD_POSITION;
 
-            TimeSpan time_span = TimeSpan.FromSeconds(AvatarHurdle.m_saves.m_event_records[(int)GameScreen.EventType.HURDLE]);
+            TimeSpan time_span = TimeSpan.FromSeconds(AvatarHurdle.m_saves.m_event_records[(int)GameScreen.EventType.HURDLE_110 - 4]);
 
             wr_sb.Append(EvDisplayHelper.DisplayTimeSpan(ref time_span));
             string sb = wr_sb.ToString();

@@ -145,7 +145,7 @@ namespace AvatarHurdle.Game.GameObject
             }
             else
             {
-                Avatar.PlayAnimation(Dash100mRunner.ANIMATIONS_NAME[12], false, 0.05f);
+                Avatar.PlayAnimation(Dash100mRunner.ANIMATIONS_NAME[14], false, 0.05f);
                 AvatarSpeed *= HURDLE_HIT_WHILE_JUMPING_FACTOR;
             }
             // The fail callback also clears the jump flag, so a hit during a jump ends that jump.

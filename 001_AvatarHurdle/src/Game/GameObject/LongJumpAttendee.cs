@@ -331,7 +331,7 @@ namespace AvatarHurdle.Game.GameObject
             EvStartingBlockSettings.EvStartingBlockType type = EvStartingBlockSettings.EvStartingBlockType.BLOCK_TYPE_LONG_JUMP;
             // Every attendee other than the current one is put on the next free spectator block.
             // The counter is static and is shared by all attendees until ResetSpectatorPosIndex.
-            if (m_player_index != a_current_player_index)
+            if ((int)m_player_index != a_current_player_index)
             {
                 // Location of the avatar is not the collumn where the current attendee is
                 m_starting_block = m_engine.GetStartingBlock(type, (EvStartingBlockSettings.EvStartingEntityBlockID)m_first_spectator_empty_pos );

@@ -1,4 +1,5 @@
-using Calvovio.EvEngine;
+using Calvovio;
+using static Calvovio.EvEngine;
 using Calvovio.EvGraphics;
 using Calvovio.EvGameEntity.EvAvatar;
 using Calvovio.EvInput;
@@ -19,7 +20,7 @@ namespace AvatarHurdle.Game.GameObject
 
         #region Constructors
         public PlayerRunner(EvEngine a_engine, Dash100Event a_event, EvStartingBlockSettings.EvStartingEntityBlockID a_ID, EvAvatar a_avatar, 
-                            bool a_is_human, string a_nick_name, AvatarHurdle.GameScreen.PlayerSelectionScreen.PlayerCountry a_country, EventType a_event_type): 
+                            bool a_is_human, string a_nick_name, global::AvatarHurdle.GameScreen.PlayerSelectionScreen.PlayerCountry a_country, EventType a_event_type): 
                             base(a_engine, a_event, a_ID, a_avatar, a_is_human, a_nick_name, a_country, a_event_type) 
         {
             // Speed tables are indexed by event type minus 1.

@@ -1,0 +1,281 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using AvatarHurdle;
+using AvatarHurdle.Game;
+using AvatarHurdle.Game.GameObject;
+using AvatarHurdle.GameScreen;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace AvatarGames.Tests
+{
+    /// <summary>
+    /// AvatarHurdle driven through its menus and races with the virtual pad.
+    /// </summary>
+    [Collection("Hurdle")]
+    public class AvatarHurdleTests
+    {
+        HurdleFixture m_fixture;
+        ITestOutputHelper m_output;
+
+        public AvatarHurdleTests(HurdleFixture a_fixture, ITestOutputHelper a_output)
+        {
+            m_fixture = a_fixture;
+            m_output = a_output;
+        }
+
+        /// <summary>
+        /// Writes the race result to the test output.
+        /// </summary>
+        void Report(Dash100mRunner[] a_runners)
+        {
+            foreach (Dash100mRunner l_runner in a_runners)
+            {
+                m_output.WriteLine("{0} human={1} time={2} wipeout={3} speed={4}", l_runner.PlayerIndex, l_runner.IsHuman, l_runner.FinalTime, l_runner.Wipeout, l_runner.AvatarSpeed);
+            }
+        }
+
+        /// <summary>
+        /// Back on the main menu, whichever screen the last test left.
+        /// </summary>
+        IEnumerable<object> ToMainMenu()
+        {
+            if (m_fixture.Active<MainMenuScreen>() != null)
+            {
+                return HurdleFixture.Frames(1);
+            }
+            return m_fixture.PassSplash();
+        }
+
+        [Fact]
+        public void A110mHurdlesRaceEndsOnThePodiumWithTheRunnersRanked()
+        {
+            Dash100mRunner[] l_runners = null;
+            m_fixture.Run(Script(), 120);
+
+            IEnumerable<object> Script()
+            {
+                foreach (object l_frame in ToMainMenu()
+                    .Concat(m_fixture.PressUntil(Buttons.A, () => m_fixture.Screens.OfType<PlayerSelectionScreen>().Any(), "the player selection"))
+                    .Concat(m_fixture.SelectAndStart()))
+                {
+                    yield return l_frame;
+                }
+                Assert.Equal(EventType.HURDLE_110, m_fixture.Event.EventType);
+                Assert.IsType<Hurdle110Event>(m_fixture.Event);
+                foreach (object l_frame in m_fixture.RunRace(60))
+                {
+                    yield return l_frame;
+                }
+                Dash100Event l_event = m_fixture.Event;
+                l_runners = m_fixture.Runners;
+                Report(l_runners);
+                m_fixture.Log.ForEach(m_output.WriteLine);
+                Assert.True(l_event.IsPodiumState);
+                Assert.True(l_runners[0].IsHuman);
+                Assert.All(l_runners, r => Assert.True(r.Finished));
+                Assert.All(l_runners.Where(r => !r.Wipeout), r => Assert.True(r.FinalTime > TimeSpan.Zero));
+
+                // START on the podium: back to the main menu (trial: nothing saved).
+                foreach (object l_frame in m_fixture.Tap(Buttons.Start).Concat(m_fixture.WaitForScreen<MainMenuScreen>(30)))
+                {
+                    yield return l_frame;
+                }
+            }
+        }
+
+        [Fact]
+        public void FullGameChampionshipGivesTheMedalsAndSavesTheNewRecord()
+        {
+            string l_file = Path.Combine(m_fixture.DataHome, "Avatar Hurdle", AvatarHurdle.AvatarHurdle.SAVE_FILE_NAME);
+            float l_record = 0;
+            float l_reloaded = 0;
+            float l_record400 = 0;
+            float l_reloaded400 = 0;
+            Guide.SimulateTrialMode = false;
+            try
+            {
+                m_fixture.Run(Script(), 240);
+            }
+            finally
+            {
+                Guide.SimulateTrialMode = true;
+            }
+            Assert.True(File.Exists(l_file), l_file);
+            Assert.Contains(l_record.ToString(System.Globalization.CultureInfo.InvariantCulture), File.ReadAllText(l_file));
+            Assert.Equal(l_record, l_reloaded);
+            Assert.Equal(l_record400, l_reloaded400);
+
+            IEnumerable<object> Script()
+            {
+                // Championship: third entry of the main menu.
+                foreach (object l_frame in ToMainMenu()
+                    .Concat(m_fixture.Tap(Buttons.DPadDown)).Concat(HurdleFixture.Frames(10))
+                    .Concat(m_fixture.Tap(Buttons.DPadDown)).Concat(HurdleFixture.Frames(10))
+                    .Concat(m_fixture.PressUntil(Buttons.A, () => m_fixture.Screens.OfType<PlayerSelectionScreen>().Any(), "the player selection"))
+                    .Concat(m_fixture.SelectAndStart())
+                    .Concat(m_fixture.RunRace(60)))
+                {
+                    yield return l_frame;
+                }
+                Assert.Equal(EventType.HURDLE_110, m_fixture.Event.EventType);
+                Assert.Equal(0, m_fixture.Event.SortedRank(m_fixture.Runners[0]));
+                l_record = AvatarHurdle.AvatarHurdle.m_saves.m_event_records[(int)EventType.HURDLE_110 - 4];
+                Assert.Equal((float)m_fixture.Runners[0].FinalTime.TotalSeconds, l_record);
+
+                // START: on to the 400 m hurdles with the same players.
+                Dash100Event l_first = m_fixture.Event;
+                foreach (object l_frame in m_fixture.Tap(Buttons.Start)
+                    .Concat(HurdleFixture.WaitFor(() => m_fixture.Event != null && m_fixture.Event != l_first && m_fixture.Event.Initialized(), "the 400 m hurdles", 40))
+                    .Concat(m_fixture.RunRace(90)))
+                {
+                    yield return l_frame;
+                }
+                Assert.IsType<Hurdle400Event>(m_fixture.Event);
+                // Record slots {LJ, HJ, TJ, 110H, 400H}: the 400 m hurdles time goes to slot 4 only.
+                Dash100mRunner l_human = m_fixture.Runners[0];
+                Assert.Equal(0, m_fixture.Event.SortedRank(l_human));
+                float[] l_records = AvatarHurdle.AvatarHurdle.m_saves.m_event_records;
+                Assert.Equal((float)l_human.FinalTime.TotalSeconds, l_records[(int)EventType.HURDLE_400 - 4]);
+                Assert.Equal(l_record, l_records[(int)EventType.HURDLE_110 - 4]);
+                Assert.Equal(AvatarHurdle.AvatarHurdle.DEFAULT_WORLD_RECORDS.Take(3), l_records.Take(3));
+                l_record400 = l_records[(int)EventType.HURDLE_400 - 4];
+
+                // START: the medals; START again: the main menu.
+                foreach (object l_frame in m_fixture.Tap(Buttons.Start).Concat(HurdleFixture.WaitFor(() => m_fixture.Event.IsDisplayingMedals, "the medals", 10)))
+                {
+                    yield return l_frame;
+                }
+                GameScreen l_screen = m_fixture.Screens.OfType<GameScreen>().Single();
+                Assert.Equal(2, l_screen.PlayerConfigArray[0].m_gold_count);
+                foreach (object l_frame in HurdleFixture.Frames(30).Concat(m_fixture.Tap(Buttons.Start)).Concat(m_fixture.WaitForScreen<MainMenuScreen>(30)))
+                {
+                    yield return l_frame;
+                }
+
+                // Full game: the high scores open (fourth entry) and A closes them.
+                foreach (object l_frame in HurdleFixture.Frames(10)
+                    .Concat(m_fixture.SelectEntry(() => m_fixture.Active<MainMenuScreen>(), 3))
+                    .Concat(m_fixture.PressUntil(Buttons.A, () => m_fixture.Active<HighScoreScreen>() != null, "the high scores"))
+                    .Concat(HurdleFixture.Frames(10))
+                    .Concat(m_fixture.PressUntil(Buttons.A, () => m_fixture.Active<MainMenuScreen>() != null, "the main menu")))
+                {
+                    yield return l_frame;
+                }
+
+                // What the next start loads: the saves read back from the storage device.
+                AvatarHurdle.AvatarHurdle.m_saves = null;
+                AvatarHurdle.AvatarHurdle.LoadData(false);
+                l_reloaded = AvatarHurdle.AvatarHurdle.m_saves.m_event_records[(int)EventType.HURDLE_110 - 4];
+                l_reloaded400 = AvatarHurdle.AvatarHurdle.m_saves.m_event_records[(int)EventType.HURDLE_400 - 4];
+            }
+        }
+        [Fact]
+        public void OptionsVolumesRunnerSpeedFromAlternatingAAndBAndThePauseMenu()
+        {
+            float l_volume_before = 0;
+            float l_volume_after = 0;
+            float l_speed_a_only = 0;
+            float l_speed_alternating = 0;
+            m_fixture.Run(Script(), 120);
+            Assert.True(l_volume_after < l_volume_before, l_volume_before + " -> " + l_volume_after);
+            // A alone counts once at most (the first press off the blocks needs no B before it):
+            // the start speed of 5 m/s plus one step of 0.42 at most.
+            Assert.InRange(l_speed_a_only, 4.9f, 5.45f);
+            Assert.True(l_speed_alternating > 6.5f, "speed " + l_speed_alternating);
+
+            IEnumerable<object> Script()
+            {
+                // Options (fifth entry): left lowers the music volume; A goes back.
+                foreach (object l_frame in ToMainMenu()
+                    .Concat(m_fixture.SelectEntry(() => m_fixture.Active<MainMenuScreen>(), 4))
+                    .Concat(m_fixture.PressUntil(Buttons.A, () => m_fixture.Active<OptionsScreen>() != null, "the options"))
+                    .Concat(HurdleFixture.Frames(10)))
+                {
+                    yield return l_frame;
+                }
+                object l_bar = HurdleFixture.Field(m_fixture.Active<OptionsScreen>(), "m_music_volume");
+                l_volume_before = ((Calvovio.EvGraphics.Ev2DItems.EvProgressBar)l_bar).ProgressStatus;
+                m_fixture.Pad.Set(Buttons.DPadLeft, true);
+                foreach (object l_frame in HurdleFixture.Frames(20))
+                {
+                    yield return l_frame;
+                }
+                m_fixture.Pad.Set(Buttons.DPadLeft, false);
+                l_volume_after = ((Calvovio.EvGraphics.Ev2DItems.EvProgressBar)l_bar).ProgressStatus;
+                foreach (object l_frame in m_fixture.PressUntil(Buttons.A, () => m_fixture.Active<MainMenuScreen>() != null, "the main menu")
+                    .Concat(HurdleFixture.Frames(10))
+                    .Concat(m_fixture.SelectEntry(() => m_fixture.Active<MainMenuScreen>(), 0))
+                    .Concat(m_fixture.PressUntil(Buttons.A, () => m_fixture.Screens.OfType<PlayerSelectionScreen>().Any(), "the player selection"))
+                    .Concat(m_fixture.SelectAndStart())
+                    .Concat(HurdleFixture.WaitFor(() => m_fixture.Event.Started, "the gun", 20)))
+                {
+                    yield return l_frame;
+                }
+
+                // A alone, pressed again and again: off the blocks, then no faster.
+                Dash100mRunner l_runner = m_fixture.Runners[0];
+                for (int i = 0; i < 20; i++)
+                {
+                    m_fixture.Pad.Set(Buttons.A, i % 2 == 0);
+                    yield return null;
+                }
+                Assert.True(l_runner.IsRunning);
+                l_speed_a_only = l_runner.AvatarSpeed;
+                // A and B in turn, up to 1.5 m before the first hurdle (13.72 m; a hit slows down).
+                for (int i = 0; l_runner.DistanceRun < 12.2f; i++)
+                {
+                    m_fixture.Pad.Set(Buttons.A, i % 2 == 0);
+                    m_fixture.Pad.Set(Buttons.B, i % 2 == 1);
+                    yield return null;
+                }
+                m_fixture.Pad.Set(Buttons.A, false);
+                m_fixture.Pad.Set(Buttons.B, false);
+                l_speed_alternating = l_runner.AvatarSpeed;
+
+                // START pauses: "Return to game" resumes the race; "Restart" puts the runners back
+                // in the blocks before the gun; "Return to main menu" leaves.
+                foreach (object l_frame in m_fixture.PressUntil(Buttons.Start, () => m_fixture.Active<PauseScreen>() != null, "the pause")
+                    .Concat(HurdleFixture.Frames(10))
+                    .Concat(m_fixture.PressUntil(Buttons.A, () => !m_fixture.Screens.OfType<PauseScreen>().Any(), "the race again")))
+                {
+                    yield return l_frame;
+                }
+                Assert.False((bool)HurdleFixture.Field(m_fixture.Event, "m_paused"));
+                foreach (object l_frame in m_fixture.PressUntil(Buttons.Start, () => m_fixture.Active<PauseScreen>() != null, "the pause")
+                    .Concat(HurdleFixture.Frames(10))
+                    .Concat(m_fixture.SelectEntry(() => m_fixture.Active<PauseScreen>(), 1))
+                    .Concat(m_fixture.PressUntil(Buttons.A, () => !m_fixture.Screens.OfType<PauseScreen>().Any(), "the restart"))
+                    .Concat(HurdleFixture.Frames(5)))
+                {
+                    yield return l_frame;
+                }
+                Assert.False(m_fixture.Event.Started);
+                Assert.Equal(0f, m_fixture.Runners[0].DistanceRun);
+                foreach (object l_frame in m_fixture.PressUntil(Buttons.Start, () => m_fixture.Active<PauseScreen>() != null, "the pause")
+                    .Concat(HurdleFixture.Frames(10))
+                    .Concat(m_fixture.SelectEntry(() => m_fixture.Active<PauseScreen>(), 2))
+                    .Concat(m_fixture.PressUntil(Buttons.A, () => m_fixture.Active<MainMenuScreen>() != null, "the main menu")))
+                {
+                    yield return l_frame;
+                }
+            }
+        }
+    }
+
+    static class RankExtensions
+    {
+        /// <summary>
+        /// Rank (0 = first) of a_runner in the event's podium order.
+        /// </summary>
+        public static int SortedRank(this Dash100Event a_event, Dash100mRunner a_runner)
+        {
+            Dash100mRunner[] l_ranked = (Dash100mRunner[])HurdleFixture.Field(a_event, "m_ranked_runners");
+            return Array.IndexOf(l_ranked, a_runner);
+        }
+    }
+}
