@@ -19,8 +19,6 @@ using Calvovio.EvSettings;
 using Calvovio.EvFiniteStateMachine;
 using Calvovio.EvSound;
 using Calvovio.EvHelpers;
-using JigLibPhysics;
-using JigLibPhysics.JigLibPhysics;
 using Calvovio.EvHighScores;
 using AvatarPenaltyKick.GameScreen;
 using AvatarPenaltyKick.Game;

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using EvSharedStruct;
 using Calvovio;
-using Calvovio.EvAnimations;
 using Calvovio.EvCameras;
 using Calvovio.EvGraphics;
 using Calvovio.EvGameEntity;
@@ -772,9 +771,9 @@ namespace AvatarPenaltyKick
                                                 1));
 
                     m_engine.SpriteBatch.Begin(
-                                            SpriteBlendMode.None,
                                             SpriteSortMode.Deferred,
-                                            SaveStateMode.SaveState,
+                                            BlendState.Opaque,
+                                            null, null, null, null,
                                             scaleMatrix);
                     m_engine.SpriteBatch.Draw(m_background,
                                         Vector2.Zero,

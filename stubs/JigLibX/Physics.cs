@@ -41,6 +41,11 @@ namespace JigLibX.Physics
         /// A velocity set on a body that Jitter2 put (back) to sleep in the same step: retried.
         /// </summary>
         private bool m_velocity_pending;
+        /// <summary>
+        /// Jitter2 contact pairs (one per pair of shapes) open with each other body: a body made of
+        /// several shapes touching this one counts as one contact, and calls back once.
+        /// </summary>
+        private Dictionary<JBody, int> m_touching = new Dictionary<JBody, int>();
 
         #endregion
 
@@ -237,6 +242,7 @@ namespace JigLibX.Physics
             m_body = a_system.World.CreateRigidBody();
             m_body.Tag = this;
             m_body.BeginCollide += OnBeginCollide;
+            m_body.EndCollide += OnEndCollide;
             m_body.Orientation = JitterConvert.ToJQuaternion(m_orientation);
             m_body.Position = JitterConvert.ToJVector(m_position);
             if (m_deactivation_time >= 0f)
@@ -255,6 +261,8 @@ namespace JigLibX.Physics
             m_orientation = Orientation;
             m_velocity = Velocity;
             m_body.BeginCollide -= OnBeginCollide;
+            m_body.EndCollide -= OnEndCollide;
+            m_touching.Clear();
             m_system.World.Remove(m_body);
             m_body = null;
             m_system = null;
@@ -346,9 +354,27 @@ namespace JigLibX.Physics
             if (m_skin == null)
                 return;
             JBody other = a_arbiter.Body1 == m_body ? a_arbiter.Body2 : a_arbiter.Body1;
+            int pairs;
+            m_touching.TryGetValue(other, out pairs);
+            m_touching[other] = pairs + 1;
+            if (pairs > 0)
+                return;
             Body other_body = other.Tag as Body;
             if (other_body != null)
                 m_skin.RaiseCallback(other_body.CollisionSkin);
+        }
+
+        private void OnEndCollide(Arbiter a_arbiter)
+        {
+            JBody other = a_arbiter.Body1 == m_body ? a_arbiter.Body2 : a_arbiter.Body1;
+            int pairs;
+            if (m_touching.TryGetValue(other, out pairs))
+            {
+                if (pairs <= 1)
+                    m_touching.Remove(other);
+                else
+                    m_touching[other] = pairs - 1;
+            }
         }
 
         #endregion

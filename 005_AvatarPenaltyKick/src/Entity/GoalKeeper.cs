@@ -6,14 +6,14 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 using Calvovio;
-using Calvovio.EvEngine;
+using static Calvovio.EvEngine;
 using Calvovio.EvGameEntity;
 using Calvovio.EvGameEntity.EvAvatar;
-using Calvovio.EvGameEntity.EvParticles;
+using Calvovio.EvGraphics.EvParticles;
 using Calvovio.EvPhysics;
 using Calvovio.EvPhysics.EvJPhysics;
 using Calvovio.EvInput;
-using EvHelpers;
+using Calvovio.EvHelpers;
 using AvatarPenaltyKick.Game;
 using AvatarPenaltyKick.GameScreen;
 #endregion
@@ -125,8 +125,9 @@ namespace AvatarPenaltyKick.Entity
         {
             m_jump_finished = true;
             // The avatar is moved to where the root bone ended on the ground plane (Y = 0), so the
-            // idle animation starts where the dive landed rather than snapping back.
-            m_avatar.Position = new Vector3(m_avatar.RootBonePosition.X, 0, m_avatar.RootBonePosition.Z);
+            // idle animation starts where the dive landed rather than snapping back. The root bone
+            // position is in the avatar's own frame: it is turned into a world offset first.
+            m_avatar.Position += Vector3.TransformNormal(new Vector3(m_avatar.RootBonePosition.X, 0, m_avatar.RootBonePosition.Z), m_avatar.World);
             // The callback is cleared so it does not fire again when the looping idle animation
             // ends.
             m_avatar.SetCurrentAnimationCallback( null);

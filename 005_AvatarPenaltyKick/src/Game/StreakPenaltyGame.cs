@@ -13,11 +13,8 @@ using Calvovio.EvHighScores;
 using Calvovio.EvHelpers;
 using Calvovio.EvSound;
 using Calvovio.EvGraphics;
-using Calvovio.EvAnimations;
-using JigLibPhysics.JigLibPhysics;
-using JigLibPhysics.JigLibPhysics.Physics.EvEffect;
 using AvatarPenaltyKick.GameScreen;
-using Calvovio.EvParticuleSystem;
+using Calvovio.EvGraphics.EvParticles;
 using AvatarPenaltyKick.Game;
 
 namespace AvatarPenaltyKick.Game

@@ -5,10 +5,10 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using EvHelpers;
+using Calvovio.EvHelpers;
 using Calvovio;
 using Calvovio.EvGameState;
-using Calvovio.EvEngine;
+using static Calvovio.EvEngine;
 using Calvovio.EvPhysics;
 using Calvovio.EvGameEntity;
 using Calvovio.EvGameEntity.EvAvatar;
@@ -116,7 +116,9 @@ namespace AvatarPenaltyKick.GameScreen
     public override void UnloadContent()
     {
       // World, animation and physics state are cleared before the content manager unloads the
-      // assets they may refer to.
+      // assets they may refer to. The match is disposed here, on the game thread: left to the
+      // finalizer, its UnloadContent would reset the world of a later match.
+      m_game.Dispose();
       m_engine.ResetGameWorld();
       this.m_engine.ClearAnimationsDictionary();
       this.m_engine.ClearPhysicWorld();

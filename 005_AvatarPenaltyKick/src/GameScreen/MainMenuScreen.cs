@@ -37,6 +37,51 @@ namespace AvatarPenaltyKick.GameScreen
 
         bool m_init = false;
 
+        #region Constructor
+        /// <summary>
+        /// Builds the roulette with the penalty session, the streak, the high scores and, in trial
+        /// mode, the buy entry (Update removes it once the game is bought).
+        /// </summary>
+        public MainMenuScreen(string a_title, EvEngine an_engine)
+            : base(a_title, MENU_SELECT, an_engine)
+        {
+            BackgroundSize = new Point(128, 128);
+            SelectedEntryPad = 200;
+            HalfMaxEntries = 2;
+            MaxTransitionTime = .27f;
+            SelectionTextureOffset = new Point(-10, 0);
+
+            m_penalty_session_mode = new EvRouletteMenuItem("Penalty Session", "Five shots each, then sudden death", BACKGROUND_NAME);
+            m_in_a_row = new EvRouletteMenuItem("Penalty Streak", "Score as many goals in a row as you can", BACKGROUND_NAME);
+            m_high_score = new EvRouletteMenuItem("High Scores", "See local and online high scores", BACKGROUND_NAME);
+
+            SetEntryParameters(m_penalty_session_mode);
+            SetEntryParameters(m_in_a_row);
+            SetEntryParameters(m_high_score);
+
+            m_penalty_session_mode.m_on_selected_event += OnPenaltyKickSessionSelection;
+            m_in_a_row.m_on_selected_event += OnSteakKickSessionSelection;
+            m_high_score.m_on_selected_event += OnHighScoreSelection;
+
+            MenuEntries.Add(m_penalty_session_mode);
+            MenuEntries.Add(m_in_a_row);
+            MenuEntries.Add(m_high_score);
+
+            if (Guide.IsTrialMode)
+            {
+                m_buy_entry = new EvRouletteMenuItem(GameResource.BuyGame, GameResource.BuyGameStatus, BACKGROUND_NAME);
+                m_buy_entry.m_on_selected_event += OnBuyGame;
+                SetEntryParameters(m_buy_entry);
+                MenuEntries.Add(m_buy_entry);
+            }
+
+            MenuPositionX = 250;
+            MenuPositionY = 280;
+            TransitionOffTime = TimeSpan.Zero;
+            TransitionOnTime = TimeSpan.FromSeconds(.2f);
+        }
+        #endregion
+
         public override void Draw(GameTime a_game_time)
         {
             m_background_texture.RenderOnScreen(Point.Zero);

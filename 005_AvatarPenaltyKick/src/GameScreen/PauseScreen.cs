@@ -7,11 +7,10 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 using Calvovio;
-using Calvovio.EvEngine;
+using static Calvovio.EvEngine;
 using Calvovio.EvGameState;
 using Calvovio.EvInput;
 using Calvovio.EvSound;
-using Calvovio.EvFont;
 using Calvovio.EvGameState.EvGameScreens;
 using Calvovio.EvGameState.EvGameScreens.EvMenuScreens;
 using Calvovio.EvGameState.EvGameScreens.EvMenuItems;
@@ -169,7 +168,7 @@ namespace AvatarPenaltyKick.GameScreen
         m_engine.ResetGameWorld();
         m_engine.SoundManager.StopAll();
       EvLoadingScreen.Load(this.m_engine, m_engine.ScreenManager, true, null,
-                           new EvGameState.EvGameScreen[] { new MainMenuScreen( "", m_engine) });
+                           new EvGameScreen[] { new MainMenuScreen( "", m_engine) });
     }
 
     public override void Draw(GameTime a_game_time)
