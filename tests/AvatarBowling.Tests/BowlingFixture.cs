@@ -1,138 +1,35 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using Calvovio;
 using Calvovio.EvGameState;
-using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
-
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace AvatarGames.Tests
 {
     /// <summary>
-    /// One AvatarBowling for all the tests of the collection, run on a thread of its own, with a
-    /// virtual pad. A test hands it a script: each step of the script runs in one Update of the
-    /// game, on the game's thread. Saved data goes to a fresh folder (XDG_DATA_HOME).
+    /// One AvatarBowling for all the tests of the collection (GameFixture), its script stepped at
+    /// each Update.
     /// </summary>
-    public sealed class BowlingFixture : IDisposable
+    public sealed class BowlingFixture : GameFixture<AvatarBowling.AvatarBowling>
     {
         #region Fields
-        static readonly TimeSpan StartTimeout = TimeSpan.FromSeconds(60);
-
-        public string DataHome;
-        public VirtualPad Pad;
-        public AvatarBowling.AvatarBowling Game;
         public EvEngine Engine;
-        Thread m_thread;
-        bool m_exit;
-        ManualResetEventSlim m_ready = new ManualResetEventSlim();
-        ManualResetEventSlim m_done = new ManualResetEventSlim();
-        IEnumerator<object> m_script;
-        Exception m_error;
         #endregion
 
         #region Members
-        public BowlingFixture()
+        public BowlingFixture() : base("AvatarBowlingTests")
         {
-            DataHome = Path.Combine(Path.GetTempPath(), "AvatarBowlingTests-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
-            m_thread = new Thread(RunGame);
-            m_thread.Start();
-            Assert.True(m_ready.Wait(StartTimeout), "the game did not start");
-            Assert.Null(m_error);
+            Describe = () => ", still on " + (TopScreen == null ? "none" : TopScreen.GetType().Name);
         }
 
-        void RunGame()
+        protected override void RunGame()
         {
-            try
-            {
-                using (AvatarBowling.AvatarBowling l_game = new AvatarBowling.AvatarBowling())
-                {
-                    Game = l_game;
-                    Engine = l_game.Components.OfType<EvEngine>().First();
-                    l_game.Components.Add(new ScriptRunner(this));
-                    l_game.Run();
-                }
-            }
-            catch (Exception e)
-            {
-                m_error = e;
-                m_ready.Set();
-                m_done.Set();
-            }
-        }
-
-        /// <summary>
-        /// Runs on the game thread: plugs the pad in at Game.Initialize and steps the script at
-        /// each Update.
-        /// </summary>
-        sealed class ScriptRunner : GameComponent
-        {
-            BowlingFixture m_fixture;
-
-            public ScriptRunner(BowlingFixture a_fixture) : base(a_fixture.Game)
-            {
-                m_fixture = a_fixture;
-            }
-
-            public override void Initialize()
-            {
-                m_fixture.Pad = new VirtualPad();
-                base.Initialize();
-            }
-
-            public override void Update(GameTime a_gameTime)
-            {
-                m_fixture.Step();
-            }
-        }
-
-        void Step()
-        {
-            m_ready.Set();
-            if (m_exit)
-            {
-                Game.Exit();
-            }
-            if (m_script == null)
-            {
-                return;
-            }
-            try
-            {
-                if (m_script.MoveNext())
-                {
-                    return;
-                }
-            }
-            catch (Exception e)
-            {
-                m_error = e;
-            }
-            m_script = null;
-            m_done.Set();
-        }
-
-        /// <summary>
-        /// Runs a_script on the game thread, one step per frame, and rethrows what it threw.
-        /// </summary>
-        public void Run(IEnumerable<object> a_script, int a_timeoutSeconds)
-        {
-            m_error = null;
-            m_done.Reset();
-            m_script = a_script.GetEnumerator();
-            bool l_finished = m_done.Wait(TimeSpan.FromSeconds(a_timeoutSeconds));
-            m_script = null;
-            if (m_error != null)
-            {
-                throw new Exception("script failed", m_error);
-            }
-            Assert.True(l_finished, "the script did not finish in time");
+            AvatarBowling.AvatarBowling l_game = new AvatarBowling.AvatarBowling();
+            Engine = l_game.Components.OfType<EvEngine>().First();
+            Play(l_game);
         }
 
         /// <summary>
@@ -152,19 +49,7 @@ namespace AvatarGames.Tests
         /// </summary>
         public IEnumerable<object> WaitFor(string a_screen, int a_timeoutSeconds)
         {
-            DateTime l_end = DateTime.Now.AddSeconds(a_timeoutSeconds);
-            while (TopScreen == null || TopScreen.GetType().Name != a_screen || TopScreen.ScreenState != EvScreenState.Active)
-            {
-                if (DateTime.Now > l_end)
-                {
-                    throw new TimeoutException("no " + a_screen + " screen, still on " + (TopScreen == null ? "none" : TopScreen.GetType().Name));
-                }
-                yield return null;
-            }
-            foreach (object l_frame in Frames(20))
-            {
-                yield return l_frame;
-            }
+            return WaitFor(() => TopScreen != null && TopScreen.GetType().Name == a_screen && TopScreen.ScreenState == EvScreenState.Active, "the " + a_screen + " screen", a_timeoutSeconds).Concat(Frames(20));
         }
 
         /// <summary>
@@ -172,15 +57,7 @@ namespace AvatarGames.Tests
         /// </summary>
         public static IEnumerable<object> Until(Func<bool> a_condition, int a_timeoutSeconds, string a_what)
         {
-            DateTime l_end = DateTime.Now.AddSeconds(a_timeoutSeconds);
-            while (!a_condition())
-            {
-                if (DateTime.Now > l_end)
-                {
-                    throw new TimeoutException("timed out waiting for " + a_what);
-                }
-                yield return null;
-            }
+            return WaitFor(a_condition, a_what, a_timeoutSeconds);
         }
 
         /// <summary>
@@ -194,7 +71,7 @@ namespace AvatarGames.Tests
             {
                 if (DateTime.Now > l_end)
                 {
-                    throw new TimeoutException("timed out pressing " + a_button + " for " + a_what + ", on " + (TopScreen == null ? "none" : TopScreen.GetType().Name));
+                    throw new TimeoutException("timed out pressing " + a_button + " for " + a_what + Describe());
                 }
                 foreach (object l_frame in Tap(a_button))
                 {
@@ -217,23 +94,6 @@ namespace AvatarGames.Tests
         }
 
         /// <summary>
-        /// Presses a_button for a few frames, then lets it go for a few.
-        /// </summary>
-        public IEnumerable<object> Tap(Buttons a_button)
-        {
-            Pad.Set(a_button, true);
-            foreach (object l_frame in Frames(3))
-            {
-                yield return l_frame;
-            }
-            Pad.Set(a_button, false);
-            foreach (object l_frame in Frames(3))
-            {
-                yield return l_frame;
-            }
-        }
-
-        /// <summary>
         /// Holds an axis (0 left X, 1 left Y, 2 right X, 3 right Y; SDL's Y grows downwards) for a
         /// few frames, then centres it.
         /// </summary>
@@ -251,44 +111,11 @@ namespace AvatarGames.Tests
             }
         }
 
-        public static IEnumerable<object> Frames(int a_count)
-        {
-            for (int i = 0; i < a_count; i++)
-            {
-                yield return null;
-            }
-        }
-
-        /// <summary>
-        /// A private field of an object of the game, by name.
-        /// </summary>
-        public static object Field(object a_target, string a_name)
-        {
-            FieldInfo l_field = a_target.GetType().GetField(a_name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-            Assert.True(l_field != null, "no field " + a_name + " in " + a_target.GetType().Name);
-            return l_field.GetValue(a_target);
-        }
-
-        public static void SetField(object a_target, string a_name, object a_value)
-        {
-            a_target.GetType().GetField(a_name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(a_target, a_value);
-        }
-
         public static object Call(object a_target, string a_name, params object[] a_arguments)
         {
             MethodInfo l_method = a_target.GetType().GetMethod(a_name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
             Assert.True(l_method != null, "no method " + a_name + " in " + a_target.GetType().Name);
             return l_method.Invoke(a_target, a_arguments);
-        }
-
-        /// <summary>
-        /// A property of an object of the game (public or not), by name.
-        /// </summary>
-        public static object Property(object a_target, string a_name)
-        {
-            PropertyInfo l_property = a_target.GetType().GetProperty(a_name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-            Assert.True(l_property != null, "no property " + a_name + " in " + a_target.GetType().Name);
-            return l_property.GetValue(a_target);
         }
 
         /// <summary>
@@ -423,12 +250,6 @@ namespace AvatarGames.Tests
         object FirstPlayerConfig()
         {
             return ((Array)Field(TopScreen, "m_players_configs_array")).GetValue(0);
-        }
-
-        public void Dispose()
-        {
-            m_exit = true;
-            m_thread.Join(TimeSpan.FromSeconds(20));
         }
         #endregion
     }

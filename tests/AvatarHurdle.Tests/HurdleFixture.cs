@@ -1,145 +1,40 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using AvatarHurdle.Game;
 using AvatarHurdle.Game.GameObject;
 using AvatarHurdle.GameScreen;
 using Calvovio;
 using Calvovio.EvGameState;
 using Calvovio.EvGameState.EvGameScreens;
-using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
-
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace AvatarGames.Tests
 {
     /// <summary>
-    /// One AvatarHurdle for all the tests of the collection, run on a thread of its own, with a
-    /// virtual pad. A test hands it a script: each step of the script runs in one Draw of the
-    /// game, on the game's thread. Saved data goes to a fresh folder (XDG_DATA_HOME).
+    /// One AvatarHurdle for all the tests of the collection (GameFixture), its script stepped at
+    /// each Draw: the game reads the pad once per frame drawn (a slow machine runs several
+    /// Updates per Draw), so each step is seen by the game.
     /// </summary>
-    public sealed class HurdleFixture : IDisposable
+    public sealed class HurdleFixture : GameFixture<AvatarHurdle.AvatarHurdle>
     {
         #region Fields
-        static readonly TimeSpan StartTimeout = TimeSpan.FromSeconds(60);
-
-        public string DataHome;
         public List<string> Log = new List<string>();
-        public VirtualPad Pad;
-        public AvatarHurdle.AvatarHurdle Game;
         public EvEngine Engine;
-        Thread m_thread;
-        bool m_exit;
-        ManualResetEventSlim m_ready = new ManualResetEventSlim();
-        ManualResetEventSlim m_done = new ManualResetEventSlim();
-        IEnumerator<object> m_script;
-        Exception m_error;
         #endregion
 
         #region Members
-        public HurdleFixture()
+        public HurdleFixture() : base("AvatarHurdleTests", true)
         {
-            s_describe = () => string.Join(", ", Screens.Select(s => s.GetType().Name + ":" + s.ScreenState));
-            DataHome = Path.Combine(Path.GetTempPath(), "AvatarHurdleTests-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
-            m_thread = new Thread(RunGame);
-            m_thread.Start();
-            Assert.True(m_ready.Wait(StartTimeout), "the game did not start");
-            Assert.Null(m_error);
+            Describe = () => " (screens: " + string.Join(", ", Screens.Select(s => s.GetType().Name + ":" + s.ScreenState)) + ")";
         }
 
-        void RunGame()
+        protected override void RunGame()
         {
-            try
-            {
-                using (AvatarHurdle.AvatarHurdle l_game = new AvatarHurdle.AvatarHurdle())
-                {
-                    Game = l_game;
-                    Engine = l_game.Components.OfType<EvEngine>().Single();
-                    l_game.Components.Add(new ScriptRunner(this));
-                    l_game.Run();
-                }
-            }
-            catch (Exception e)
-            {
-                m_error = e;
-                m_ready.Set();
-                m_done.Set();
-            }
-        }
-
-        /// <summary>
-        /// Runs on the game thread: plugs the pad in at Game.Initialize and steps the script at
-        /// each Draw. The game reads the pad once per frame drawn (a slow machine runs several
-        /// Updates per Draw), so each step is seen by the game.
-        /// </summary>
-        sealed class ScriptRunner : DrawableGameComponent
-        {
-            HurdleFixture m_fixture;
-
-            public ScriptRunner(HurdleFixture a_fixture) : base(a_fixture.Game)
-            {
-                m_fixture = a_fixture;
-            }
-
-            public override void Initialize()
-            {
-                m_fixture.Pad = new VirtualPad();
-                base.Initialize();
-            }
-
-            public override void Draw(GameTime a_gameTime)
-            {
-                m_fixture.Step();
-            }
-        }
-
-        void Step()
-        {
-            m_ready.Set();
-            if (m_exit)
-            {
-                Game.Exit();
-            }
-            if (m_script == null)
-            {
-                return;
-            }
-            try
-            {
-                if (m_script.MoveNext())
-                {
-                    return;
-                }
-            }
-            catch (Exception e)
-            {
-                m_error = e;
-            }
-            m_script = null;
-            m_done.Set();
-        }
-
-        /// <summary>
-        /// Runs a_script on the game thread, one step per frame, and rethrows what it threw.
-        /// </summary>
-        public void Run(IEnumerable<object> a_script, int a_timeoutSeconds)
-        {
-            m_error = null;
-            m_done.Reset();
-            m_script = a_script.GetEnumerator();
-            bool l_finished = m_done.Wait(TimeSpan.FromSeconds(a_timeoutSeconds));
-            m_script = null;
-            if (m_error != null)
-            {
-                throw new Exception("script failed", m_error);
-            }
-            Assert.True(l_finished, "the script did not finish in time");
+            AvatarHurdle.AvatarHurdle l_game = new AvatarHurdle.AvatarHurdle();
+            Engine = l_game.Components.OfType<EvEngine>().Single();
+            Play(l_game);
         }
 
         /// <summary>
@@ -179,73 +74,11 @@ namespace AvatarGames.Tests
         }
 
         /// <summary>
-        /// A non-public field of a_object, found on its type or a base type.
-        /// </summary>
-        /// <summary>
-        /// Describes the screen stack for failure messages.
-        /// </summary>
-        static Func<string> s_describe = () => "";
-
-        public static object Field(object a_object, string a_name)
-        {
-            for (Type l_type = a_object.GetType(); l_type != null; l_type = l_type.BaseType)
-            {
-                FieldInfo l_field = l_type.GetField(a_name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                if (l_field != null)
-                {
-                    return l_field.GetValue(a_object);
-                }
-            }
-            throw new MissingFieldException(a_object.GetType().Name, a_name);
-        }
-
-        /// <summary>
-        /// Waits until a_condition holds, at most a_timeoutSeconds.
-        /// </summary>
-        public static IEnumerable<object> WaitFor(Func<bool> a_condition, string a_what, int a_timeoutSeconds)
-        {
-            DateTime l_end = DateTime.Now.AddSeconds(a_timeoutSeconds);
-            while (!a_condition())
-            {
-                if (DateTime.Now > l_end)
-                {
-                    throw new TimeoutException("waited in vain for " + a_what + " (screens: " + s_describe() + ")");
-                }
-                yield return null;
-            }
-        }
-
-        /// <summary>
         /// Waits until a screen of type T is active, then a few frames more for its transition.
         /// </summary>
         public IEnumerable<object> WaitForScreen<T>(int a_timeoutSeconds) where T : EvGameScreen
         {
             return WaitFor(() => Active<T>() != null, "an active " + typeof(T).Name, a_timeoutSeconds).Concat(Frames(20));
-        }
-
-        /// <summary>
-        /// Presses a_button for a few frames, then lets it go for a few.
-        /// </summary>
-        public IEnumerable<object> Tap(Buttons a_button)
-        {
-            Pad.Set(a_button, true);
-            foreach (object l_frame in Frames(3))
-            {
-                yield return l_frame;
-            }
-            Pad.Set(a_button, false);
-            foreach (object l_frame in Frames(3))
-            {
-                yield return l_frame;
-            }
-        }
-
-        public static IEnumerable<object> Frames(int a_count)
-        {
-            for (int i = 0; i < a_count; i++)
-            {
-                yield return null;
-            }
         }
 
         /// <summary>
@@ -321,7 +154,7 @@ namespace AvatarGames.Tests
             {
                 if (i == 20)
                 {
-                    throw new TimeoutException("pressed " + a_button + " in vain for " + a_what + " (screens: " + s_describe() + ")");
+                    throw new TimeoutException("pressed " + a_button + " in vain for " + a_what + Describe());
                 }
                 foreach (object l_frame in Tap(a_button).Concat(Frames(12)))
                 {
@@ -377,12 +210,6 @@ namespace AvatarGames.Tests
             {
                 yield return l_frame;
             }
-        }
-
-        public void Dispose()
-        {
-            m_exit = true;
-            m_thread.Join(TimeSpan.FromSeconds(20));
         }
         #endregion
     }

@@ -1,138 +1,41 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Threading;
 using AvatarRun;
 using Highscores;
-using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
-
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace AvatarGames.Tests
 {
     /// <summary>
-    /// One AvatarDash for all the tests of the collection, run on a thread of its own, with a
-    /// virtual pad. A test hands it a script: each step of the script runs in one Draw of the
-    /// game, on the game's thread (once per frame, after the frame's updates; SDL reads the pad
-    /// once per frame). Saved data goes to a fresh folder (XDG_DATA_HOME).
+    /// One AvatarDash for all the tests of the collection (GameFixture), its script stepped at
+    /// each Draw (once per frame, after the frame's updates; SDL reads the pad once per frame).
     /// </summary>
-    public sealed class DashFixture : IDisposable
+    public sealed class DashFixture : GameFixture<AvatarDash>
     {
         #region Fields
-        static readonly TimeSpan StartTimeout = TimeSpan.FromSeconds(60);
-
-        public string DataHome;
-        public VirtualPad Pad;
-        public AvatarDash Dash;
         public HighscoreComponent Original;
-        Thread m_thread;
-        volatile bool m_exit;
-        ManualResetEventSlim m_ready = new ManualResetEventSlim();
-        ManualResetEventSlim m_done = new ManualResetEventSlim();
-        IEnumerator<object> m_script;
-        Exception m_error;
         #endregion
 
         #region Members
-        public DashFixture()
+        public DashFixture() : base("AvatarRunTests", true)
         {
-            DataHome = Path.Combine(Path.GetTempPath(), "AvatarRunTests-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
-            m_thread = new Thread(RunGame);
-            m_thread.Start();
-            Assert.True(m_ready.Wait(StartTimeout), "the game did not start");
-            Assert.Null(m_error);
+            Describe = () => ", still on " + Dash.menus.currentScreen;
         }
 
-        void RunGame()
+        protected override void RunGame()
         {
-            try
-            {
-                using (AvatarDash l_game = new AvatarDash())
-                {
-                    Dash = l_game;
-                    Original = HighscoreComponent.Global;
-                    l_game.Components.Add(new ScriptRunner(this));
-                    l_game.Run();
-                }
-            }
-            catch (Exception e)
-            {
-                m_error = e;
-                m_ready.Set();
-                m_done.Set();
-            }
+            AvatarDash l_game = new AvatarDash();
+            Original = HighscoreComponent.Global;
+            Play(l_game);
         }
 
         /// <summary>
-        /// Runs on the game thread: plugs the pad in at Game.Initialize and steps the script at
-        /// each Draw.
+        /// The game.
         /// </summary>
-        sealed class ScriptRunner : DrawableGameComponent
+        public AvatarDash Dash
         {
-            DashFixture m_fixture;
-
-            public ScriptRunner(DashFixture a_fixture) : base(a_fixture.Dash)
-            {
-                m_fixture = a_fixture;
-            }
-
-            public override void Initialize()
-            {
-                m_fixture.Pad = new VirtualPad();
-                base.Initialize();
-            }
-
-            public override void Draw(GameTime a_gameTime)
-            {
-                m_fixture.Step();
-            }
-        }
-
-        void Step()
-        {
-            m_ready.Set();
-            if (m_exit)
-            {
-                Dash.Exit();
-            }
-            if (m_script == null)
-            {
-                return;
-            }
-            try
-            {
-                if (m_script.MoveNext())
-                {
-                    return;
-                }
-            }
-            catch (Exception e)
-            {
-                m_error = e;
-            }
-            m_script = null;
-            m_done.Set();
-        }
-
-        /// <summary>
-        /// Runs a_script on the game thread, one step per frame, and rethrows what it threw.
-        /// </summary>
-        public void Run(IEnumerable<object> a_script, int a_timeoutSeconds)
-        {
-            m_error = null;
-            m_done.Reset();
-            m_script = a_script.GetEnumerator();
-            bool l_finished = m_done.Wait(TimeSpan.FromSeconds(a_timeoutSeconds));
-            m_script = null;
-            if (m_error != null)
-            {
-                throw new Exception("script failed", m_error);
-            }
-            Assert.True(l_finished, "the script did not finish in time");
+            get { return Game; }
         }
 
         /// <summary>
@@ -160,36 +63,7 @@ namespace AvatarGames.Tests
         /// </summary>
         public IEnumerable<object> WaitFor(Screens a_screen, int a_timeoutSeconds)
         {
-            DateTime l_end = DateTime.Now.AddSeconds(a_timeoutSeconds);
-            while (Dash.menus.currentScreen != a_screen)
-            {
-                if (DateTime.Now > l_end)
-                {
-                    throw new TimeoutException("no " + a_screen + " screen, still on " + Dash.menus.currentScreen);
-                }
-                yield return null;
-            }
-            foreach (object l_frame in Frames(30))
-            {
-                yield return l_frame;
-            }
-        }
-
-        /// <summary>
-        /// Presses a_button for a few frames, then lets it go for a few.
-        /// </summary>
-        public IEnumerable<object> Tap(Buttons a_button)
-        {
-            Pad.Set(a_button, true);
-            foreach (object l_frame in Frames(3))
-            {
-                yield return l_frame;
-            }
-            Pad.Set(a_button, false);
-            foreach (object l_frame in Frames(3))
-            {
-                yield return l_frame;
-            }
+            return WaitFor(() => Dash.menus.currentScreen == a_screen, "the " + a_screen + " screen", a_timeoutSeconds).Concat(Frames(30));
         }
 
         /// <summary>
@@ -198,14 +72,6 @@ namespace AvatarGames.Tests
         public IEnumerable<object> Press(Buttons a_button, Screens a_screen)
         {
             return Tap(a_button).Concat(WaitFor(a_screen, 20));
-        }
-
-        public static IEnumerable<object> Frames(int a_count)
-        {
-            for (int i = 0; i < a_count; i++)
-            {
-                yield return null;
-            }
         }
 
         /// <summary>
@@ -220,16 +86,6 @@ namespace AvatarGames.Tests
                 .Concat(Frames(10))
                 .Concat(Press(Buttons.A, Screens.Ingame))
                 .Concat(WaitFor(Screens.Stats, 90));
-        }
-
-        public void Dispose()
-        {
-            m_exit = true;
-            m_thread.Join(TimeSpan.FromSeconds(20));
-            if (Directory.Exists(DataHome))
-            {
-                Directory.Delete(DataHome, true);
-            }
         }
         #endregion
     }
