@@ -106,6 +106,51 @@ namespace AvatarGames.Tests
         }
 
         [Fact]
+        public void ARunRestartedFromTheStatsCountsOnlyItsOwnLandingsAndWater()
+        {
+            try
+            {
+                m_fixture.Run(Script(), 240);
+            }
+            finally
+            {
+                Microsoft.Xna.Framework.GamerServices.Guide.SimulateTrialMode = true;
+            }
+
+            IEnumerable<object> Script()
+            {
+                foreach (object l_frame in m_fixture.Restart(false).Concat(m_fixture.StartSpeedRunOnFiji()))
+                {
+                    yield return l_frame;
+                }
+                // A full jump from 8 units before the second platform lands on its edge or drinks,
+                // unless that platform is a bridge; then A on the stats runs again (four runs at most).
+                int l_earned = 0;
+                for (int i = 0; i < 4 && l_earned == 0; i++)
+                {
+                    Player l_player = m_fixture.Dash.players.Single();
+                    float l_edge = m_fixture.Dash.platforms[1].collision.Max.X;
+                    foreach (object l_frame in DashFixture.WaitFor(() => l_player.position.X < l_edge + 8, "the jump", 20)
+                        .Concat(m_fixture.Hold(Buttons.A, true))
+                        .Concat(DashFixture.WaitFor(() => l_player.velocity.Y < 0, "the fall", 5))
+                        .Concat(m_fixture.Hold(Buttons.A, false))
+                        .Concat(m_fixture.WaitFor(Screens.Stats, 90)))
+                    {
+                        yield return l_frame;
+                    }
+                    l_earned = l_player.landings + l_player.deoderant;
+                    foreach (object l_frame in m_fixture.Press(Buttons.A, Screens.Ingame))
+                    {
+                        yield return l_frame;
+                    }
+                }
+                Assert.True(l_earned > 0, "no run landed on an edge or drank");
+                Assert.Equal(0, m_fixture.Dash.players.Single().landings);
+                Assert.Equal(0, m_fixture.Dash.players.Single().deoderant);
+            }
+        }
+
+        [Fact]
         public void TrialMenusOfferOnlySpeedRunOnFiji()
         {
             m_fixture.Run(Script(), 60);

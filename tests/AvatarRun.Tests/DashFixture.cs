@@ -79,13 +79,20 @@ namespace AvatarGames.Tests
         /// </summary>
         public IEnumerable<object> SpeedRunOnFiji()
         {
+            return StartSpeedRunOnFiji().Concat(WaitFor(Screens.Stats, 90));
+        }
+
+        /// <summary>
+        /// From the splash into a one-player SpeedRun on fiji, until the run shows.
+        /// </summary>
+        public IEnumerable<object> StartSpeedRunOnFiji()
+        {
             return Press(Buttons.A, Screens.MainMenu)
                 .Concat(Press(Buttons.A, Screens.ThemeSelect))
                 .Concat(Press(Buttons.A, Screens.PlayerJoin))
                 .Concat(Tap(Buttons.A))
                 .Concat(Frames(10))
-                .Concat(Press(Buttons.A, Screens.Ingame))
-                .Concat(WaitFor(Screens.Stats, 90));
+                .Concat(Press(Buttons.A, Screens.Ingame));
         }
         #endregion
     }

@@ -338,6 +338,8 @@ namespace AvatarRun
                 players[i].sweatBadAmount = 0;
                 players[i].startRunning = true;
                 players[i].jumpCount = 0;
+                players[i].landings = 0;
+                players[i].deoderant = 0;
                 // The camera starts offset from the player by (-4, +1.5, -5). forceFinishMove
                 // snaps it there instead of easing in from the previous run's position.
                 Vector3 camLoc = players[i].position;
@@ -465,10 +467,17 @@ namespace AvatarRun
                         menus.switchTo(Screens.MainMenu);
                         menus.currentScreen = Screens.MainMenu;
                         paused = false;
+                        // The menus take the held Back as the last state seen, not as a new press.
+                        menus.previousStates[k] = GamePad.GetState((PlayerIndex)k);
                     }
                     // lastStates must be refreshed inside the paused loop too, or the Start press
                     // that paused the game would read as a new press and unpause it at once.
                     lastStates[k] = GamePad.GetState((PlayerIndex)k);
+                }
+                // The players' own states too, or the Start that resumes would pause again at once.
+                for (int i = 0; i < players.Count; i++)
+                {
+                    players[i].lastState = GamePad.GetState(players[i].index);
                 }
                 // Nothing else updates while the game stays paused.
                 if (paused)
@@ -979,15 +988,24 @@ namespace AvatarRun
             {
                 players.Add(newPlayer);
             }
+            // Requires platforms to exist already. The new player starts on the height of the
+            // first platform.
+            newPlayer.groundHeight = platforms[0].getCollision(newPlayer.index).Max.Y;
+            loadRenderTargets();
+        }
+
+        /// <summary>
+        /// Rebuilds one render target per player, each a 1 / players.Count share of the screen
+        /// height; called when a player joins or leaves.
+        /// </summary>
+        public void loadRenderTargets()
+        {
             int renderTargetSize = players.Count;
             Vector2 renderTargetResolution = new Vector2(graphics.PreferredBackBufferWidth, graphics.PreferredBackBufferHeight);
             // For example, two players get 1280x360 targets each, with an aspect of about 3.56.
             // Every player's camera is updated to that aspect.
             renderTargetResolution.Y /= renderTargetSize;
             float aspect = renderTargetResolution.X / renderTargetResolution.Y;
-            // Requires platforms to exist already. The new player starts on the height of the
-            // first platform.
-            newPlayer.groundHeight = platforms[0].getCollision(newPlayer.index).Max.Y;
 
             renderTargets.Clear();
             for (int i = 0; i < players.Count; i++)

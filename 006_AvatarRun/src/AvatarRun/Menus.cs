@@ -84,7 +84,7 @@ namespace AvatarRun
         private int numberScores;
         private Highscore[] scores = new Highscore[10];
 
-        private List<GamePadState> previousStates = new List<GamePadState>();
+        public List<GamePadState> previousStates = new List<GamePadState>();
 
         private float islandSpeed;
         private float mountainSpeed;
@@ -550,6 +550,7 @@ namespace AvatarRun
                         // Slot one's player is assumed to be at index 0 of the players list.
                         if (AvatarDash.game.players.Count > 0)
                             AvatarDash.game.players.RemoveAt(0);
+                        AvatarDash.game.loadRenderTargets();
                         player1Joined = false;
                         player1Loaded = false;
                     }
@@ -561,6 +562,7 @@ namespace AvatarRun
                             AvatarDash.game.players.RemoveAt(1);
                         else if (AvatarDash.game.players.Count == 1)
                             AvatarDash.game.players.RemoveAt(0);
+                        AvatarDash.game.loadRenderTargets();
                         player2Joined = false;
                         player2Loaded = false;
                     }
