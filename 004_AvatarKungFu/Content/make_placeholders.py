@@ -165,9 +165,29 @@ ATTACKS = {"npc_jump_kick", "npc_high_kick", "npc_crouch_punch", "npc_crouch_kic
            "hero_jump_punch", "hero_jump_kick"}
 # Both shoulders and both hips: their limbs swing from 45 degrees to straight ahead (the avatar's facing, local -Z).
 LIMBS = {20, 22, 2, 3}
+# The rules read bones (collision spheres; blows from a bone at one event to the same bone at another) of the
+# stand-in skeleton (stubs/Xbox360/Avatar.cs). A key is a bone's transform before its bind-pose offset: a turned
+# shoulder or hip swings its arm or leg, a moved lower back (bone 1) moves the body, as Avatar Hurdle's hurdle_jump
+# lifts it. A crouch lowers the body under a high bat swing; a jump raises the ankles over a low one.
+CROUCH, JUMP = -0.4, 0.7
+# The hero's blows reach out with the hand or foot that hits (HERO_*_BONE in Hero.cs): its shoulder or hip (x, height
+# in JOINTS) turns the limb from 45 degrees towards the point given, the body stepping in LUNGE, so that they reach
+# the bat, which keeps 1.18-1.3 m away (NPCBat.cs).
+LUNGE = -0.75
+JOINTS = {20: (0.17, 1.2), 22: (-0.17, 1.2), 2: (0.09, 0.75), 3: (-0.09, 0.75)}
+HERO_BLOWS = {"hero_punch": (20, (0, 1.05, -1.25)), "hero_kick": (2, (0, 0.75, -1.5)),
+              "hero_crouched_punch": (22, (0, 0.75, -1.25)), "hero_crouched_kick": (3, (0, 0.3, -1.5)),
+              "hero_jump_punch": (20, (0, 1.46, -1.25)), "hero_jump_kick": (2, (0, 1.05, -1.4))}
+# The bat's swings (the club in the right hand, along the hand bone's +Z: NPCBat.cs): the arm drawn back from the
+# start, the club held level from 0.5 s to 1 s, over the strike (events at 0.75 s and 0.9 s), then at rest: high at
+# head height, or low at knee height from a crouch. Lower back, hand drawn back, hand and club at the strike.
+BAT_SWINGS = {"bat_swing_high": ((0, 0, -0.15), (-0.25, 1.7, 0.25), (-0.1, 1.6, -0.55), (0.08, 0, -1)),
+              "bat_swing_low": ((0, -0.4, -0.15), (-0.3, 0.45, 0.3), (-0.1, 0.4, -0.45), (0.08, 0, -1))}
 
 
 def length_of(name):
+    if name in BAT_SWINGS:
+        return 1.8
     if name in ATTACKS:
         return 0.6
     if "hit" in name or "jump" in name:
@@ -177,27 +197,68 @@ def length_of(name):
     return 1.0
 
 
+def unit(v):
+    n = math.sqrt(sum(x * x for x in v))
+    return [x / n for x in v]
+
+
+def turn(a, b):
+    """The rotation (rows, as XNA's Matrix) that turns direction a to direction b."""
+    a, b = unit(a), unit(b)
+    x, y, z = a[1] * b[2] - a[2] * b[1], a[2] * b[0] - a[0] * b[2], a[0] * b[1] - a[1] * b[0]
+    c = sum(a[i] * b[i] for i in range(3))
+    k = 1 / (1 + c)
+    return [[c + k * x * x, k * x * y + z, k * x * z - y], [k * x * y - z, c + k * y * y, k * y * z + x],
+            [k * x * z + y, k * y * z - x, c + k * z * z]]
+
+
 def rotation_x(angle):
     c, s = math.cos(angle), math.sin(angle)
-    return "1 0 0 0 0 %g %g 0 0 %g %g 0 0 0 0 1" % (c, s, -s, c)
+    return [[1, 0, 0], [0, c, s], [0, -s, c]]
 
 
-def frame(time, angle):
+def matrix(rows=((1, 0, 0), (0, 1, 0), (0, 0, 1)), move=(0, 0, 0)):
+    return " ".join("%g" % v for v in list(rows[0]) + [0] + list(rows[1]) + [0] + list(rows[2]) + [0] + list(move) + [1])
+
+
+def reach(joint, body, target):
+    """The rotation of a shoulder or hip that points its limb from where the body puts it towards target."""
+    x, height = JOINTS[joint]
+    return turn((0, -1, 0), (target[0] - x - body[0], target[1] - height - body[1], target[2] - body[2]))
+
+
+def frame(time, body, limbs):
+    """Keys of every bone at time: the lower back moved by body, the bones of limbs turned, the others at rest."""
     items = []
     for bone in range(71):
-        transform = rotation_x(angle) if (bone in LIMBS and angle) else "1 0 0 0 0 1 0 0 0 0 1 0 0 0 0 1"
+        transform = matrix(limbs[bone]) if bone in limbs else matrix(move=body) if bone == 1 else matrix()
         items.append("      <Item><Bone>%d</Bone><Time>PT%gS</Time><Transform>%s</Transform></Item>" % (bone, time, transform))
     return "\n".join(items) + "\n"
 
 
 for name in NAMES:
     length = length_of(name)
-    if name in ATTACKS:
+    body = (0, CROUCH if "crouch" in name else JUMP if "jump" in name else 0, 0)
+    if name in BAT_SWINGS:
+        body, back, hand, club = BAT_SWINGS[name]
+        arm = reach(22, body, hand)
+        # The hand bone turned so that the club (its +Z) points along club, whatever way the arm points.
+        keys = frame(0, body, {22: reach(22, body, back)}) + \
+            frame(0.5, body, {22: arm, 49: turn((0, 0, 1), [sum(club[i] * row[i] for i in range(3)) for row in arm])}) + \
+            frame(1, (0, 0, 0), {})
+        events = (length, 0.75, 0.9, 0.9)
+    elif name in HERO_BLOWS:
+        joint, target = HERO_BLOWS[name]
+        lunge = (0, body[1], LUNGE)
+        keys = frame(0, body, {joint: rotation_x(math.pi / 4)}) + frame(0.2, lunge, {joint: reach(joint, lunge, target)})
+        events = (length, 0.1, 0.3, 0.3)
+    elif name in ATTACKS:
         # Keys: 45 degrees from the start, straight ahead from 0.2 s; strike from 0.1 s to 0.3 s.
-        keys = frame(0, math.pi / 4) + frame(0.2, math.pi / 2)
+        keys = frame(0, body, dict((bone, rotation_x(math.pi / 4)) for bone in LIMBS)) + \
+            frame(0.2, body, dict((bone, rotation_x(math.pi / 2)) for bone in LIMBS))
         events = (length, 0.1, 0.3, 0.3)
     else:
-        keys = frame(0, 0)
+        keys = frame(0, body, {})
         events = (length,) * 4
     write("Animations/%s.xml" % name, """<?xml version="1.0" encoding="utf-8"?>
 <XnaContent xmlns:Ev="EvSharedStruct">

@@ -170,5 +170,58 @@ namespace AvatarGames.Tests
                 Assert.InRange(l_boss.Position.Z, l_fight.EndLevelPosition.Z - 0.5f, l_fight.EndLevelPosition.Z + 0.5f);
             }
         }
+
+        [Fact]
+        public void AHitTakingLifeToExactlyZeroKills()
+        {
+            m_fixture.Run(Script(), 60);
+
+            IEnumerable<object> Script()
+            {
+                foreach (object l_frame in m_fixture.EnterFight())
+                {
+                    yield return l_frame;
+                }
+                BaseGame l_fight = m_fixture.Fight;
+                SpawnManager l_spawns = l_fight.SpawnManager;
+                Hero l_hero = l_fight.Hero;
+                m_fixture.Finally = () =>
+                {
+                    l_hero.StateInitial(new GameTime());
+                    l_fight.StateInitial(new GameTime());
+                };
+                l_spawns.Enable = false;
+                l_spawns.KillEveryBody();
+                foreach (object l_frame in KungFuFixture.Frames(150))
+                {
+                    yield return l_frame;
+                }
+
+                // A fighter (life 1) struck for 1 dies.
+                NPCBase l_npc = l_spawns.SpawnNPC(l_fight.HeroPosition + new Vector3(0, 0, -3), SpwanConfigSettings.NPCType.BASE);
+                foreach (object l_frame in KungFuFixture.Frames(2))
+                {
+                    yield return l_frame;
+                }
+                Assert.False(l_npc.IsDead);
+                Vector3 l_body = l_npc.Position + Vector3.Up;
+                Assert.True(l_fight.PlayerStrike(l_body + Vector3.Forward, l_body + Vector3.Backward, BaseGame.StrokeType.HIGH_PUNCH, 1));
+                foreach (object l_frame in KungFuFixture.Frames(2))
+                {
+                    yield return l_frame;
+                }
+                Assert.True(l_npc.IsDead);
+
+                // The hero, 10 life left, hit for 10: the KO plays and a credit goes.
+                int l_credits = l_fight.CreditsCount;
+                l_hero.Life = 10;
+                HitHero(l_fight, 10);
+                Assert.Equal(0, l_hero.Life);
+                foreach (object l_frame in m_fixture.WaitUntil(() => l_fight.CreditsCount == l_credits - 1, 10, "a credit to go"))
+                {
+                    yield return l_frame;
+                }
+            }
+        }
     }
 }

@@ -370,11 +370,11 @@ namespace AvatarKungFu.GameScreens
         /// </summary>
         private void LocalOnlineSwitch()
         {
-            // The mode flips even when the lockout blocks the refetch below. If that happens, the
-            // title and list can disagree with the flag until the next accepted switch.
-            m_display_only_local_highscores = !m_display_only_local_highscores;
             if (m_transition_time == 0.0f)
             {
+                // The mode flips before the refetch, so the fetch and the title below use the new
+                // mode.
+                m_display_only_local_highscores = !m_display_only_local_highscores;
                 m_transition_time = m_current_starting_transition_time;
 
                 if (!m_display_only_local_highscores)

@@ -224,7 +224,7 @@ namespace AvatarKungFu
         public void Initialize()
         {
             PlayerSelectionScreen.PlayerConfig l_config = m_game_screen.PlayerConfigArray[0];
-            m_hero = new Hero(m_engine, l_config.Avatar, this, l_config.m_player_index);
+            m_hero = new Hero(m_engine, l_config.Avatar, this, EvEngine.DefaultPlayerIndex);
             m_projectiles_manager = new ProjectilesManager(m_hero);
 
             m_spawn_manager = new SpawnManager(m_engine);

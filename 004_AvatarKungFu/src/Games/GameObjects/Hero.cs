@@ -505,7 +505,7 @@ namespace AvatarKungFu.Games.GameObjects
                         // Only weapon hits trigger a reaction animation. They are skipped when
                         // this hit was fatal, when a hit reaction is already playing, or while
                         // jumping. In those cases only life is reduced.
-                        if (m_total_life >= 0.0f && !m_FSM.IsState(m_state_hit_up) && !m_FSM.IsState(m_state_hit_down) && !m_FSM.IsState(m_state_hit_crouched) && !m_FSM.IsState(m_state_jump))
+                        if (m_total_life > 0.0f && !m_FSM.IsState(m_state_hit_up) && !m_FSM.IsState(m_state_hit_down) && !m_FSM.IsState(m_state_hit_crouched) && !m_FSM.IsState(m_state_jump))
                         {
                             if (IsCrouched)
                             {
@@ -528,9 +528,9 @@ namespace AvatarKungFu.Games.GameObjects
                         break;
                 }
 
-                // Death needs life strictly below zero. A hero left at exactly 0 stays alive, and
-                // the stroke type is stored so the dead state can pick a matching KO animation.
-                if (m_total_life < 0.0f)
+                // Life reaching zero kills, and the stroke type is stored so the dead state can
+                // pick a matching KO animation.
+                if (m_total_life <= 0.0f)
                 {
                     m_dead_on_stroke_type = a_attack_type;
                     m_FSM.GoToState(m_state_dead);

@@ -469,10 +469,9 @@ namespace AvatarKungFu.Games.GameObjects
             if (!m_FSM.IsState(m_state_guard))
             {
                 m_total_life -= a_damages_amount;
-                // Life reaching exactly zero does not kill; only a negative total sends the enemy
-                // to the dead state. With a start life of 1 and a damage of 1 the enemy survives
-                // at 0.
-                if (m_total_life < 0)
+                // Life reaching zero kills. With a start life of 1 and a damage of 1 the enemy
+                // dies at 0.
+                if (m_total_life <= 0)
                 {
                     m_FSM.GoToState(m_state_dead);
                 }
