@@ -211,11 +211,16 @@ namespace Highscores
 
         #region Storage
         /// <summary>
-        /// Uses a_device from now on (a device chosen by the game itself).
+        /// Uses a_device from now on (a device chosen by the game itself) and loads the lists
+        /// saved on it.
         /// </summary>
         public void SetStorage(StorageDevice a_device)
         {
             m_storage = a_device;
+            if (m_storage != null && m_storage.IsConnected)
+            {
+                Load();
+            }
         }
 
         /// <summary>

@@ -272,8 +272,8 @@ namespace Calvovio.EvGameState
                     if (l_is_other_screen_has_focus == false)
                     {
                         // Input is skipped while the system guide is shown, but that screen still
-                        // takes focus.
-                        if (screen.ScreenState == EvScreenState.Active && (Guide.IsVisible == false))
+                        // takes focus; a screen that left the list in its own Update gets none.
+                        if (screen.ScreenState == EvScreenState.Active && (Guide.IsVisible == false) && m_screens_list.Contains(screen))
                         {// Update the gamepad
                             screen.UpdateInput(m_input_state);
                         }

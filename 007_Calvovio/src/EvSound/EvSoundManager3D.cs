@@ -158,11 +158,12 @@ namespace Calvovio.EvSound
         }
 
         /// <summary>
-        /// Stops the current music and plays the cue of that name as the music.
+        /// Stops the current music and plays the cue of that name as the music; a call for the
+        /// music already playing leaves it playing.
         /// </summary>
         public void PlayGameMusic(string a_cue_name)
         {
-            if (m_sound_bank == null)
+            if (m_sound_bank == null || (MusicIsPlaying && m_music_cue.Name == a_cue_name))
             {
                 return;
             }
