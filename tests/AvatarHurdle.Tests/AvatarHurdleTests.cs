@@ -40,10 +40,13 @@ namespace AvatarGames.Tests
         }
 
         /// <summary>
-        /// Back on the main menu, whichever screen the last test left.
+        /// Back on the main menu, whichever screen the last test left. The game clock starts at
+        /// zero again, as at a fresh start: in trial mode the main menu ends the demo after three
+        /// minutes of game time (QuitDemoIfTimeOut, Debug builds), less than the tests take.
         /// </summary>
         IEnumerable<object> ToMainMenu()
         {
+            ((Microsoft.Xna.Framework.GameTime)HurdleFixture.Field(m_fixture.Game, "_gameTime")).TotalGameTime = TimeSpan.Zero;
             if (m_fixture.Active<MainMenuScreen>() != null)
             {
                 return HurdleFixture.Frames(1);
@@ -82,6 +85,157 @@ namespace AvatarGames.Tests
 
                 // START on the podium: back to the main menu (trial: nothing saved).
                 foreach (object l_frame in m_fixture.Tap(Buttons.Start).Concat(m_fixture.WaitForScreen<MainMenuScreen>(30)))
+                {
+                    yield return l_frame;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The hurdles of the running 110 m event (lane L: L·10 to L·10+9).
+        /// </summary>
+        Hurdle[] Hurdles
+        {
+            get { return (Hurdle[])HurdleFixture.Field(m_fixture.Event, "m_hurdle_array"); }
+        }
+
+        /// <summary>
+        /// Into the 110 m hurdles: A and B in turn up to 11.5 m, then no button until the runner of
+        /// lane 0 knocks its first hurdle down; a_speed is told the speed of each frame before.
+        /// </summary>
+        IEnumerable<object> RunIntoTheFirstHurdle(Action<float> a_speed)
+        {
+            foreach (object l_frame in ToMainMenu()
+                .Concat(m_fixture.SelectEntry(() => m_fixture.Active<MainMenuScreen>(), 0))
+                .Concat(m_fixture.PressUntil(Buttons.A, () => m_fixture.Screens.OfType<PlayerSelectionScreen>().Any(), "the player selection"))
+                .Concat(m_fixture.SelectAndStart())
+                .Concat(HurdleFixture.WaitFor(() => m_fixture.Event.Started, "the gun", 20)))
+            {
+                yield return l_frame;
+            }
+            Dash100mRunner l_runner = m_fixture.Runners[0];
+            for (int i = 0; l_runner.DistanceRun < 11.5f; i++)
+            {
+                m_fixture.Pad.Set(Buttons.A, i % 2 == 0);
+                m_fixture.Pad.Set(Buttons.B, i % 2 == 1);
+                yield return null;
+            }
+            m_fixture.Pad.Set(Buttons.A, false);
+            m_fixture.Pad.Set(Buttons.B, false);
+            while (Hurdles[0].m_current_state == Hurdle.HurdleState.HURDLE_STATE_UP)
+            {
+                a_speed(l_runner.AvatarSpeed);
+                yield return null;
+            }
+        }
+
+        /// <summary>
+        /// START pauses the race, "Return to main menu" leaves it.
+        /// </summary>
+        IEnumerable<object> PauseToMainMenu()
+        {
+            return m_fixture.PressUntil(Buttons.Start, () => m_fixture.Active<PauseScreen>() != null, "the pause")
+                .Concat(HurdleFixture.Frames(10))
+                .Concat(m_fixture.SelectEntry(() => m_fixture.Active<PauseScreen>(), 2))
+                .Concat(m_fixture.Tap(Buttons.A))
+                .Concat(m_fixture.WaitForScreen<MainMenuScreen>(30));
+        }
+
+        [Fact]
+        public void A110mHurdleHitWithoutJumpingKeepsFourFifthsOfTheSpeed()
+        {
+            float l_before = 0;
+            float l_after = 0;
+            m_fixture.Run(Script(), 120);
+            // 80 % once (Hurdler.HURDLE_HIT_FACTOR), then the decay of 0.998 a frame over 1.5 m.
+            Assert.InRange(l_after / l_before, 0.72f, 0.8f);
+
+            IEnumerable<object> Script()
+            {
+                foreach (object l_frame in RunIntoTheFirstHurdle(v => l_before = v)
+                    .Concat(HurdleFixture.WaitFor(() => m_fixture.Runners[0].DistanceRun > Hurdles[0].ParametricPos + 1.5f, "the runner past the hurdle", 10)))
+                {
+                    yield return l_frame;
+                }
+                l_after = m_fixture.Runners[0].AvatarSpeed;
+                foreach (object l_frame in PauseToMainMenu())
+                {
+                    yield return l_frame;
+                }
+            }
+        }
+
+        [Fact]
+        public void A110mRestartStandsTheHurdlesAndARunnerRestartedMidJumpJumpsAgain()
+        {
+            float l_running = float.MinValue;
+            float l_jumping = float.MinValue;
+            m_fixture.Run(Script(), 150);
+            // The sphere that meets the hurdles rises with a jump (twice the back bone's lift).
+            Assert.True(l_jumping > l_running + 0.5f, "sphere height running " + l_running + ", jumping " + l_jumping);
+
+            IEnumerable<object> Script()
+            {
+                // Restart while the runner touches the hurdle it knocked down: the hurdles stand.
+                foreach (object l_frame in RunIntoTheFirstHurdle(v => { })
+                    .Concat(m_fixture.PressUntil(Buttons.Start, () => m_fixture.Active<PauseScreen>() != null, "the pause"))
+                    .Concat(HurdleFixture.Frames(10))
+                    .Concat(m_fixture.SelectEntry(() => m_fixture.Active<PauseScreen>(), 1))
+                    .Concat(m_fixture.PressUntil(Buttons.A, () => !m_fixture.Screens.OfType<PauseScreen>().Any(), "the restart"))
+                    .Concat(HurdleFixture.Frames(5)))
+                {
+                    yield return l_frame;
+                }
+                Assert.All(Hurdles.Take(10), h => Assert.Equal(Hurdle.HurdleState.HURDLE_STATE_UP, h.m_current_state));
+
+                // Off the blocks (5 m/s: a jump lasts 0.6 s), then Y, START and down at once: the
+                // runner takes off, the pause opens on "Restart", and A restarts mid-jump.
+                foreach (object l_frame in HurdleFixture.WaitFor(() => m_fixture.Event.Started, "the gun", 20).Concat(m_fixture.Tap(Buttons.A)))
+                {
+                    yield return l_frame;
+                }
+                m_fixture.Pad.Set(Buttons.Y, true);
+                m_fixture.Pad.Set(Buttons.Start, true);
+                m_fixture.Pad.Set(Buttons.DPadDown, true);
+                foreach (object l_frame in HurdleFixture.WaitFor(() => m_fixture.Active<PauseScreen>() != null && HurdleFixture.Selected(m_fixture.Active<PauseScreen>()) == 1, "Restart picked", 5))
+                {
+                    yield return l_frame;
+                }
+                m_fixture.Pad.Set(Buttons.DPadDown, false);
+                m_fixture.Pad.Set(Buttons.A, true);
+                foreach (object l_frame in HurdleFixture.WaitFor(() => !m_fixture.Screens.OfType<PauseScreen>().Any(), "the restart", 5))
+                {
+                    yield return l_frame;
+                }
+                m_fixture.Pad.Set(Buttons.Y, false);
+                m_fixture.Pad.Set(Buttons.Start, false);
+                m_fixture.Pad.Set(Buttons.A, false);
+
+                // The restarted race: A and B in turn up to 10 m, Y from 4 m on.
+                Hurdler l_runner = (Hurdler)m_fixture.Runners[0];
+                foreach (object l_frame in HurdleFixture.WaitFor(() => m_fixture.Event.Started, "the gun", 20))
+                {
+                    yield return l_frame;
+                }
+                for (int i = 0; l_runner.DistanceRun < 10f; i++)
+                {
+                    m_fixture.Pad.Set(Buttons.A, i % 2 == 0);
+                    m_fixture.Pad.Set(Buttons.B, i % 2 == 1);
+                    m_fixture.Pad.Set(Buttons.Y, l_runner.DistanceRun > 4f);
+                    if (l_runner.DistanceRun > 4f)
+                    {
+                        l_jumping = Math.Max(l_jumping, l_runner.CollisionBoundingSphere.Center.Y);
+                    }
+                    else
+                    {
+                        l_running = Math.Max(l_running, l_runner.CollisionBoundingSphere.Center.Y);
+                    }
+                    yield return null;
+                }
+                m_fixture.Pad.Set(Buttons.A, false);
+                m_fixture.Pad.Set(Buttons.B, false);
+                m_fixture.Pad.Set(Buttons.Y, false);
+                foreach (object l_frame in PauseToMainMenu())
                 {
                     yield return l_frame;
                 }

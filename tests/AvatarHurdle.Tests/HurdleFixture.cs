@@ -124,14 +124,18 @@ namespace AvatarGames.Tests
         }
 
         /// <summary>
-        /// Moves the selection of the active menu a_menu down (or up) to entry a_index.
+        /// Moves the selection of the active menu a_menu down (or up) to entry a_index; on slow
+        /// frames one tap may move it two entries, so the direction is chosen again after each.
         /// </summary>
         public IEnumerable<object> SelectEntry(Func<EvGameScreen> a_menu, int a_index)
         {
-            Buttons l_button = Selected(a_menu()) < a_index ? Buttons.DPadDown : Buttons.DPadUp;
-            foreach (object l_frame in PressUntil(l_button, () => Selected(a_menu()) == a_index, "entry " + a_index))
+            while (Selected(a_menu()) != a_index)
             {
-                yield return l_frame;
+                Buttons l_button = Selected(a_menu()) < a_index ? Buttons.DPadDown : Buttons.DPadUp;
+                foreach (object l_frame in PressUntil(l_button, () => l_button == Buttons.DPadDown ? Selected(a_menu()) >= a_index : Selected(a_menu()) <= a_index, "entry " + a_index))
+                {
+                    yield return l_frame;
+                }
             }
         }
 

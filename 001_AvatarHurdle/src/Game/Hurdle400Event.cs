@@ -72,11 +72,11 @@ namespace AvatarHurdle.Game
                 i < (int)(hurdler.PlayerIndex) * 10 + 10;
                 i++)
             {
-                // Every hurdle in the lane is tested each frame, so one the runner is still
-                // touching can trigger PlayHitHurdle and Fall again.
-                if (m_hurdle_array[i].Collide(ref bounding_sphere))
+                // Only the hit that knocks a standing hurdle over slows the runner and sounds.
+                if (m_hurdle_array[i].Collide(ref bounding_sphere) && m_hurdle_array[i].m_current_state == Hurdle.HurdleState.HURDLE_STATE_UP)
                 {
                     hurdler.PlayHitHurdle();
+                    m_engine.SoundManager.Play2DCue("hurdle_hit");
                     m_hurdle_array[i].Fall(m_clock_manager);
                 }
                 
@@ -205,7 +205,8 @@ namespace AvatarHurdle.Game
             {
                 // The cast throws unless CreateAttendee has filled every slot with a Hurdler.
                 hurdler = (Game.GameObject.Hurdler)runner;
-                CheckCollisionWithHurlde(hurdler);
+                if (hurdler.IsRunning)
+                    CheckCollisionWithHurlde(hurdler);
             }
 
             // Advances the clocks that Fall was given, so hurdles knocked this frame begin

@@ -139,8 +139,8 @@ namespace AvatarHurdle.GameScreen
         #region Handle Input
 
         /// <summary>
-        /// Start toggles the pause off directly, bypassing the menu. This path does not restore
-        /// m_last_mode, so the split-screen mode stays SOLO.
+        /// Start toggles the pause off directly, bypassing the menu, and restores m_last_mode as
+        /// "Return to game" does.
         /// </summary>
         public override void Update(GameTime a_game_time, bool an_other_screen_has_focus, bool a_covered_by_another_screen)
         {
@@ -149,6 +149,7 @@ namespace AvatarHurdle.GameScreen
             EvGamePadsManager.StopAllVibrations();
             if (EvGamePadsManager.GetGamePad(EvEngine.DefaultPlayerIndex).StartJustPressed)
             {
+                m_engine.SplitScreenMode = m_last_mode;
                 ExitScreen();
                 if (m_event != null)
                     m_event.Resume();

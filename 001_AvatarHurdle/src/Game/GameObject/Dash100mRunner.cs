@@ -530,6 +530,7 @@ namespace AvatarHurdle.Game.GameObject
 
             m_is_stopping_running = false;
             m_stop_running_animation_played = false;
+            m_time_elapsed_since_bad_start = 0f;
             m_particle_system.Visible = true;
         }
 
@@ -693,8 +694,8 @@ namespace AvatarHurdle.Game.GameObject
                 m_avatar.CurrentAnimationSpeedFactor = 1f;
                 
             }
-            // The same timer serves both the bad start and the finish; BeginBadStartState resets
-            // it, while the finish run relies on its value from earlier.
+            // The same timer serves both the bad start and the finish; BeginBadStartState and
+            // BeginRaceEventState reset it.
             m_time_elapsed_since_bad_start += (float)a_game_time.ElapsedGameTime.TotalSeconds;
             // A random extra of up to 0.1 seconds is added so runners do not switch animation on
             // the same frame.

@@ -49,12 +49,11 @@ namespace AvatarHurdle.Game.GameObject
             {
                 if (m_hurdle_array[n].Collide(ref sphere))
                 {
-                    // Called on every frame of overlap, not only the first contact.
-                    hurdler.PlayHitHurdle();
-                    // The sound plays only on first contact. Fall itself ignores hurdles that are
-                    // not standing.
+                    // The penalty and the sound come only on first contact. Fall itself ignores
+                    // hurdles that are not standing.
                     if (m_hurdle_array[n].m_current_state == Hurdle.HurdleState.HURDLE_STATE_UP)// just hit the curdent hurdle
                     {
+                        hurdler.PlayHitHurdle();
                         m_engine.SoundManager.Play2DCue("hurdle_hit");
                     }
                     m_hurdle_array[n].Fall(m_clock_manager);
@@ -159,7 +158,8 @@ namespace AvatarHurdle.Game.GameObject
             foreach (Dash100mRunner runner in m_runners)
             {
                 Hurdler hurdler = (Hurdler)runner;
-                CheckCollisionWithHurlde(hurdler);
+                if (hurdler.IsRunning)
+                    CheckCollisionWithHurlde(hurdler);
             }
 
             // The clock advances after the collision checks, so a fall started this frame takes

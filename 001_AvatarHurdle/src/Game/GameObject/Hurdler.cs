@@ -127,10 +127,19 @@ namespace AvatarHurdle.Game.GameObject
             {
                 m_is_jumping = true;
                 m_avatar.PlayAnimation(Dash100mRunner.ANIMATIONS_NAME[13], false, 0.05f);
-                // The callback clears the jump flag; if the animation is replaced before it ends,
-                // the flag may stay set.
+                // The callback clears the jump flag; Restart clears it too, since the start
+                // animation replaces a jump cut short.
                 Avatar.SetNextAnimationCallback(EndOfJumpCB);
             }
+        }
+
+        /// <summary>
+        /// Restarts the runner, no longer jumping
+        /// </summary>
+        internal override void Restart()
+        {
+            m_is_jumping = false;
+            base.Restart();
         }
 
         /// <summary>
