@@ -77,12 +77,14 @@ MODELS["quille"] = lathe([(0.03, 0.0), (0.05, 0.05), (0.06, 0.12), (0.045, 0.20)
 # Balls: 0.108 m radius, origin at the centre.
 for i in range(1, 7):
     MODELS["boule_%02d" % i] = sphere(0.108)
-# The five collision parts of the room (EvBowlingRoom): lane, pit floor, side walls, back wall.
-MODELS["col_test_piste"] = box(LANE_X - 0.95, LANE_X + 0.95, -0.2, 0.0, -14.0, 4.0)
-MODELS["col_test_gauche"] = box(LANE_X - 1.15, LANE_X - 0.95, -0.8, 0.6, -16.2, 4.0)
-MODELS["col_test_droite"] = box(LANE_X + 0.95, LANE_X + 1.15, -0.8, 0.6, -16.2, 4.0)
-MODELS["col_test_dessous"] = box(LANE_X - 0.95, LANE_X + 0.95, -0.8, -0.6, -16.2, -14.0)
-MODELS["col_test_fond"] = box(LANE_X - 1.15, LANE_X + 1.15, -0.8, 1.2, -16.5, -16.2)
+# The five collision parts of the room (EvBowlingRoom): lane, pit floor, side walls, back wall, each 1 m thick
+# so that a knocked pin cannot pass through one in a physics step; the lane reaches below the pit floor's top,
+# so nothing slides under it from the pit.
+MODELS["col_test_piste"] = box(LANE_X - 0.95, LANE_X + 0.95, -1.0, 0.0, -14.0, 4.0)
+MODELS["col_test_gauche"] = box(LANE_X - 1.95, LANE_X - 0.95, -1.6, 0.6, -16.2, 4.0)
+MODELS["col_test_droite"] = box(LANE_X + 0.95, LANE_X + 1.95, -1.6, 0.6, -16.2, 4.0)
+MODELS["col_test_dessous"] = box(LANE_X - 0.95, LANE_X + 0.95, -1.6, -0.6, -16.2, -14.0)
+MODELS["col_test_fond"] = box(LANE_X - 1.95, LANE_X + 1.95, -1.6, 1.2, -17.2, -16.2)
 for name, text in MODELS.items():
     write("Models/%s.obj" % name, text)
 write("Models/blank.mtl", "# placeholder material: the blank texture\nnewmtl blank\nKd 1 1 1\nmap_Kd ../blank.png\n")

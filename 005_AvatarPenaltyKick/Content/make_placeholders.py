@@ -1,7 +1,8 @@
 #!/usr/bin/env python3
 """Writes the placeholder content of Avatar Penalty Kick that is easier generated than typed:
 the soccer ball mesh (Models/Soccer_ball.obj, a UV sphere of radius 0.11 m, the size the goal test
-reads from the model's bounds) and the 20 avatar animations with their events (Animations/*.xml,
+reads from the model's bounds, written in centimetres because MainShaderModelProcessor scales models
+by 0.01) and the 20 avatar animations with their events (Animations/*.xml,
 Animations/Events/*_events.xml). Keeper dives move the root bone (bone 0) in the avatar's own frame,
 so the keeper's physics box follows the dive. The build runs it (AvatarPenaltyKick.csproj); the
 outputs are not kept in the tree."""
@@ -10,7 +11,7 @@ import math, os
 HEADER = '<?xml version="1.0" encoding="utf-8"?>\n'
 
 def sphere(path, radius=0.11, rings=8, segments=12):
-    lines = ["# placeholder mesh: soccer ball, UV sphere of radius %g" % radius, "mtllib blank.mtl"]
+    lines = ["# placeholder mesh: soccer ball, UV sphere of radius %g m, in centimetres" % radius, "mtllib blank.mtl"]
     verts = []
     for r in range(rings + 1):
         theta = math.pi * r / rings
@@ -18,7 +19,7 @@ def sphere(path, radius=0.11, rings=8, segments=12):
             phi = 2 * math.pi * s / segments
             verts.append((radius * math.sin(theta) * math.cos(phi), radius * math.cos(theta), radius * math.sin(theta) * math.sin(phi)))
     for v in verts:
-        lines.append("v %.5f %.5f %.5f" % v)
+        lines.append("v %.5f %.5f %.5f" % tuple(c * 100 for c in v))
     for v in verts:
         n = math.sqrt(sum(c * c for c in v)) or 1
         lines.append("vn %.5f %.5f %.5f" % tuple(c / n for c in v))

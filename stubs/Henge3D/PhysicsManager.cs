@@ -77,12 +77,14 @@ namespace Henge3D.Physics
         public float MaxTimeStep { get; set; }
 
         /// <summary>
-        /// Fraction of linear velocity lost per second.
+        /// Damping target from 0 to 1, lower damps more: each step multiplies the linear velocity
+        /// by 1 - (1 - LinearDamping) x step.
         /// </summary>
         public float LinearDamping { get { return m_linear_damping; } set { m_linear_damping = value; ApplySettings(); } }
 
         /// <summary>
-        /// Fraction of angular velocity lost per second.
+        /// Damping target from 0 to 1, lower damps more: each step multiplies the angular velocity
+        /// by 1 - (1 - AngularDamping) x step.
         /// </summary>
         public float AngularDamping { get { return m_angular_damping; } set { m_angular_damping = value; ApplySettings(); } }
 

@@ -432,8 +432,8 @@ namespace Henge3D.Physics
             if (m_body == null)
                 return;
             float step = m_manager.StepSize;
-            m_body.Damping = (MathHelper.Clamp(m_manager.LinearDamping * step, 0f, 1f),
-                              MathHelper.Clamp(m_manager.AngularDamping * step, 0f, 1f));
+            m_body.Damping = (MathHelper.Clamp((1f - m_manager.LinearDamping) * step, 0f, 1f),
+                              MathHelper.Clamp((1f - m_manager.AngularDamping) * step, 0f, 1f));
             m_body.DeactivationThreshold = (m_manager.ActiveAngularThreshold, m_manager.ActiveLinearThreshold);
             m_body.DeactivationTime = System.TimeSpan.FromSeconds(m_manager.DeactivationTime);
         }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Calvovio;
 using Calvovio.EvGameState;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -94,21 +95,28 @@ namespace AvatarGames.Tests
         }
 
         /// <summary>
-        /// Holds an axis (0 left X, 1 left Y, 2 right X, 3 right Y; SDL's Y grows downwards) for a
-        /// few frames, then centres it.
+        /// Holds an axis (0 left X, 1 left Y, 2 right X, 3 right Y; SDL's Y grows downwards) until
+        /// the game reads it, a few frames, then centres it the same way (as Hold does for buttons).
         /// </summary>
         public IEnumerable<object> Push(int a_axis, short a_value)
         {
-            Pad.SetAxis(a_axis, a_value);
-            foreach (object l_frame in Frames(4))
+            foreach (short l_value in new short[] { a_value, 0 })
             {
-                yield return l_frame;
+                Pad.SetAxis(a_axis, l_value);
+                foreach (object l_frame in WaitFor(() => Math.Abs(Axis(a_axis) - l_value / 32767f) < 0.01f, "axis " + a_axis, 10).Concat(Frames(4)))
+                {
+                    yield return l_frame;
+                }
             }
-            Pad.SetAxis(a_axis, 0);
-            foreach (object l_frame in Frames(4))
-            {
-                yield return l_frame;
-            }
+        }
+
+        /// <summary>
+        /// Axis a_axis of the first pad as the game reads it, in SDL's directions.
+        /// </summary>
+        static float Axis(int a_axis)
+        {
+            GamePadThumbSticks l_sticks = GamePad.GetState(PlayerIndex.One, GamePadDeadZone.None).ThumbSticks;
+            return new[] { l_sticks.Left.X, -l_sticks.Left.Y, l_sticks.Right.X, -l_sticks.Right.Y }[a_axis];
         }
 
         public static object Call(object a_target, string a_name, params object[] a_arguments)
@@ -207,10 +215,11 @@ namespace AvatarGames.Tests
         }
 
         /// <summary>
-        /// From the move state: A to aim, the right stick pulled down then pushed up (with
-        /// a_aim across), then the roll until the pins are counted.
+        /// From the move state: A to aim, the right stick pulled down then, a_hold frames later,
+        /// pushed up (with a_aim across; a longer hold throws softer), then the roll until the pins
+        /// are counted.
         /// </summary>
-        public IEnumerable<object> Throw(short a_aim)
+        public IEnumerable<object> Throw(short a_aim, int a_hold = 0)
         {
             foreach (object l_frame in TapUntil(Buttons.A, () => IsState("m_state_perform_throw"), 20, "aiming"))
             {
@@ -218,7 +227,7 @@ namespace AvatarGames.Tests
             }
             for (int i = 0; i < 10 && !IsState("m_state_ball_rolling"); i++)
             {
-                foreach (object l_frame in Push(3, 32767))
+                foreach (object l_frame in Push(3, 32767).Concat(Frames(a_hold)))
                 {
                     yield return l_frame;
                 }

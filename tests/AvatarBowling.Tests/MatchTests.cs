@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Calvovio.EvGameEntity;
 using Microsoft.Xna.Framework;
 using Xunit;
 
@@ -8,7 +9,7 @@ namespace AvatarGames.Tests
 {
     /// <summary>
     /// A real match played with the virtual pad: the ball rolls, the physics knocks pins down,
-    /// the game counts them into its scoreboard.
+    /// the game counts them into its scoreboard; a harder throw reaches the pins faster.
     /// </summary>
     [Collection("Bowling")]
     public class MatchTests
@@ -26,15 +27,20 @@ namespace AvatarGames.Tests
             int l_recorded = 0;
             int l_fallen = 0;
             int l_counted = 0;
-            m_fixture.Run(Script(), 120);
+            List<float> l_hard = new List<float>();
+            List<float> l_soft = new List<float>();
+            m_fixture.Run(Script(), 180);
             Assert.True(l_fallen > 0, "no pin was moved off its spot by the ball");
             Assert.Equal(l_counted, l_recorded);
             Assert.True(l_recorded > 0, "no pin counted");
+            // The first throw is released at once, the second after the stick is held down 2.5 s.
+            Assert.True(l_hard.Average() > 1.4f * l_soft.Average(), "the ball reaches the pins at " + l_hard.Average() + " m/s after a hard throw, " + l_soft.Average() + " after a soft one");
 
             IEnumerable<object> Script()
             {
                 foreach (object l_frame in m_fixture.EnsureMatch().Concat(m_fixture.Throw(0)))
                 {
+                    Watch(l_hard);
                     yield return l_frame;
                 }
                 object l_match = m_fixture.Match;
@@ -55,6 +61,23 @@ namespace AvatarGames.Tests
                 Array l_boards = (Array)BowlingFixture.Field(l_match, "m_score_board");
                 Array l_frames = (Array)BowlingFixture.Field(l_boards.GetValue(0), "m_frames_array");
                 l_recorded = (int)BowlingFixture.Field(l_frames.GetValue(0), "m_first_throw_pins_out_count");
+                foreach (object l_frame in m_fixture.Continue()
+                    .Concat(BowlingFixture.Until(() => m_fixture.IsState("m_state_move_player"), 20, "the next throw"))
+                    .Concat(m_fixture.Throw(0, 150)))
+                {
+                    Watch(l_soft);
+                    yield return l_frame;
+                }
+            }
+
+            // The ball's speed on each frame of its last two metres before the head pin (z = -13).
+            void Watch(List<float> a_speeds)
+            {
+                EvHPhysicEntity l_ball = m_fixture.Match == null ? null : (EvHPhysicEntity)BowlingFixture.Field(m_fixture.Match, "m_ball");
+                if (l_ball != null && l_ball.Position.Z < -10.5f && l_ball.Position.Z > -12.5f)
+                {
+                    a_speeds.Add(l_ball.PhysicThing.LinearVelocity.Length());
+                }
             }
         }
     }

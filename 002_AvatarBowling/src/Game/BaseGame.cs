@@ -1014,12 +1014,11 @@ namespace AvatarBowling.Game
             if (m_ball.Position.Z > -14 && m_ball_has_been_thrown && m_ball.IsActive)
             {
                 Vector3 v = m_ball.PhysicThing.LinearVelocity;
-                // Keeps a slow ball rolling. The velocity vector is scaled by the speed shortfall,
-                // so a ball at 4 units/s is multiplied by 5 - 4 = 1 and keeps its speed, while one
-                // at 3 units/s is doubled to 6.
+                // Keeps a slow ball rolling: a ball slower than MIN_BALL_VELOCITY is brought up to
+                // that speed in its own direction.
                 if (v.Length() < MIN_BALL_VELOCITY)
                 {
-                    m_ball.PhysicThing.LinearVelocity *= MIN_BALL_VELOCITY - m_ball.PhysicThing.LinearVelocity.Length();
+                    m_ball.PhysicThing.LinearVelocity = v * (MIN_BALL_VELOCITY / v.Length());
                 }
                 // Curve torque only applies before Z = -9 (ROUGH_TRACK_BEGIN_Z_POS); past that
                 // point the ball rolls freely and its speed is recorded once.
