@@ -109,6 +109,8 @@ namespace AvatarGames.Tests
                 l_pad.Set(Buttons.DPadUp, false);
                 Assert.Equal(l_credits, l_fight.CreditsCount);
 
+                // The fighters left at the end cannot take the hero back to the level's start.
+                l_fight.Hero.Life = 1000000;
                 // Past the end, level 1 starts with its own spawn data (its boss is the boomerang).
                 foreach (object l_frame in WalkUntil(l_fight, () => l_fight.CurrentLevel == 1, "level 1"))
                 {
