@@ -168,10 +168,11 @@ namespace AvatarGames.Tests
         [Fact]
         public void A110mRestartStandsTheHurdlesAndARunnerRestartedMidJumpJumpsAgain()
         {
-            float l_running = float.MinValue;
+            float l_running = float.MaxValue;
             float l_jumping = float.MinValue;
             m_fixture.Run(Script(), 150);
-            // The sphere that meets the hurdles rises with a jump (twice the back bone's lift).
+            // The sphere that meets the hurdles rises with a jump (twice the back bone's lift) above
+            // its lowest in the first metres, where the jump cut short by the restart may still end.
             Assert.True(l_jumping > l_running + 0.5f, "sphere height running " + l_running + ", jumping " + l_jumping);
 
             IEnumerable<object> Script()
@@ -228,7 +229,7 @@ namespace AvatarGames.Tests
                     }
                     else
                     {
-                        l_running = Math.Max(l_running, l_runner.CollisionBoundingSphere.Center.Y);
+                        l_running = Math.Min(l_running, l_runner.CollisionBoundingSphere.Center.Y);
                     }
                     yield return null;
                 }
