@@ -269,8 +269,7 @@ namespace AvatarGames.Tests
             {
                 // Championship: third entry of the main menu.
                 foreach (object l_frame in ToMainMenu()
-                    .Concat(m_fixture.Tap(Buttons.DPadDown)).Concat(HurdleFixture.Frames(10))
-                    .Concat(m_fixture.Tap(Buttons.DPadDown)).Concat(HurdleFixture.Frames(10))
+                    .Concat(m_fixture.SelectEntry(() => m_fixture.Active<MainMenuScreen>(), 2))
                     .Concat(m_fixture.PressUntil(Buttons.A, () => m_fixture.Screens.OfType<PlayerSelectionScreen>().Any(), "the player selection"))
                     .Concat(m_fixture.SelectAndStart())
                     .Concat(m_fixture.RunRace(60)))
