@@ -203,12 +203,12 @@ namespace AvatarGames.Tests
                     yield return l_frame;
                 }
                 m_fixture.Pad.Set(Buttons.DPadDown, false);
+                m_fixture.Pad.Set(Buttons.Y, false);
                 m_fixture.Pad.Set(Buttons.A, true);
                 foreach (object l_frame in HurdleFixture.WaitFor(() => !m_fixture.Screens.OfType<PauseScreen>().Any(), "the restart", 5))
                 {
                     yield return l_frame;
                 }
-                m_fixture.Pad.Set(Buttons.Y, false);
                 m_fixture.Pad.Set(Buttons.Start, false);
                 m_fixture.Pad.Set(Buttons.A, false);
 
