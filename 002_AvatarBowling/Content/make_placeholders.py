@@ -71,9 +71,10 @@ def sphere(radius, rings=8, segments=16):
 # ---------------------------------------------------------------- models
 MODELS = {}
 # A pin about 0.38 m high and 0.12 m across at its widest, so pins 0.15 m apart (BaseGame PIN_INTERVAL)
-# do not overlap; its origin is at its foot.
+# do not overlap; its origin is at its foot. Eight-sided: the foot's corners are 2.3 cm apart, so Jitter2 (which
+# merges contact points closer than 2 cm) keeps two of them on the floor and a pin leaning on a wall comes to rest.
 MODELS["quille"] = lathe([(0.03, 0.0), (0.05, 0.05), (0.06, 0.12), (0.045, 0.20), (0.025, 0.26),
-                          (0.03, 0.32), (0.025, 0.37), (0.01, 0.38)])
+                          (0.03, 0.32), (0.025, 0.37), (0.01, 0.38)], 8)
 # Balls: 0.108 m radius, origin at the centre.
 for i in range(1, 7):
     MODELS["boule_%02d" % i] = sphere(0.108)
