@@ -100,16 +100,24 @@ namespace AvatarGames.Tests
         }
 
         /// <summary>
+        /// From the main menu into a 110 m race of one player, until the gun.
+        /// </summary>
+        IEnumerable<object> MainMenuTo110m()
+        {
+            return m_fixture.SelectEntry(() => m_fixture.Active<MainMenuScreen>(), 0)
+                .Concat(m_fixture.PressUntil(Buttons.A, () => m_fixture.Screens.OfType<PlayerSelectionScreen>().Any(), "the player selection"))
+                .Concat(m_fixture.SelectAndStart())
+                .Concat(HurdleFixture.WaitFor(() => m_fixture.Event.Started, "the gun", 20));
+        }
+
+        /// <summary>
         /// Into the 110 m hurdles: A and B in turn up to 11.5 m, then no button until the runner of
         /// lane 0 knocks its first hurdle down; a_speed is told the speed of each frame before.
         /// </summary>
         IEnumerable<object> RunIntoTheFirstHurdle(Action<float> a_speed)
         {
             foreach (object l_frame in ToMainMenu()
-                .Concat(m_fixture.SelectEntry(() => m_fixture.Active<MainMenuScreen>(), 0))
-                .Concat(m_fixture.PressUntil(Buttons.A, () => m_fixture.Screens.OfType<PlayerSelectionScreen>().Any(), "the player selection"))
-                .Concat(m_fixture.SelectAndStart())
-                .Concat(HurdleFixture.WaitFor(() => m_fixture.Event.Started, "the gun", 20)))
+                .Concat(MainMenuTo110m()))
             {
                 yield return l_frame;
             }
@@ -363,10 +371,7 @@ namespace AvatarGames.Tests
                 l_volume_after = ((Calvovio.EvGraphics.Ev2DItems.EvProgressBar)l_bar).ProgressStatus;
                 foreach (object l_frame in m_fixture.PressUntil(Buttons.A, () => m_fixture.Active<MainMenuScreen>() != null, "the main menu")
                     .Concat(HurdleFixture.Frames(10))
-                    .Concat(m_fixture.SelectEntry(() => m_fixture.Active<MainMenuScreen>(), 0))
-                    .Concat(m_fixture.PressUntil(Buttons.A, () => m_fixture.Screens.OfType<PlayerSelectionScreen>().Any(), "the player selection"))
-                    .Concat(m_fixture.SelectAndStart())
-                    .Concat(HurdleFixture.WaitFor(() => m_fixture.Event.Started, "the gun", 20)))
+                    .Concat(MainMenuTo110m()))
                 {
                     yield return l_frame;
                 }
