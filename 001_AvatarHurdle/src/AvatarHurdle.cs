@@ -194,12 +194,16 @@ namespace AvatarHurdle
                 try
                 {
                     // The selector cannot be opened while the Guide is showing. In that case
-                    // nothing sets PlayerSavesLoaded here.
+                    // the defaults are kept and PlayerSavesLoaded is set here.
                     if (!Guide.IsVisible)
                     {
                         Object objState = "GetDevice for Player One";
                         Guide.BeginShowStorageDeviceSelector(
                             EvEngine.DefaultPlayerIndex, GetDevice, objState);
+                    }
+                    else
+                    {
+                        Calvovio.EvGameState.EvGameScreens.EvSplashScreen.PlayerSavesLoaded = true;
                     }
                 }
 
