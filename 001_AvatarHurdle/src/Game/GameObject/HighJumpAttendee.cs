@@ -129,8 +129,9 @@ namespace AvatarHurdle.Game.GameObject
             float vy = speed * (float)Math.Sin(m_angle);
             float vx = speed * (float)Math.Cos(m_angle);
             // Projectile range to a landing 0.522 m higher: vx/g·(vy + √(vy² − 2·g·0.522)). If vy²
-            // < 10.44 the square root is NaN, and so are t and the height.
-            float d = speed * (float)Math.Cos(m_angle) / 10.0f * (vy + (float)Math.Sqrt(vy * vy + 2 * -10.0f * 0.522f));
+            // < 10.44 that height is out of reach and the square root is taken as 0, so the jump
+            // ends at its apex.
+            float d = speed * (float)Math.Cos(m_angle) / 10.0f * (vy + (float)Math.Sqrt(Math.Max(0.0f, vy * vy + 2 * -10.0f * 0.522f)));
             float t = d / vx;
             float d_2 = d / 2.0f;
             // Height of the parabola at half the range, which is its apex.
@@ -274,6 +275,7 @@ namespace AvatarHurdle.Game.GameObject
             {
                 m_is_current_attendee = true;
                 m_wiped_out = false;
+                m_max_height = 0;
                 m_starting_block = m_engine.GetStartingBlock(type,
                     (EvStartingBlockSettings.EvStartingEntityBlockID)(byte)0);   //start jumping with first starting blok
                 
