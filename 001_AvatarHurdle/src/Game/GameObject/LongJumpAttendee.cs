@@ -719,10 +719,10 @@ namespace AvatarHurdle.Game.GameObject
             }
             else//if the avatar wiped out or was blatant
             {
-                // After a wipe-out the AI wait is drawn again every frame, so the countdown below
-                // never runs; an AI that wiped out is only moved on by the default player's A
-                // press.
-                m_time_left_celebrating = EvRandom.GetRandomFloat(3.0f, 7.0f);
+                // After a wipe-out the AI wait is drawn once, when no wait is pending, and the
+                // countdown below then moves an AI that wiped out on to the next attendee.
+                if (m_time_left_celebrating <= 0.0f)
+                    m_time_left_celebrating = EvRandom.GetRandomFloat(3.0f, 7.0f);
             }
 
             if ((m_celebrating || m_wiped_out))
@@ -1373,12 +1373,13 @@ namespace AvatarHurdle.Game.GameObject
                         tBestTry = tAttendee.m_long_jump_tries[i];
                 
                 // Sorts in descending order: the longer best jump comes first. On a tie a human
-                // comes before an AI; two humans or two AIs that tie both return the same value,
-                // which is not a consistent ordering.
+                // comes before an AI; two humans or two AIs that tie compare equal.
                 if ( m_best_try < tBestTry ) 
                      return 1;
                 if ( m_best_try == tBestTry ) 
                     {
+                        if( attendee.IsHuman == tAttendee.IsHuman )
+                            return 0;
                         if( attendee.IsHuman )
                             return -1;
                         else return 1;
