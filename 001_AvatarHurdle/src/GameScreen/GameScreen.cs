@@ -139,8 +139,9 @@ namespace AvatarHurdle.GameScreen
             else
             {
                 // Medals are added before saving, so each event's medals are saved once. Note that
-                // Exit runs ComputeMedals again when called from the medal screen.
-                ComputeMedals();
+                // Exit skips ComputeMedals when called from the medal screen.
+                if (!m_event.IsDisplayingMedals)
+                    ComputeMedals();
                 AvatarHurdle.SaveDatas();
                 m_engine.SplitScreenMode = EvEngine.EvSplitScreenMode.EV_SPLIT_SCREEN_MODE_NONE;
                 m_engine.SoundManager.StopGameMusic();
