@@ -210,7 +210,10 @@ namespace AvatarJump.GameScreen
             {
 
                 //on calcul les médailles
-                ComputeMedals();
+                if (!this.m_event.IsDisplayingMedals)
+                {
+                    ComputeMedals();
+                }
 
                 AvatarJump.SaveDatas();
                 m_engine.SplitScreenMode = EvEngine.EvSplitScreenMode.FULLSCREEN;
