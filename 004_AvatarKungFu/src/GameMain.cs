@@ -219,12 +219,16 @@ namespace AvatarKungFu
                 try
                 {
                     // The selector is not opened while the Guide is already showing. In that case
-                    // PlayerSavesLoaded is left unset.
+                    // the splash screen continues without a save.
                     if (!Guide.IsVisible)
                     {
                         object l_player_index = "GetDevice for Player One";
 
                         Guide.BeginShowStorageDeviceSelector(EvEngine.DefaultPlayerIndex, new AsyncCallback(GetDevice), l_player_index);
+                    }
+                    else
+                    {
+                        EvSplashScreen.PlayerSavesLoaded = true;
                     }
                 }
                 catch
