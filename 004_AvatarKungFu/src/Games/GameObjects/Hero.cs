@@ -1113,12 +1113,12 @@ namespace AvatarKungFu.Games.GameObjects
 
         private void StateKickEnd()
         {
+            m_game.HeroHighAttackEnd(Position);
         }
 
         private void EndKickCB()
         {
             m_FSM.GoToState(m_state_stand);
-            m_game.HeroHighAttackEnd(Position);
         }
 
         private void OnPlayerKickCB()
@@ -1425,8 +1425,8 @@ namespace AvatarKungFu.Games.GameObjects
                 }
                 else
                     if (m_player_avatar.World.Forward.Z < 0.0f)
-                        if (EvGamePadsManager.GetGamePad(m_player_index).RightPressed ||
-                            (EvGamePadsManager.GetGamePad(m_player_index).LeftStickRightPressed && PlayerCanGoForward()))
+                        if ((EvGamePadsManager.GetGamePad(m_player_index).RightPressed ||
+                            EvGamePadsManager.GetGamePad(m_player_index).LeftStickRightPressed) && PlayerCanGoForward())
                         {
                             // The D-pad walks at full speed, while the stick scales speed and
                             // animation rate by its deflection. For example, a stick X of 0.5
@@ -1441,7 +1441,7 @@ namespace AvatarKungFu.Games.GameObjects
                             m_FSM.GoToState(m_state_stand);
                         }
                     else
-                        if (EvGamePadsManager.GetGamePad(m_player_index).LeftPressed || (EvGamePadsManager.GetGamePad(m_player_index).LeftStickLeftPressed && PlayerCanGoForward()))
+                        if ((EvGamePadsManager.GetGamePad(m_player_index).LeftPressed || EvGamePadsManager.GetGamePad(m_player_index).LeftStickLeftPressed) && PlayerCanGoForward())
                         {
                             world.M43 += AVATAR_WALK_SPEED * (float)a_game_time.ElapsedGameTime.TotalSeconds *
                                          (EvGamePadsManager.GetGamePad(m_player_index).LeftPressed ? 1.0f : EvGamePadsManager.GetGamePad(m_player_index).StickLeftX * -1.0f);
