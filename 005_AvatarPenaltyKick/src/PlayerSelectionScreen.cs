@@ -618,6 +618,7 @@ namespace AvatarPenaltyKick
                                     // the rest of this frame would otherwise dereference the
                                     // now-null array.
                                     DisposeAvatars();
+                                    m_engine.SplitScreenMode = EvEngine.EvSplitScreenMode.NONE;
                                     ExitScreen();
                                     base.Update(a_game_time,
                                                     an_other_screen_has_focus,
