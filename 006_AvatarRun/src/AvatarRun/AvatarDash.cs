@@ -692,18 +692,18 @@ namespace AvatarRun
                         }
                     }
                 }
-                // A drink or obstacle is removed only after it has been flagged for both player
-                // slots, 0 and 1.
+                // A drink or obstacle is removed only after it has been flagged for every player
+                // slot in use, 0 and, with two players, 1.
                 for (int i = deoderant.Count-1; i >= 0; i--)
                 {
-                    if (deoderant[i].deletable[0] && deoderant[i].deletable[1])
+                    if (deoderant[i].deletable[0] && (players.Count < 2 || deoderant[i].deletable[1]))
                     {
                         deoderant.RemoveAt(i);
                     }
                 }
                 for (int i = fallingObstacles.Count - 1; i >= 0; i--)
                 {
-                    if (fallingObstacles[i].deletable[0] && fallingObstacles[i].deletable[1])
+                    if (fallingObstacles[i].deletable[0] && (players.Count < 2 || fallingObstacles[i].deletable[1]))
                     {
                         fallingObstacles.RemoveAt(i);
                     }
