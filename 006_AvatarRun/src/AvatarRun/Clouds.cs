@@ -102,11 +102,11 @@ namespace AvatarRun
                 positions[i] = positions[i] + (velocities[i] * (float)gameTime.ElapsedGameTime.TotalSeconds);
 
                 //Reset position when off screen
-                if (positions[i].X < -30)
+                if (positions[i].X > 30)
                 {
-                    // Velocities are always positive in X, so this check only catches a position
-                    // that starts below -30; respawns land in X from -39 to -30, Y from 0 to 14,
-                    // and unlike the constructor also get a Z from 0 to 14.
+                    // Velocities are always positive in X, so this check catches a cloud that has
+                    // drifted past 30 on the right; respawns land in X from -39 to -30, Y from 0
+                    // to 14, and unlike the constructor also get a Z from 0 to 14.
                     positions[i] = new Vector3(-30 - AvatarDash.game.random.Next(10), AvatarDash.game.random.Next(15), AvatarDash.game.random.Next(15));
                 }
             }
