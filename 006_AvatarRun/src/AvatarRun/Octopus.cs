@@ -38,7 +38,7 @@ namespace AvatarRun
                 {
                     // Points run from the base toward -X over length 20, so with 40 points each
                     // step is 0.5 units.
-                    newArm.Add(basePos[j] - Vector3.UnitX * ((float)i / 40f) * length);
+                    newArm.Add(-Vector3.UnitX * ((float)i / 40f) * length);
                 }
                 arms.Add(newArm);
                 verts.Add(new List<VertexPositionTexture>());
