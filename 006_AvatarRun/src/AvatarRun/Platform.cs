@@ -196,9 +196,16 @@ namespace AvatarRun
                 // z) to world (x, z, -y), so the translated Z ends up as world height.
                 state.collapseWorld = Matrix.CreateScale(new Vector3(2f, 2f, 2f)) *
                             Matrix.CreateTranslation(pos2) * Matrix.CreateRotationX(-1.57f);
-                // The state object is added under all four player keys.
+                // A copy of the state object is added under each of the four player keys.
                 for (int i = 0; i < 4; i++)
-                    collapseState.Add((PlayerIndex)i, state);
+                {
+                    CollapseState playerState = new CollapseState();
+                    playerState.collapsing = state.collapsing;
+                    playerState.position = state.position;
+                    playerState.collapseHeight = state.collapseHeight;
+                    playerState.collapseWorld = state.collapseWorld;
+                    collapseState.Add((PlayerIndex)i, playerState);
+                }
                 
                 woodPlatWorld = state.collapseWorld;
             }
