@@ -647,8 +647,7 @@ namespace SummerGames.Game.GameObject
 
         /// <summary>
         /// Wiped-out runners sort last. Lower final time sorts first. On a tie, a human is placed
-        /// ahead. Two wiped-out runners, or tied non-humans, never return 0, so the order is not
-        /// symmetric.
+        /// ahead. Two wiped-out runners, or tied runners of the same kind, compare as equal.
         /// </summary>
         public int CompareTo(object obj)
         {
@@ -656,13 +655,9 @@ namespace SummerGames.Game.GameObject
             {
                 Dash100mRunner run = (Dash100mRunner)obj;
 
-                if (run.m_wiped_out)
+                if (run.m_wiped_out || m_wiped_out)
                 {
-                    return -1;
-                }
-                if (m_wiped_out)
-                {
-                    return 1;
+                    return m_wiped_out.CompareTo(run.m_wiped_out);
                 }
 
                 if (this.FinalTime.TotalSeconds < run.FinalTime.TotalSeconds)
@@ -673,6 +668,10 @@ namespace SummerGames.Game.GameObject
                 {
                     if (this.FinalTime.TotalSeconds == run.FinalTime.TotalSeconds)
                     {
+                        if (this.IsHuman == run.IsHuman)
+                        {
+                            return 0;
+                        }
                         if (this.IsHuman)
                         {
                             return -1;
