@@ -178,7 +178,10 @@ namespace SummerGames.GameScreen
             {
                 // Medals go into the configs before saving so each race's results persist even if
                 // the chain stops early.
-                ComputeMedals();
+                if (!(m_distance_to_run == 400f && m_dash_100_event.IsDisplayingMedals))
+                {
+                    ComputeMedals();
+                }
 
                 SummerGames.SaveDatas();
 
