@@ -73,6 +73,10 @@ namespace SummerGames
                         object state = "GetDevice for Player One";
                         result = Guide.BeginShowStorageDeviceSelector(EvEngine.DefaultPlayerIndex, GetDevice, state);
                     }
+                    else
+                    {
+                        EvSplashScreen.PlayerSavesLoaded = true;
+                    }
 				}
 				catch
 				{
