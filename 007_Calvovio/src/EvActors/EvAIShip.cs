@@ -460,6 +460,10 @@ namespace Calvovio.EvActors
                     m_target = t_nearest;
                     m_FSM.GoToState(m_state_fleeing);
                 }
+                else if (!m_target.Alive)
+                {
+                    m_target = t_nearest;
+                }
             }
             else
             {
