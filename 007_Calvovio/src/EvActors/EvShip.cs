@@ -673,10 +673,10 @@ namespace Calvovio.EvActors
         public virtual void GetDamages(double amount, GameTime a_game_time)
         {
             // Damage piles up with no upper limit; the ship dies once the total reaches Life, and
-            // a dead ship hit again calls Die again.
+            // a dead ship hit again does not call Die again.
             m_damages += amount;
 
-            if (m_damages >= m_life)
+            if (m_alive && m_damages >= m_life)
                 Die(a_game_time);
         }
 
