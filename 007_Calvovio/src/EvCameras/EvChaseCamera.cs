@@ -145,10 +145,9 @@ namespace Calvovio.EvCameras
                 }
                 else
                 {
-                    // The elapsed time in seconds is used directly as the blend amount, so the
-                    // blend finishes after one second whatever the duration. A shorter duration
-                    // cuts it off early.
-                    m_target_position = Vector3.SmoothStep(m_target_starting_position, Target.Position, m_elapsed_time);
+                    // The elapsed fraction of the duration is used as the blend amount, so the
+                    // blend finishes when the duration ends.
+                    m_target_position = Vector3.SmoothStep(m_target_starting_position, Target.Position, m_elapsed_time / m_interpolation_duration);
                 }
             }
         }
