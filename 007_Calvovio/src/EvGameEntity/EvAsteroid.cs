@@ -231,13 +231,13 @@ namespace Calvovio.EvGameEntity
         {
             switch (an_axe)
             {
-                // This changes Model.World directly and leaves the angle fields alone, so the next
-                // Update rebuilds the matrix from the old angles and this rotation is lost.
-                case EvSharedEnum.EvEditorAxe.X: this.Model.World *= Matrix.CreateFromYawPitchRoll(mouse_move, 0, 0);
+                // These adjust the yaw, pitch and roll fields, from which Update rebuilds the
+                // matrix around the asteroid's own position.
+                case EvSharedEnum.EvEditorAxe.X: m_yaw += mouse_move;
                     break;
-                case EvSharedEnum.EvEditorAxe.Y: this.Model.World *= Matrix.CreateFromYawPitchRoll(0, mouse_move, 0);
+                case EvSharedEnum.EvEditorAxe.Y: m_pitch += mouse_move;
                     break;
-                case EvSharedEnum.EvEditorAxe.Z: this.Model.World *= Matrix.CreateFromYawPitchRoll(0, 0, mouse_move);
+                case EvSharedEnum.EvEditorAxe.Z: m_roll += mouse_move;
                     break;
             }
         }
