@@ -381,7 +381,10 @@ namespace Calvovio.EvGameEntity.EvAvatar
             if (playingForward)
             {
                 // Applies every key at or before the current time, advancing the cursor so keys
-                // are not applied twice.
+                // are not applied twice. A backward pass can leave the cursor at -1, so it starts
+                // again from index 0.
+                if (m_current_keyframe < 0)
+                    m_current_keyframe = 0;
                 while (m_current_keyframe < m_custom_animation.Keyframes.Count)
                 {
                     EvAvatarKeyFrame keyframe = m_custom_animation.Keyframes[m_current_keyframe];
@@ -396,8 +399,10 @@ namespace Calvovio.EvGameEntity.EvAvatar
             }
             else
             {
-                // Walking back, the cursor can end at -1, and the next forward pass then reads
-                // index -1.
+                // A forward pass can leave the cursor at the key count, so walking back starts
+                // again from the last key.
+                if (m_current_keyframe >= m_custom_animation.Keyframes.Count)
+                    m_current_keyframe = m_custom_animation.Keyframes.Count - 1;
                 while (m_current_keyframe >= 0)
                 {
                     EvAvatarKeyFrame keyframe = m_custom_animation.Keyframes[m_current_keyframe];
