@@ -148,15 +148,15 @@ namespace Calvovio.EvGameEntity
             switch (an_axe)
             {
                 case EvSharedEnum.EvEditorAxe.X:
-                    // These multiply onto the model matrix, not the yaw, pitch and roll fields, so
-                    // Update discards them.
-                    Model.World *= Matrix.CreateFromYawPitchRoll(mouse_move, 0, 0);
+                    // These adjust the yaw, pitch and roll fields, from which Update rebuilds
+                    // the matrix.
+                    m_yaw += mouse_move;
                     break;
                 case EvSharedEnum.EvEditorAxe.Y:
-                    Model.World *= Matrix.CreateFromYawPitchRoll(0, mouse_move, 0);
+                    m_pitch += mouse_move;
                     break;
                 case EvSharedEnum.EvEditorAxe.Z:
-                    Model.World *= Matrix.CreateFromYawPitchRoll(0, 0, mouse_move);
+                    m_roll += mouse_move;
                     break;
                 default:
                     break;
