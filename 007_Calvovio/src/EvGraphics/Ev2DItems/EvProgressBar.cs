@@ -82,6 +82,13 @@ namespace Calvovio.EvGraphics.Ev2DItems
                     Rectangle source_rect = new Rectangle(0, 0, (int)(m_xna_texture.Width * m_progress_status), m_xna_texture.Height);
                     m_engine.SpriteManager.AddSpriteToRender(this, destination_rect, source_rect, Color.White, SpriteBlendMode.AlphaBlend);
                 }
+                else
+                {
+                    int width = (int)(m_xna_texture.Width * m_progress_status);
+                    Rectangle destination_rect = new Rectangle(a_position.X + m_xna_texture.Width - width, a_position.Y, width, m_xna_texture.Height);
+                    Rectangle source_rect = new Rectangle(m_xna_texture.Width - width, 0, width, m_xna_texture.Height);
+                    m_engine.SpriteManager.AddSpriteToRender(this, destination_rect, source_rect, Color.White, SpriteBlendMode.AlphaBlend);
+                }
             }
         }
 
@@ -109,6 +116,14 @@ namespace Calvovio.EvGraphics.Ev2DItems
                     int width = (int)(a_destination.Width * m_progress_status);
                     Rectangle destination_rect = new Rectangle(a_destination.X, a_destination.Y, width, a_destination.Height);
                     Rectangle source_rect = new Rectangle(0, 0, (int)(m_xna_texture.Width * m_progress_status), m_xna_texture.Height);
+                    m_engine.SpriteManager.AddSpriteToRender(this, destination_rect, source_rect, a_color, a_blend_mode);
+                }
+                else
+                {
+                    int width = (int)(a_destination.Width * m_progress_status);
+                    int source_width = (int)(m_xna_texture.Width * m_progress_status);
+                    Rectangle destination_rect = new Rectangle(a_destination.X + a_destination.Width - width, a_destination.Y, width, a_destination.Height);
+                    Rectangle source_rect = new Rectangle(m_xna_texture.Width - source_width, 0, source_width, m_xna_texture.Height);
                     m_engine.SpriteManager.AddSpriteToRender(this, destination_rect, source_rect, a_color, a_blend_mode);
                 }
             }
@@ -158,14 +173,14 @@ namespace Calvovio.EvGraphics.Ev2DItems
                 if (m_direction == EvProgressBarDirection.Straight)
                 {
                     Rectangle destination_rect = new Rectangle(a_destination.X, a_destination.Y - (int)(m_progress_status * a_destination.Height), a_destination.Width, (int)(a_destination.Height * m_progress_status));
-                    Rectangle source_rect = new Rectangle(0, (int)(m_xna_texture.Height * (1 - m_progress_status)), m_xna_texture.Width, (int)(m_xna_texture.Height * m_progress_status));
-                    m_engine.SpriteManager.AddSpriteToRender(this, destination_rect, a_source, a_color, a_blend_mode);
+                    Rectangle source_rect = new Rectangle(a_source.X, a_source.Y + (int)(a_source.Height * (1 - m_progress_status)), a_source.Width, (int)(a_source.Height * m_progress_status));
+                    m_engine.SpriteManager.AddSpriteToRender(this, destination_rect, source_rect, a_color, a_blend_mode);
                 }
                 else
                 {
                     Rectangle destination_rect = new Rectangle(a_destination.X, a_destination.Y, a_destination.Width, (int)(a_destination.Height * m_progress_status));
-                    Rectangle source_rect = new Rectangle(a_source.X, a_source.Height, a_source.Width, -a_source.Height);
-                    m_engine.SpriteManager.AddSpriteToRender(this, destination_rect, a_source, a_color, a_blend_mode);
+                    Rectangle source_rect = new Rectangle(a_source.X, a_source.Y + a_source.Height, a_source.Width, -(int)(a_source.Height * m_progress_status));
+                    m_engine.SpriteManager.AddSpriteToRender(this, destination_rect, source_rect, a_color, a_blend_mode);
                 }
             }
             else
@@ -173,9 +188,9 @@ namespace Calvovio.EvGraphics.Ev2DItems
                 if (m_direction == EvProgressBarDirection.Straight)
                 {
                     int width = (int)(a_destination.Width * m_progress_status);
-                    Rectangle destination_rect = new Rectangle(a_destination.X, a_destination.Y, width, m_xna_texture.Height);
-                    Rectangle source_rect = new Rectangle(0, 0, (int)(m_xna_texture.Width * m_progress_status), m_xna_texture.Height);
-                    m_engine.SpriteManager.AddSpriteToRender(this, destination_rect, a_source, a_color, a_blend_mode);
+                    Rectangle destination_rect = new Rectangle(a_destination.X, a_destination.Y, width, a_destination.Height);
+                    Rectangle source_rect = new Rectangle(a_source.X, a_source.Y, (int)(a_source.Width * m_progress_status), a_source.Height);
+                    m_engine.SpriteManager.AddSpriteToRender(this, destination_rect, source_rect, a_color, a_blend_mode);
                 }
             }
         }
