@@ -468,14 +468,19 @@ namespace Calvovio.EvGraphics
                         {
                             Vector2 position = text_to_render.m_position;
                             Vector2 size = m_sprite_font[text_to_render.m_font_index].MeasureString(text_to_render.m_text);
-                            // Unlike the left-align path, this text is drawn without its size or
-                            // rotation, though the offset uses the size.
+                            // Like the left-align path, this text is drawn with its size and
+                            // without rotation.
                             position.X -= size.X * text_to_render.m_font_size;
                             m_engine.SpriteBatch.DrawString(
                                 m_sprite_font[text_to_render.m_font_index],
                                 text_to_render.m_text,
                                 position,
-                                text_to_render.m_color);
+                                text_to_render.m_color,
+                                0.0f,
+                                Vector2.Zero,
+                                text_to_render.m_font_size,
+                                SpriteEffects.None,
+                                0.0f);
                             position = text_to_render.m_position;
                             Rectangle sprite_rectangle = new Rectangle((int)position.X, (int)(position.Y + ((size.Y * text_to_render.m_font_size / 2.0f - (text_to_render.m_sprite.Height * text_to_render.m_sprite_scale)) * text_to_render.m_font_size) / 2), (int)(text_to_render.m_sprite.Width * text_to_render.m_sprite_scale), (int)(text_to_render.m_sprite.Height * text_to_render.m_sprite_scale));
                             Color sprite_color = new Color(255, 255, 255, (int)text_to_render.m_color.A);
