@@ -67,8 +67,8 @@ namespace Calvovio.EvHelpers
             // Reached only on a hit, so the normal is the direction to the sphere centre.
             a_normal.Normalize();
             Vector3 temp;
-            // The returned point is the sphere centre moved along the normal by the sphere radius.
-            Vector3.Multiply(ref a_normal, sphere.Radius, out temp);
+            // The returned point is the sphere centre moved against the normal by the sphere radius.
+            Vector3.Multiply(ref a_normal, -sphere.Radius, out temp);
             Vector3.Add(ref sphere.Center, ref temp, out a_pt);
             Vector3.Multiply(ref a_normal, Radius, out temp);
             Vector3.Add(ref p, ref temp, out p);
@@ -149,11 +149,11 @@ namespace Calvovio.EvHelpers
             offset = Vector3.Zero;
             // Step count from path length and radius: length 10 and radius 2 give (10 / 2) * 0.9 =
             // 4.5, which truncates to 4.
-            int i = (int)((delta.Length() / Radius) * 0.9f);
+            int i = Math.Max(1, (int)((delta.Length() / Radius) * 0.9f));
             Vector3.Divide(ref delta, i,out offsetIncrement);
             // The post-decrement lets the loop test i + 1 positions, so the full delta is reached
             // when nothing is hit.
-            while (i-- >= 0 && !Intersects(ref partB, offset))
+            while (!Intersects(ref partB, offset) && i-- > 0)
             {
                 Vector3.Add(ref offset, ref offsetIncrement, out offset);
             }
