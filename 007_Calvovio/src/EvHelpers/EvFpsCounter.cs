@@ -104,6 +104,7 @@ namespace Calvovio.EvHelpers
             if (m_fps_sprite_batch != null)
             {
                 m_fps_sprite_batch.Dispose();
+                m_fps_sprite_batch = null;
             }
             base.UnloadContent();
         }
