@@ -109,7 +109,7 @@ namespace Calvovio.EvHelpers
             if (X == 0)
             {
                 // Then 90(going up) or -90(going down) degrees
-                if (Y == 1)
+                if (Y > 0)
                     return (float)(System.Math.PI / 2);
                 else
                     return (float)-(System.Math.PI / 2);
