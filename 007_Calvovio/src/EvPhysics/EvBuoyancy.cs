@@ -48,7 +48,7 @@ namespace Calvovio.EvPhysics
                 return;
             }
 
-            force.Y = (m_liquid_density * m_volume * (depth - m_max_depth - m_liquid_height) / 2 * m_max_depth);
+            force.Y = (m_liquid_density * m_volume * (m_max_depth + m_liquid_height - depth) / (2 * m_max_depth));
             a_body.AddForceAtBodyPoint(force, m_center_of_buoyancy);
         }
     }
