@@ -86,10 +86,10 @@ namespace Calvovio.EvPhysics
         // Calculates the world transform from the body transform and the offset
         public void CalculateInternals()
         {
-            // Body transform first, then the offset, so the offset is applied in the body's local
+            // Offset first, then the body transform, so the offset is applied in the body's local
             // space before the body transform; swapping the order gives a different world
             // transform for any non-identity offset.
-            m_transform = m_body.Transform * m_offset;
+            m_transform = m_offset * m_body.Transform;
         }
 
         // Activates a rigid body by setting its acceleration and velocity from outside
