@@ -44,9 +44,9 @@ namespace Calvovio.EvPhysics.EvJPhysics
             // InitializeBody starts an empty skin; clearing keeps exactly one box.
             m_collision_skin.RemoveAllPrimitives();
 
-            // Corner at minus half the sides centres the box on the body origin; a_orientation
-            // rotates the box inside the skin.
-            Box box_primitive = new Box(-0.5f * a_side_lengths, a_orientation,
+            // Corner at minus half the sides, rotated by a_orientation, centres the box on the
+            // body origin; a_orientation rotates the box inside the skin.
+            Box box_primitive = new Box(Vector3.Transform(-0.5f * a_side_lengths, a_orientation), a_orientation,
                 a_side_lengths );
             m_collision_skin.AddPrimitive(box_primitive, (int)(MaterialTable.MaterialID.NotBouncyRough));
 
