@@ -41,7 +41,7 @@ namespace Calvovio.EvPhysics.EvJPhysics
             Primitive box_2 = new Box(
                 Vector3.Transform(pos, Matrix.CreateRotationZ(MathHelper.PiOver4)),
                 Matrix.CreateRotationZ(MathHelper.PiOver4),
-                new Vector3(box_length, box_length, box_length));
+                new Vector3(box_length, box_length, a_length));
           
             
             m_collision_skin.AddPrimitive(cap_primitive, 
@@ -81,7 +81,7 @@ namespace Calvovio.EvPhysics.EvJPhysics
                 + 0.08333333333333333333333333333333f * mass * (a_length * a_length)
                 + (mass * cylinder_length * cylinder_length);
             float iyy = ixx;
-            m_body.SetBodyInertia(izz, ixx, iyy);
+            m_body.SetBodyInertia(ixx, iyy, izz);
         }
     }
 }
