@@ -42,11 +42,14 @@ namespace Calvovio.EvPhysics.EvJPhysics
         {
             get 
             {
-                // Returns the raw quaternion X, Y, Z, not angles, so reading then writing
-                // EulerRotation does not round-trip.
-                Quaternion q = Quaternion.CreateFromRotationMatrix(Rotation);
+                // Returns yaw, pitch, roll in the same order the setter reads them.
+                Matrix m = Rotation;
 
-                return new Vector3(q.X, q.Y, q.Z);
+                float yaw = (float)System.Math.Atan2(m.M31, m.M33);
+                float pitch = (float)System.Math.Asin(MathHelper.Clamp(-m.M32, -1f, 1f));
+                float roll = (float)System.Math.Atan2(m.M12, m.M22);
+
+                return new Vector3(yaw, pitch, roll);
             }
             set
             {
