@@ -102,9 +102,9 @@ namespace Calvovio.EvPhysics.EvJPhysics
                         throw new Exception(
                             String.Format("Model uses 32-bit indices, which are not supported."));
 
-                    short[] indices = new short[part.PrimitiveCount * 3];
+                    ushort[] indices = new ushort[part.PrimitiveCount * 3];
                         // Byte offset is 2 per 16-bit index.
-                        mesh.IndexBuffer.GetData<short>(2 * part.StartIndex,
+                        mesh.IndexBuffer.GetData<ushort>(2 * part.StartIndex,
                         indices, 0, part.PrimitiveCount*3);
 
                     TriangleVertexIndices[] tmp_indices = 
