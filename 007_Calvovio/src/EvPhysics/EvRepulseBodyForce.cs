@@ -34,7 +34,7 @@ namespace Calvovio.EvPhysics
             float repulsor_distance = (float) repulsor_to_body.Length();
             // Bodies at or beyond the limit get no force; the default float.MaxValue leaves every
             // body in range.
-            if (repulsor_distance < m_repulsor_distance_limit)
+            if (repulsor_distance > 0 && repulsor_distance < m_repulsor_distance_limit)
             {
                 repulsor_to_body.Normalize();
                 // Scaled by mass below: power 100 on a mass-2 body adds force 200, which is
