@@ -127,9 +127,9 @@ namespace Calvovio.EvPhysics
                 m_half_size = value;
 
                 // set the biggest size to the bounding sphere's radius
-                if(m_half_size.X > m_half_size.Y && m_half_size.X > m_half_size.Z)
+                if(m_half_size.X >= m_half_size.Y && m_half_size.X >= m_half_size.Z)
                     m_radius = m_half_size.X;
-                else if(m_half_size.Y > m_half_size.X && m_half_size.Y > m_half_size.Z)
+                else if(m_half_size.Y > m_half_size.X && m_half_size.Y >= m_half_size.Z)
                     m_radius = m_half_size.Y;
                 else
                     m_radius = m_half_size.Z;
@@ -577,9 +577,6 @@ namespace Calvovio.EvPhysics
 
             // Impose drag
             m_velocity *= (float) Math.Pow(m_linear_damping, a_dtime);
-            m_angular_velocity *= (float)Math.Pow(m_angular_damping, a_dtime);
-
-            m_velocity *= (float)Math.Pow(m_linear_damping, a_dtime);
             m_angular_velocity *= (float)Math.Pow(m_angular_damping, a_dtime);
 
             // then calculate position and orientation
