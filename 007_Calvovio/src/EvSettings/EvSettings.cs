@@ -44,15 +44,17 @@ namespace Calvovio.EvSettings
                 try
                 {
                     // Open the file
-                    Stream stream = File.OpenRead(filename);
-                    // Read the data from the file
-                    XmlSerializer serializer = new XmlSerializer(a_class_type);
-                    // Only InvalidOperationException, which XmlSerializer raises for malformed
-                    // content, is caught; IO errors reach the caller.
-                    object l_ret_val = serializer.Deserialize(stream);
-                    stream.Close();
-                    // Return the old/new settings
-                    return l_ret_val;
+                    using (Stream stream = File.OpenRead(filename))
+                    {
+                        // Read the data from the file
+                        XmlSerializer serializer = new XmlSerializer(a_class_type);
+                        // Only InvalidOperationException, which XmlSerializer raises for malformed
+                        // content, is caught; IO errors reach the caller.
+                        object l_ret_val = serializer.Deserialize(stream);
+                        stream.Close();
+                        // Return the old/new settings
+                        return l_ret_val;
+                    }
                 }
                 catch (InvalidOperationException e)
                 {
