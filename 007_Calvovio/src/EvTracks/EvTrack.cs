@@ -31,6 +31,7 @@ namespace Calvovio.EvTracks
         private static VertexDeclaration s_vertex_declaration;
 
         private static Effect s_effect;
+        private int m_viewport_index;
         private EffectParameter m_view_proj;
         private EffectParameter m_world;
         private EffectParameter m_view_inverse;
@@ -243,6 +244,7 @@ namespace Calvovio.EvTracks
 
                 // This also sets the road textures, which the later underside and rail draws
                 // overwrite, so it has to run again before the road each frame.
+                m_viewport_index = a_viewport_index;
                 UpdateEffectParameters();
                 // Begin uses SaveStateMode.None, so the sampler and render states set above stay
                 // changed after the draw.
@@ -308,9 +310,9 @@ namespace Calvovio.EvTracks
             // without a check must be present in the effect.
             if (m_view_proj != null)
             {
-                // Only camera 0 is used, whatever viewport is being drawn.
-                m_view_proj.SetValue(m_engine.GetCameraManager(0).View *
-                                      m_engine.GetCameraManager(0).Projection);
+                // The camera of the viewport being drawn is used.
+                m_view_proj.SetValue(m_engine.GetCameraManager(m_viewport_index).View *
+                                      m_engine.GetCameraManager(m_viewport_index).Projection);
             }
             if (m_world != null)
             {
@@ -318,7 +320,7 @@ namespace Calvovio.EvTracks
             }
             if (m_view_inverse != null)
             {
-                m_view_inverse.SetValue(m_engine.GetCameraManager(0).InverseView);
+                m_view_inverse.SetValue(m_engine.GetCameraManager(m_viewport_index).InverseView);
             }
             if (m_light_direction != null)
             {
@@ -369,19 +371,17 @@ namespace Calvovio.EvTracks
             m_back_road_VB.Dispose(); m_back_road_VB = null;
             m_back_road_IB.Dispose(); m_back_road_IB = null;
 
-            m_road_texture.Dispose(); m_road_texture = null;
+            m_road_texture = null;
 
-            m_back_road_texture_name.Dispose(); m_back_road_texture_name = null;
+            m_back_road_texture_name = null;
 
             m_left_rail.Dispose(); m_left_rail = null;
             m_right_rail.Dispose(); m_right_rail = null;
 
-            m_guard_rail_texture_name.Dispose(); m_guard_rail_texture_name = null;
-            m_guard_rail_normal_name.Dispose(); m_guard_rail_normal_name = null;
+            m_guard_rail_texture_name = null;
+            m_guard_rail_normal_name = null;
 
-            // The declaration is static, so disposing it here affects every other track that
-            // shares it.
-            s_vertex_declaration.Dispose();
+            // The declaration is static and shared by every track, so it is not disposed here.
 
             base.Dispose(disposing);
         }
