@@ -35,9 +35,9 @@ namespace EvPipeline
         {
             Trace.WriteLine("shader path is : " + SHADER_PATH);
             bool a_useambient = false;
-            bool a_usespecular = true;
-            bool a_usereflection = true;
-            bool a_usebump = true;
+            bool a_usespecular = an_input.Textures.Count > 0;
+            bool a_usereflection = an_input.Textures.Count > 0;
+            bool a_usebump = an_input.Textures.Count > 0;
 
             // The first pass only decides which features to use; specular, reflection and bump
             // stay on only while a non-null map exists for them.
