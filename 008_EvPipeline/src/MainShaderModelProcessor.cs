@@ -115,12 +115,19 @@ namespace EvPipeline
                 Trace.WriteLine("node " + a_node_content.Name + " is a mesh named " + mesh_content.Name);
                 MeshHelper.OptimizeForCache(mesh_content);
 
-                // The flags are reset for each geometry, so after this loop they reflect only the
-                // last geometry in the mesh.
+                // The flags are reset for each geometry, so they are combined across the loop:
+                // tangents are built when any geometry has a normal map, and normals are removed
+                // only when every geometry has an ambient map.
+                bool has_normal_map = false;
+                bool has_ambient_map = true;
                 foreach (GeometryContent geometry in mesh_content.Geometry)
                 {
                     ProcessGeometry(geometry);
+                    has_normal_map |= m_has_normal_map;
+                    has_ambient_map &= m_has_ambient_map;
                 }
+                m_has_normal_map = has_normal_map;
+                m_has_ambient_map = has_ambient_map;
 
                 //relative normal map (bump map)
                 if (m_has_normal_map)
