@@ -233,7 +233,7 @@ namespace AvatarBowling
                 {
                     
                      // The selector is only requested while the Guide is closed; when it is open
-                     // nothing is requested and PlayerSavesLoaded is left unchanged.
+                     // the splash screen is released at once with default data.
                      if (!Guide.IsVisible)
                      {
                            Object o = "GetDevice for Player One";
@@ -241,6 +241,10 @@ namespace AvatarBowling
                             // only a state tag for the call.
                             Guide.BeginShowStorageDeviceSelector(EvEngine.DefaultPlayerIndex, new AsyncCallback(GetDevice), o);
                       }
+                     else
+                     {
+                         EvSplashScreen.PlayerSavesLoaded = true;
+                     }
                      
                 }
                 catch

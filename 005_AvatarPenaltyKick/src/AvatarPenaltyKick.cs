@@ -183,14 +183,18 @@ namespace AvatarPenaltyKick
 
             try
             {
-                // The device selector cannot open while the Guide is already showing; the method
-                // then returns without setting PlayerSavesLoaded.
+                // The device selector cannot open while the Guide is already showing; loading is
+                // then marked finished without a save.
                 if (!Guide.IsVisible)
                 {
                     object gamer = "GetDevice for Player One";
                     // The state object is only a label passed through to the callback; GetDevice
                     // does not read it.
                     Guide.BeginShowStorageDeviceSelector(EvEngine.DefaultPlayerIndex, new AsyncCallback(GetDevice), gamer);
+                }
+                else
+                {
+                    EvSplashScreen.PlayerSavesLoaded = true;
                 }
             }
             catch
