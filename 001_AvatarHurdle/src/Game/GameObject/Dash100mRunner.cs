@@ -749,15 +749,11 @@ namespace AvatarHurdle.Game.GameObject
             if (obj is Dash100mRunner)
             {
                 Dash100mRunner runner = (Dash100mRunner)obj;
-                // The other runner wiped out, so this one ranks ahead of it; when both wiped out
-                // this returns -1 from both sides.
-                if (runner.m_wiped_out)
+                // A runner who wiped out ranks behind one who did not; two who wiped out compare
+                // equal.
+                if (runner.m_wiped_out || m_wiped_out)
                 {
-                    return -1;
-                }
-                if (m_wiped_out)
-                {
-                    return 1;
+                    return m_wiped_out.CompareTo(runner.m_wiped_out);
                 }
                 // Wiped-out runners hold a final time of one hour from RaceEventState, but they
                 // are ranked by the checks above before times are compared.
@@ -767,6 +763,10 @@ namespace AvatarHurdle.Game.GameObject
                 }
                 if (FinalTime.TotalSeconds == runner.FinalTime.TotalSeconds)
                 {
+                    if (IsHuman == runner.IsHuman)
+                    {
+                        return 0;
+                    }
                     if(IsHuman)
                     {
                         return -1;
