@@ -387,6 +387,7 @@ namespace AvatarHurdle.GameScreen
                                     // The screen is closing, so avatars are released and the loop
                                     // stops at once; base.Update still runs before the return.
                                     DisposeAvatars();
+									m_engine.SplitScreenMode = EvEngine.EvSplitScreenMode.None;
 									m_engine.ScreenManager.StartFadeTransitionScreen(2.0f);
 									ExitScreen();
 									base.Update(a_game_time, an_other_screen_has_focus, a_covered_by_another_screen);

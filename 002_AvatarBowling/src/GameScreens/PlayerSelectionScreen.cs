@@ -566,6 +566,7 @@ namespace AvatarBowling.GameScreens
                                             // exit. The early return then keeps the rest of Update
                                             // off the null array.
                                             DisposeAvatars();
+                                            m_engine.SplitScreenMode = EvEngine.EvSplitScreenMode.NO_SPLIT;
                                             m_engine.ScreenManager.StartFadeTransitionScreen(2.0f);
 
                                             ExitScreen();
@@ -890,6 +891,7 @@ namespace AvatarBowling.GameScreens
                                 // Disposal nulls the array, and the early return keeps the
                                 // caller's remaining Update code from using it.
                                 DisposeAvatars();
+                                m_engine.SplitScreenMode = EvEngine.EvSplitScreenMode.NO_SPLIT;
                                 m_engine.ScreenManager.StartFadeTransitionScreen(2.0f);
 
                                 ExitScreen();

@@ -578,6 +578,7 @@ namespace AvatarKungFu.GameScreens
                                     // disposed first so they are removed from the world collider
                                     // before the world is reset.
                                     DisposeAvatars();
+                                    m_engine.SplitScreenMode = EvEngine.EvSplitScreenMode.Screen_Player_One;
                                     m_engine.ScreenManager.StartFadeTransitionScreen(2.0f);
                                     //Remove this State(Screen)
                                     ExitScreen();
