@@ -1355,15 +1355,11 @@ namespace AvatarHurdle.Game.GameObject
         {   
             if(obj is LongJumpAttendee)
             {
-                // This cast is only this object; the method compares its best try against obj's
-                // best try.
-                LongJumpAttendee attendee = (LongJumpAttendee)this;
-
-                float m_best_try=0;
+                float l_best_try=0;
                 //get my best try 
-                for( int i = 0; i<attendee.m_long_jump_tries.Length; i++)
-                    if(attendee.m_long_jump_tries[i] > m_best_try)
-                        m_best_try = attendee.m_long_jump_tries[i];
+                for( int i = 0; i<m_long_jump_tries.Length; i++)
+                    if(m_long_jump_tries[i] > l_best_try)
+                        l_best_try = m_long_jump_tries[i];
 
                 LongJumpAttendee tAttendee = (LongJumpAttendee)obj;
                 float tBestTry=0;
@@ -1374,13 +1370,13 @@ namespace AvatarHurdle.Game.GameObject
                 
                 // Sorts in descending order: the longer best jump comes first. On a tie a human
                 // comes before an AI; two humans or two AIs that tie compare equal.
-                if ( m_best_try < tBestTry ) 
+                if ( l_best_try < tBestTry ) 
                      return 1;
-                if ( m_best_try == tBestTry ) 
+                if ( l_best_try == tBestTry ) 
                     {
-                        if( attendee.IsHuman == tAttendee.IsHuman )
+                        if( IsHuman == tAttendee.IsHuman )
                             return 0;
-                        if( attendee.IsHuman )
+                        if( IsHuman )
                             return -1;
                         else return 1;
                     }
