@@ -318,6 +318,8 @@ namespace AvatarGames.Tests
                 {
                     yield return l_frame;
                 }
+                // Leaving the medals counts them no more.
+                Assert.Equal(2, l_screen.PlayerConfigArray[0].m_gold_count);
 
                 // Full game: the high scores open (fourth entry) and A closes them.
                 foreach (object l_frame in HurdleFixture.Frames(10)

@@ -110,10 +110,19 @@ namespace AvatarGames.Tests
 
             IEnumerable<object> Script()
             {
-                // Main menu -> penalty session -> player 1 locks, player 2 joins and locks -> Start.
+                // Main menu -> penalty session -> B: back to the main menu, in one view again.
                 IEnumerable<object> l_steps = m_fixture.ToMainMenu()
                     .Concat(m_fixture.SelectMenuEntry(0))
                     .Concat(m_fixture.Tap(Buttons.A)).Concat(m_fixture.WaitFor("PlayerSelectionScreen", 20)).Concat(PenaltyFixture.Frames(60))
+                    .Concat(m_fixture.Tap(Buttons.B)).Concat(m_fixture.WaitFor("MainMenuScreen", 20));
+                foreach (object l_frame in l_steps)
+                {
+                    yield return l_frame;
+                }
+                Assert.Equal(Calvovio.EvEngine.EvSplitScreenMode.NONE, m_fixture.Engine.SplitScreenMode);
+
+                // Penalty session again -> player 1 locks, player 2 joins and locks -> Start.
+                l_steps = m_fixture.Tap(Buttons.A).Concat(m_fixture.WaitFor("PlayerSelectionScreen", 20)).Concat(PenaltyFixture.Frames(60))
                     .Concat(m_fixture.Tap(Buttons.A))
                     .Concat(m_fixture.Tap(Buttons.Start, PlayerIndex.Two)).Concat(PenaltyFixture.Frames(10)).Concat(m_fixture.Tap(Buttons.A, PlayerIndex.Two))
                     .Concat(m_fixture.Tap(Buttons.Start)).Concat(m_fixture.WaitFor("GameScreen", 30));

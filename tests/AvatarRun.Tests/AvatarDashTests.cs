@@ -57,6 +57,14 @@ namespace AvatarGames.Tests
                     yield return l_frame;
                 }
                 Assert.Equal(l_scoresBefore, LocalScoreCount());
+
+                // A bridge that one player steps on sinks under that player alone, 0.5 a second.
+                Platform l_bridge = new Platform(Vector3.Zero, 8.1f, m_fixture.Dash.GraphicsDevice, true);
+                float l_top = l_bridge.getHeight(PlayerIndex.One);
+                l_bridge.Collapse(PlayerIndex.One);
+                l_bridge.Update(new GameTime(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1)));
+                Assert.Equal(l_top - 0.5f, l_bridge.getHeight(PlayerIndex.One), 3);
+                Assert.Equal(l_top, l_bridge.getHeight(PlayerIndex.Two));
             }
         }
 
