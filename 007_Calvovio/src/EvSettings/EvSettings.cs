@@ -51,7 +51,6 @@ namespace Calvovio.EvSettings
                         // Only InvalidOperationException, which XmlSerializer raises for malformed
                         // content, is caught; IO errors reach the caller.
                         object l_ret_val = serializer.Deserialize(stream);
-                        stream.Close();
                         // Return the old/new settings
                         return l_ret_val;
                     }
