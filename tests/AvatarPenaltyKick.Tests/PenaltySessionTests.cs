@@ -63,6 +63,16 @@ namespace AvatarGames.Tests
                 get { return ((EvJPhysicEntity)PenaltyFixture.Field(PenaltyFixture.Field(Game, "m_goal_keeper"), "m_physic_entity")).Position; }
             }
 
+            /// <summary>
+            /// The ball's speed as each shot left the spot, in shot order.
+            /// </summary>
+            public List<float> ShotSpeeds = new List<float>();
+
+            public float BallSpeed
+            {
+                get { return ((Vector3)PenaltyFixture.Property(PenaltyFixture.Property(PenaltyFixture.Property(PenaltyFixture.Field(Game, "m_soccer_ball"), "PhysicObject"), "Body"), "Velocity")).Length(); }
+            }
+
             public Vector3 KeeperPosition
             {
                 get { return ((Calvovio.EvGameEntity.EvAvatar.EvAvatar)PenaltyFixture.Property(PenaltyFixture.Field(Game, "m_goal_keeper"), "Avatar")).Position; }
@@ -70,22 +80,27 @@ namespace AvatarGames.Tests
         }
 
         /// <summary>
-        /// In the shoot state, a_pad aims with the left stick at a_aim (-1 .. 1) and kicks with A;
-        /// the keeper's pad, if any, dives on the spot with X. Returns when the result shows, then
-        /// waits the 3 s the game shows it and continues with A.
+        /// In the shoot state, a_pad aims with the left stick at a_aim (-1 .. 1) and kicks with
+        /// a_kick (A strong, B normal); the keeper's pad, if any, dives on the spot with X. Returns
+        /// when the result shows, then waits the 3 s the game shows it and continues with A.
         /// </summary>
-        IEnumerable<object> Kick(Match a_match, PlayerIndex a_pad, float a_aim, PlayerIndex? a_keeper_pad, List<bool> a_results)
+        IEnumerable<object> Kick(Match a_match, PlayerIndex a_pad, float a_aim, PlayerIndex? a_keeper_pad, List<bool> a_results, Buttons a_kick = Buttons.A)
         {
             foreach (object l_frame in m_fixture.WaitUntil(() => a_match.Fsm.IsState(a_match.Shoot), "the shoot state", 20).Concat(PenaltyFixture.Frames(5)))
             {
                 yield return l_frame;
             }
-            IEnumerable<object> l_steps = m_fixture.LeftStickX(a_aim, a_pad).Concat(m_fixture.Tap(Buttons.A, a_pad)).Concat(m_fixture.LeftStickX(0, a_pad));
+            IEnumerable<object> l_steps = m_fixture.LeftStickX(a_aim, a_pad).Concat(m_fixture.Tap(a_kick, a_pad)).Concat(m_fixture.LeftStickX(0, a_pad));
             if (a_keeper_pad != null)
             {
                 l_steps = l_steps.Concat(m_fixture.Tap(Buttons.X, a_keeper_pad.Value));
             }
-            foreach (object l_frame in l_steps.Concat(m_fixture.WaitUntil(() => a_match.Fsm.IsState(a_match.Result), "a result", 20)))
+            foreach (object l_frame in l_steps.Concat(m_fixture.WaitUntil(() => (bool)PenaltyFixture.Field(a_match.Game, "m_ball_shooted"), "the shot", 10)))
+            {
+                yield return l_frame;
+            }
+            a_match.ShotSpeeds.Add(a_match.BallSpeed);
+            foreach (object l_frame in m_fixture.WaitUntil(() => a_match.Fsm.IsState(a_match.Result), "a result", 20))
             {
                 yield return l_frame;
             }
@@ -133,15 +148,15 @@ namespace AvatarGames.Tests
                 Match l_match = new Match(m_fixture);
                 List<bool> l_results = new List<bool>();
                 List<int> l_shooters = new List<int>();
-                // Player 1 puts every shot inside the right post; player 2 inside the left post,
-                // but wide of it on the fifth. The keeper of each shot dives on the spot.
+                // Player 1 puts every shot inside the right post with A; player 2 inside the left
+                // post with B, but wide of it on the fifth. The keeper of each shot dives on the spot.
                 for (int l_shot = 0; l_shot < 10; l_shot++)
                 {
                     Assert.False(l_match.Fsm.IsState(l_match.Podium));
                     l_shooters.Add(l_match.Shooter);
                     bool l_first = l_match.Shooter == 0;
                     float l_aim = l_first ? 0.75f : (l_shot == 9 ? -1f : -0.75f);
-                    foreach (object l_frame in Kick(l_match, l_first ? PlayerIndex.One : PlayerIndex.Two, l_aim, l_first ? PlayerIndex.Two : PlayerIndex.One, l_results))
+                    foreach (object l_frame in Kick(l_match, l_first ? PlayerIndex.One : PlayerIndex.Two, l_aim, l_first ? PlayerIndex.Two : PlayerIndex.One, l_results, l_first ? Buttons.A : Buttons.B))
                     {
                         yield return l_frame;
                     }
@@ -154,6 +169,8 @@ namespace AvatarGames.Tests
                 Assert.Equal(new[] { 0, 1, 0, 1, 0, 1, 0, 1, 0, 1 }, l_shooters);
                 Assert.Equal(new[] { true, true, true, true, true, true, true, true, true, false }, l_results);
                 Assert.Equal(new[] { 5, 4 }, l_match.Scores);
+                // A strong shot (A) leaves faster than a normal one (B).
+                Assert.True(l_match.ShotSpeeds.Where((v, i) => i % 2 == 0).Min() > 1.1f * l_match.ShotSpeeds.Where((v, i) => i % 2 == 1).Max(), string.Join(", ", l_match.ShotSpeeds));
 
                 // From the podium back to the main menu.
                 foreach (object l_frame in PenaltyFixture.Frames(200).Concat(m_fixture.Tap(Buttons.A)).Concat(m_fixture.WaitFor("MainMenuScreen", 30)))

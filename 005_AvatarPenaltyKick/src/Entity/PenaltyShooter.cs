@@ -16,6 +16,11 @@ namespace AvatarPenaltyKick.Entity
 
         const float DEFAULT_Y_VELOCITY = 5;
 
+        /// <summary>
+        /// A strong shot leaves in the same direction as a normal one, this many times faster.
+        /// </summary>
+        const float STRONG_SHOOT_FACTOR = 1.2f;
+
         const float DEFAULT_TIME_TO_WAIT_BEFORE_SHOOTING = 5.0f;
 
         const float TIME_NEEDED_TO_SHOOT_THE_BALL = 1.47f;
@@ -164,9 +169,9 @@ namespace AvatarPenaltyKick.Entity
         }
 
         /// <summary>
-        /// Velocity is X = horizontal * 10, Y = 5 + vertical * 5, Z = -27. For a stick at (0.5,
-        /// -0.2) this gives (5, 4, -27). With inputs in the range -1 to 1, Y stays between 0 and
-        /// 10.
+        /// A normal shot's velocity is X = horizontal * 10, Y = 5 + vertical * 5, Z = -27. For a
+        /// stick at (0.5, -0.2) this gives (5, 4, -27). With inputs in the range -1 to 1, Y stays
+        /// between 0 and 10. A strong shot is that velocity times STRONG_SHOOT_FACTOR.
         /// </summary>
         private void ShootInBall(float a_horizontal_dir, float a_vertical_dir, bool a_strong_shot)
         {
@@ -174,7 +179,7 @@ namespace AvatarPenaltyKick.Entity
             
             if (a_strong_shot)
             {
-                velocity = new Vector3(a_horizontal_dir * HORIZONTAL_SHOOT_FACTOR, DEFAULT_Y_VELOCITY + a_vertical_dir * VERTICAL_SHOOT_FACTOR, Z_SHOOT_VELOCITY);
+                velocity = STRONG_SHOOT_FACTOR * new Vector3(a_horizontal_dir * HORIZONTAL_SHOOT_FACTOR, DEFAULT_Y_VELOCITY + a_vertical_dir * VERTICAL_SHOOT_FACTOR, Z_SHOOT_VELOCITY);
             }
             else
             {
