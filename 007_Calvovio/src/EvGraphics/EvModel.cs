@@ -234,10 +234,8 @@ namespace Calvovio.EvGraphics
 			if (Visible)
 			{
 				BoundingSphere bounding_sphere;
-				Matrix world = World;
-				
-				// Only the model's own World is applied here, not m_scale_factor, so a scale above
-				// 1 can cull a model that is partly on screen.
+				// Culled with the scale that Render draws with.
+				Matrix world = Matrix.CreateScale(m_scale_factor) * World;
 				BoundingSphere.Transform(ref world, out bounding_sphere);
                 bool contained = m_engine.GetCameraManager(a_split_screen_index).Frustrum.Contains(bounding_sphere) != ContainmentType.Disjoint;
                 if (contained)
