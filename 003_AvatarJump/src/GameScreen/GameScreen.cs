@@ -58,6 +58,8 @@ namespace AvatarJump.GameScreen
             m_engine = an_engine;
             m_player_config_array = a_player_config_array;
             m_event_type = a_type;
+            // A dash event is chosen in LoadContent by the distance of its type.
+            m_distance_to_run = (a_type == EventType.DASH_400) ? 400f : ((a_type == EventType.DASH_200) ? 200f : 100f);
 
             this.TransitionOnTime = TimeSpan.FromSeconds(0);
 
