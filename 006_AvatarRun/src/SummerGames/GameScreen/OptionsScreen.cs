@@ -151,9 +151,8 @@ namespace SummerGames.GameScreen
                 // m_selected_entry must stay within MenuEntries.
                 if (MenuEntries[m_selected_entry] != null)
                 {
-                    // Values 2 and 3 select the volume rows; only two entries are added here, so
-                    // the index counts entries held by the base menu.
-                    if (m_selected_entry == 2)
+                    // Entries 0 and 1 are the music and effects volume rows.
+                    if (m_selected_entry == 0)
                     {
                         // Stick or d-pad give the same result; while held, the value moves 0.01
                         // per update, so full range takes 100 updates.
@@ -172,7 +171,7 @@ namespace SummerGames.GameScreen
                             m_engine.SoundManager.SetVolume("Music", m_music_volume.ProgressStatus);
                         }
                     }
-                    else if (m_selected_entry == 3)
+                    else if (m_selected_entry == 1)
                     {
                         if (EvGamePadsManager.GetGamePad(EvEngine.DefaultPlayerIndex).StickLeftX < 0f ||
                             EvGamePadsManager.GetGamePad(EvEngine.DefaultPlayerIndex).LeftPressed)
